@@ -686,7 +686,7 @@ namespace WinFortress
 		private void buttonXP_MSN_Click(object sender, System.EventArgs e) {
 			WinFortress m = (WinFortress)Owner;
 
-			m.SearchOnWeb (TB_FilePath.Text, WinFortress.SearchSite.Yahoo);
+			m.SearchOnWeb (TB_FilePath.Text, WinFortress.SearchSite.MSN);
 		}
 	}
 }

@@ -9,7 +9,6 @@ using System.Management;
 using System.Diagnostics;
 using WCLPro;
 using Microsoft.Win32;
-using GoF;
 
 namespace WinFortress
 {

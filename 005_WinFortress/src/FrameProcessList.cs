@@ -934,7 +934,7 @@ namespace WinFortress
 					// The file is first renamed to a "~"-prefixed name in the same folder and only
 					// then deleted; e.g. C:\App\tool.exe becomes C:\App\~tool.exe. If either step
 					// throws, the error is shown and the loop goes on to the next PID.
-					string stMove = cp.m_stFilename.Substring(0,iPos)+"~"+filename;
+					string stMove = cp.m_stFilename.Substring(0,iPos+1)+"~"+filename;
 					try
 					{
 						System.IO.File.Move(cp.m_stFilename,stMove);
@@ -950,12 +950,8 @@ namespace WinFortress
 			ProcListInit();
 		}
 	}
-	class ProcessData
+	public partial class ProcessData
 	{
-		public int PID;
-		public string Exe;
-		public string Description;
-		public string Path;
         public string Filename
         {
             get

@@ -1,6 +1,5 @@
 using WCLPro;
-using OreWare;
-using OreWare.DriverManagement;
+using DriverManagement;
 using System;
 using System.ComponentModel;
 using System.Drawing;

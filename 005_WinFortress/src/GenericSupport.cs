@@ -7,14 +7,6 @@ using System.ServiceProcess;
 using System.Reflection;
 using Microsoft.Win32;
 using System.Security.Permissions;
-using WCLPro.Access;
-using OreWare.Net;
-using WCLPro.Security;
-using WCLPro.Processes;
-using WCLPro.Systems;
-using WCLPro.Tasking;
-using WCLPro.Support;
-using OreWare.Net.Dht;
 
 
 namespace WinFortress

@@ -42,7 +42,7 @@ namespace WinFortress
 		private WCLPro.TransparentCheckBox cbAddToCacheProgram;
 		private WCLPro.TransparentCheckBox cbKillReply;
 	    // required data
-		private CProcessID m_procID;
+		private WinFortress.CProcessID m_procID;
 		// skin
 		private WCLPro.TransparentPictureBox tpSkinFull;
 		private bool m_bToClose;

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.ServiceProcess;
 using System.Runtime.InteropServices;
 using System.Security.Permissions;
-using Custom = Custom.CustomFunction;
 
 namespace WinFortress
 {

@@ -133,7 +133,7 @@ namespace WinFortress
 	}
 	};
 
-	public class ProcessData
+	public partial class ProcessData
 	{
 		private int m_iPID;
 		private string m_stPath			= string.Empty;
@@ -411,5 +411,663 @@ namespace WinFortress
 				m_listValues = new ArrayList();
 			}
 		}
+	}
+
+	/// <summary>
+	/// The main window: the seven frames on tabs, the status strip with their counts and the
+	/// CPU and memory gauges, the Help menu of ObveVik, and the services the frames and dialogs
+	/// call on their ParentForm/Owner.
+	/// </summary>
+	public class WinFortress : System.Windows.Forms.Form
+	{
+		#region Nested types
+
+		public class CProcessID
+		{
+			public string m_stName = string.Empty;
+			public string m_stFilename = string.Empty;
+			public System.Diagnostics.Process m_process;
+		}
+
+		public enum SearchSite
+		{
+			Yandex,
+			Google,
+			PCPitStop,
+			Yahoo,
+			MSN
+		}
+
+		public class CConfigReg
+		{
+			public bool bProtectStartup = true;
+			public bool bProtectAssociations = true;
+			public bool bProtectCustom = true;
+		}
+
+		/// <summary>
+		/// The settings, kept in Data\Settings.xml.
+		/// </summary>
+		public class CConfig
+		{
+			[XmlIgnore]
+			public string stSkinCurrentPath = string.Empty;
+			public string stSkin = "Default";
+			public bool bAutoAllow = false;
+			public bool bLogFiles = true;
+			public bool bLogRegistry = true;
+			public CConfigReg Reg = new CConfigReg();
+		}
+
+		/// <summary>
+		/// The skin's colours (packed ARGB), kept in skin.xml of the skin folder.
+		/// </summary>
+		public class CSkinConfig
+		{
+			public int iColBk = System.Drawing.Color.FromArgb(32, 40, 56).ToArgb();
+			public int iColButtonBk = System.Drawing.Color.FromArgb(56, 72, 104).ToArgb();
+		}
+
+		#endregion
+
+		#region Data members
+
+		public static IntPtr m_ipImageListSmall = IntPtr.Zero;
+
+		public CConfig Config = new CConfig();
+		public CSkinConfig SkinConfig = new CSkinConfig();
+		public System.Drawing.Image AlertImage;
+
+		public ToolStripStatusLabel tsslProcesses;
+		public ToolStripStatusLabel tsslStartup;
+		public ToolStripStatusLabel tsslIE;
+		public ToolStripStatusLabel tsslService;
+		public ToolStripStatusLabel tsslRegistry;
+		public ToolStripStatusLabel tsslFiles;
+		private ToolStripStatusLabel tsslCPU;
+		private ToolStripStatusLabel tsslRAM;
+
+		public FrameProcessList m_FrameProcList;
+		public FrameAutorun m_FrameAutorun;
+		public FrameIE m_FrameIE;
+		public FrameServices m_FrameServices;
+		public FrameRegistry m_FrameRegistry;
+		public FrameFiles m_FrameFiles;
+		public FramePrison m_FramePrison;
+
+		private TabControl m_tabMain;
+		private MenuStrip m_menuMain;
+		private StatusStrip m_statusMain;
+		private Timer m_timerStatus;
+		private SystemManager m_sysManager = new SystemManager();
+		private OnlineSupport m_onlineSupport = new OnlineSupport();
+		private readonly object m_lockProcess = new object();
+
+		private const string m_cstSettingsFile = "\\Data\\Settings.xml";
+
+		#endregion
+
+		[STAThread]
+		static void Main()
+		{
+			Application.EnableVisualStyles();
+			if (!sys012k.IsDLLValid())
+			{
+				MessageBox.Show("The program's library sys012k.dll is missing or damaged. Please reinstall WinFortress.", "WinFortress",
+					MessageBoxButtons.OK, MessageBoxIcon.Error);
+				return;
+			}
+			sys012k.LoadDLL();
+			Application.ThreadException += new System.Threading.ThreadExceptionEventHandler(Application_ThreadException);
+			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
+			Application.Run(new WinFortress());
+		}
+
+		private static void Application_ThreadException(object sender, System.Threading.ThreadExceptionEventArgs e)
+		{
+			OnlineSupport.ExceptionReport(e.Exception);
+		}
+
+		private static void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
+		{
+			OnlineSupport.ExceptionReport((Exception)e.ExceptionObject);
+		}
+
+		public WinFortress()
+		{
+			LoadSettings();
+			LoadSkinFiles();
+			Win32.SHFILEINFO shfi = new Win32.SHFILEINFO();
+			m_ipImageListSmall = Win32.SHGetFileInfo(string.Empty, 0, ref shfi, (uint)Marshal.SizeOf(shfi), Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_SMALLICON);
+			InitializeComponent();
+		}
+
+		private void InitializeComponent()
+		{
+			m_menuMain = new MenuStrip();
+			ToolStripMenuItem tsmiFile = new ToolStripMenuItem("&File");
+			tsmiFile.DropDownItems.Add("E&xit", null, delegate { Close(); });
+			ToolStripMenuItem tsmiHelp = new ToolStripMenuItem("&Help");
+			m_menuMain.Items.AddRange(new ToolStripItem[] { tsmiFile, tsmiHelp });
+
+			m_statusMain = new StatusStrip();
+			tsslProcesses = new ToolStripStatusLabel();
+			tsslStartup = new ToolStripStatusLabel();
+			tsslIE = new ToolStripStatusLabel();
+			tsslService = new ToolStripStatusLabel();
+			tsslRegistry = new ToolStripStatusLabel();
+			tsslFiles = new ToolStripStatusLabel();
+			tsslCPU = new ToolStripStatusLabel();
+			tsslRAM = new ToolStripStatusLabel();
+			m_statusMain.Items.AddRange(new ToolStripItem[] { tsslProcesses, tsslStartup, tsslIE, tsslService, tsslRegistry, tsslFiles, tsslCPU, tsslRAM });
+
+			m_FrameProcList = new FrameProcessList();
+			m_FrameAutorun = new FrameAutorun();
+			m_FrameIE = new FrameIE();
+			m_FrameServices = new FrameServices();
+			m_FrameRegistry = new FrameRegistry();
+			m_FrameFiles = new FrameFiles();
+			m_FramePrison = new FramePrison();
+
+			// The frames' Resize handlers cast ParentForm, so each frame joins the form's tree
+			// before it is sized.
+			m_tabMain = new TabControl();
+			m_tabMain.Dock = DockStyle.Fill;
+			Controls.Add(m_tabMain);
+			AddTab("Processes", m_FrameProcList);
+			AddTab("Startup", m_FrameAutorun);
+			AddTab("IE Plugins", m_FrameIE);
+			AddTab("Services", m_FrameServices);
+			AddTab("Registry", m_FrameRegistry);
+			AddTab("Files", m_FrameFiles);
+			AddTab("Prison", m_FramePrison);
+
+			m_timerStatus = new Timer();
+			m_timerStatus.Interval = 1000;
+			m_timerStatus.Tick += new EventHandler(timerStatus_Tick);
+
+			Controls.Add(m_statusMain);
+			Controls.Add(m_menuMain);
+			MainMenuStrip = m_menuMain;
+			ClientSize = new System.Drawing.Size(800, 560);
+			MinimumSize = new System.Drawing.Size(640, 480);
+			StartPosition = FormStartPosition.CenterScreen;
+			Text = "WinFortress";
+			Load += new EventHandler(WinFortress_Load);
+
+			m_onlineSupport.Init(tsmiHelp);
+		}
+
+		private void AddTab(string stText, WCLPro.TransparentFrame frame)
+		{
+			TabPage page = new TabPage(stText);
+			m_tabMain.TabPages.Add(page);
+			page.Controls.Add(frame);
+			frame.Dock = DockStyle.Fill;
+		}
+
+		/// <summary>
+		/// Starts the frames in the order their code needs: the counts, the skins, then the
+		/// lists; Registry and Files load their drivers before Prison hands them the prisoners.
+		/// </summary>
+		private void WinFortress_Load(object sender, EventArgs e)
+		{
+			foreach (TabPage page in m_tabMain.TabPages)
+			{
+				IntPtr hFrame = page.Controls[0].Handle;
+			}
+			m_FrameProcList.PreInit();
+			m_FrameAutorun.PreInit();
+			m_FrameIE.PreInit();
+			m_FrameServices.PreInit();
+			LoadFramesSkin();
+			m_FrameProcList.Init();
+			m_FrameAutorun.Init();
+			m_FrameIE.Init();
+			m_FrameServices.Init();
+			m_FrameRegistry.Init();
+			m_FrameFiles.Init();
+			m_FramePrison.Init();
+			m_onlineSupport.InitWebUpdate(true, true, "http://www.tallatro.com/viewprogram.php?prog=21");
+			timerStatus_Tick(null, null);
+			m_timerStatus.Start();
+		}
+
+		private void LoadFramesSkin()
+		{
+			m_FrameProcList.LoadSkin();
+			m_FrameAutorun.LoadSkin();
+			m_FrameIE.LoadSkin();
+			m_FrameServices.LoadSkin();
+			m_FrameRegistry.LoadSkin();
+			m_FrameFiles.LoadSkin();
+			m_FramePrison.LoadSkin();
+		}
+
+		protected override void WndProc(ref Message m)
+		{
+			if (m.Msg == WMUserMessages.WM_SKINS_UPDATED)
+			{
+				LoadSkinFiles();
+				LoadFramesSkin();
+			}
+			base.WndProc(ref m);
+		}
+
+		protected override void OnClosed(EventArgs e)
+		{
+			m_timerStatus.Stop();
+			m_onlineSupport.Dispose();
+			base.OnClosed(e);
+		}
+
+		private void timerStatus_Tick(object sender, EventArgs e)
+		{
+			m_FrameRegistry.UpdateHistoryMonitor();
+			m_FrameFiles.UpdateHistoryMonitor();
+			int iPercent, iUsed, iTotal;
+			m_sysManager.GetRAM(out iPercent, out iUsed, out iTotal);
+			tsslRAM.Text = string.Format("RAM: {0}/{1} Mb", iUsed, iTotal);
+			try
+			{
+				tsslCPU.Text = string.Format("CPU: {0}%", m_sysManager.GetCPUUsage());
+			}
+			catch (NullReferenceException)
+			{
+				// No performance data is kept (the perfstats host is not running).
+				tsslCPU.Text = "CPU: -";
+			}
+		}
+
+		#region Settings and skin
+
+		private void LoadSettings()
+		{
+			string stFile = Application.StartupPath + m_cstSettingsFile;
+			if (File.Exists(stFile))
+			{
+				try
+				{
+					using (StreamReader reader = new StreamReader(stFile))
+						Config = (CConfig)new XmlSerializer(typeof(CConfig)).Deserialize(reader);
+				}
+				catch (InvalidOperationException)
+				{
+					Config = new CConfig();
+				}
+			}
+			Config.stSkinCurrentPath = Path.Combine(Path.Combine(Application.StartupPath, "Skins"), Config.stSkin) + Path.DirectorySeparatorChar;
+		}
+
+		/// <summary>
+		/// Saves Config; the frames call it after every change, also while they start.
+		/// </summary>
+		public void SaveSettingsPost()
+		{
+			Directory.CreateDirectory(Application.StartupPath + "\\Data");
+			using (StreamWriter writer = new StreamWriter(Application.StartupPath + m_cstSettingsFile))
+				new XmlSerializer(typeof(CConfig)).Serialize(writer, Config);
+		}
+
+		private void LoadSkinFiles()
+		{
+			string stSkinFile = Config.stSkinCurrentPath + "skin.xml";
+			if (File.Exists(stSkinFile))
+			{
+				using (StreamReader reader = new StreamReader(stSkinFile))
+					SkinConfig = (CSkinConfig)new XmlSerializer(typeof(CSkinConfig)).Deserialize(reader);
+			}
+			BackgroundImage = System.Drawing.Image.FromFile(Config.stSkinCurrentPath + "background.png");
+			AlertImage = System.Drawing.Image.FromFile(Config.stSkinCurrentPath + "alert.png");
+			Icon = new System.Drawing.Icon(Config.stSkinCurrentPath + "WinFortress.ico");
+		}
+
+		#endregion
+
+		#region Processes
+
+		/// <summary>
+		/// Looks the process up as Win32_Process reports it; false when it is gone. Called from
+		/// the timers and the alert threads.
+		/// </summary>
+		public bool GetProcessByID(int iPID, out CProcessID proc)
+		{
+			proc = null;
+			lock (m_lockProcess)
+			{
+				using (ManagementClass processes = new ManagementClass("Win32_Process"))
+				{
+					foreach (ManagementObject mo in processes.GetInstances())
+					{
+						if ((uint)mo.Properties["ProcessId"].Value != (uint)iPID)
+							continue;
+						try
+						{
+							proc = new CProcessID();
+							proc.m_process = System.Diagnostics.Process.GetProcessById(iPID);
+						}
+						catch (ArgumentException)
+						{
+							proc = null;
+							return false;
+						}
+						proc.m_stName = mo.Properties["Name"].Value.ToString();
+						object oPath = mo.Properties["ExecutablePath"].Value;
+						proc.m_stFilename = oPath == null ? string.Empty : oPath.ToString();
+						return true;
+					}
+				}
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Kills every running process with one of these image names.
+		/// </summary>
+		public void KillProcess(string[] names)
+		{
+			using (ManagementClass processes = new ManagementClass("Win32_Process"))
+			{
+				foreach (ManagementObject mo in processes.GetInstances())
+				{
+					string stName = mo.Properties["Name"].Value.ToString();
+					foreach (string name in names)
+					{
+						if (string.Compare(stName, name, true) == 0)
+						{
+							KillProcess((int)(uint)mo.Properties["ProcessId"].Value);
+							break;
+						}
+					}
+				}
+			}
+		}
+
+		public void KillProcess(int iPID)
+		{
+			try
+			{
+				System.Diagnostics.Process proc = System.Diagnostics.Process.GetProcessById(iPID);
+				proc.Kill();
+				proc.WaitForExit(1000);
+			}
+			catch (Exception ex)
+			{
+				if (!(ex is ArgumentException) && !(ex is InvalidOperationException) && !(ex is Win32Exception))
+					throw;
+				MessageBox.Show(ex.Message, "Kill process");
+			}
+		}
+
+		#endregion
+
+		#region Shell: icons, folders, web
+
+		public bool GetIcon(string stPath, uint uiFlags, out int iIconIndex)
+		{
+			iIconIndex = 0;
+			if (stPath == null || stPath.Length == 0)
+				return false;
+			Win32.SHFILEINFO shfi = new Win32.SHFILEINFO();
+			if (Win32.SHGetFileInfo(stPath, Win32.FILE_ATTRIBUTE_NORMAL, ref shfi, (uint)Marshal.SizeOf(shfi), uiFlags) == IntPtr.Zero)
+				return false;
+			iIconIndex = shfi.iIcon;
+			return true;
+		}
+
+		public bool GetIcon(string stPath, uint uiFlags, out System.Drawing.Icon icon)
+		{
+			icon = null;
+			if (stPath == null || stPath.Length == 0)
+				return false;
+			Win32.SHFILEINFO shfi = new Win32.SHFILEINFO();
+			if (Win32.SHGetFileInfo(stPath, Win32.FILE_ATTRIBUTE_NORMAL, ref shfi, (uint)Marshal.SizeOf(shfi), uiFlags | Win32.SHGFI_ICON) == IntPtr.Zero
+				|| shfi.hIcon == IntPtr.Zero)
+				return false;
+			icon = (System.Drawing.Icon)System.Drawing.Icon.FromHandle(shfi.hIcon).Clone();
+			Win32.DestroyIcon(shfi.hIcon);
+			return true;
+		}
+
+		/// <summary>
+		/// Opens the folder that holds the file.
+		/// </summary>
+		public void Locate(string stPath)
+		{
+			string stFolder;
+			if (!RetrieveExeFolder(stPath, out stFolder))
+				return;
+			try
+			{
+				System.Diagnostics.Process.Start(stFolder);
+			}
+			catch (Win32Exception ex)
+			{
+				MessageBox.Show(ex.Message, "Locate");
+			}
+		}
+
+		public void SearchOnWeb(string stPath, SearchSite site)
+		{
+			string stName;
+			RetrieveExeName(stPath, out stName);
+			string stQuery = Uri.EscapeDataString(stName.Length > 0 ? stName : stPath);
+			string stURL = string.Empty;
+			switch (site)
+			{
+				case SearchSite.Yandex:		stURL = "http://www.yandex.ru/yandsearch?text=" + stQuery; break;
+				case SearchSite.Google:		stURL = "http://www.google.com/search?q=" + stQuery; break;
+				case SearchSite.PCPitStop:	stURL = "http://www.pcpitstop.com/search/default.asp?q=" + stQuery; break;
+				case SearchSite.Yahoo:		stURL = "http://search.yahoo.com/search?p=" + stQuery; break;
+				case SearchSite.MSN:		stURL = "http://search.msn.com/results.aspx?q=" + stQuery; break;
+			}
+			try
+			{
+				System.Diagnostics.Process.Start(stURL);
+			}
+			catch (Win32Exception ex)
+			{
+				MessageBox.Show(ex.Message, "Search on the web");
+			}
+		}
+
+		#endregion
+
+		#region Lists
+
+		public bool IsQuestionShowOk(string stCaption, string stText, ListView lv)
+		{
+			StringBuilder sb = new StringBuilder(stText);
+			foreach (ListViewItem item in lv.SelectedItems)
+				sb.Append(item.Text).Append('\n');
+			return MessageBox.Show(sb.ToString(), stCaption, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes;
+		}
+
+		/// <summary>
+		/// Fits the columns to the list's width, keeping their proportions.
+		/// </summary>
+		public void ChangeListViewColumnWidth(ListView lv)
+		{
+			if (lv.Columns.Count == 0)
+				return;
+			int iTotal = 0;
+			foreach (ColumnHeader column in lv.Columns)
+				iTotal += Math.Max(column.Width, 1);
+			int iWidth = lv.ClientSize.Width - 4;
+			if (iWidth <= 0)
+				return;
+			int iLeft = iWidth;
+			for (int i = 0; i < lv.Columns.Count - 1; i++)
+			{
+				int iCol = Math.Max(lv.Columns[i].Width, 1) * iWidth / iTotal;
+				lv.Columns[i].Width = iCol;
+				iLeft -= iCol;
+			}
+			lv.Columns[lv.Columns.Count - 1].Width = Math.Max(iLeft, 1);
+		}
+
+		/// <summary>
+		/// The list of the tab shown, for the detail dialogs' current-row calls.
+		/// </summary>
+		private ListView CurrentListView()
+		{
+			switch (m_tabMain.SelectedIndex)
+			{
+				case 0: return m_FrameProcList.lv;
+				case 1: return m_FrameAutorun.lv;
+				case 2: return m_FrameIE.lv;
+				case 3: return m_FrameServices.lv;
+			}
+			return null;
+		}
+
+		public bool GetCurrentLVItem(out ListViewItem item)
+		{
+			item = null;
+			ListView lv = CurrentListView();
+			if (lv == null || lv.SelectedItems.Count == 0)
+				return false;
+			item = lv.SelectedItems[0];
+			return true;
+		}
+
+		public bool GetCurrentItemData(out object data)
+		{
+			ListViewItem item;
+			data = GetCurrentLVItem(out item) ? item.Tag : null;
+			return data != null;
+		}
+
+		public void SetNextItem()
+		{
+			MoveSelection(1);
+		}
+
+		public void SetPrevItem()
+		{
+			MoveSelection(-1);
+		}
+
+		private void MoveSelection(int iStep)
+		{
+			ListViewItem item;
+			if (!GetCurrentLVItem(out item))
+				return;
+			ListView lv = item.ListView;
+			int iIndex = item.Index + iStep;
+			if (iIndex < 0 || iIndex >= lv.Items.Count)
+				return;
+			lv.SelectedItems.Clear();
+			lv.Items[iIndex].Selected = true;
+			lv.Items[iIndex].Focused = true;
+			lv.EnsureVisible(iIndex);
+		}
+
+		/// <summary>
+		/// The service selected in the Services list: its command line, its executable and its
+		/// Win32_Service object.
+		/// </summary>
+		public void GetCurrentService_Path(out string stPath, out string stFile, out ManagementObject svc)
+		{
+			stPath = string.Empty;
+			stFile = string.Empty;
+			svc = null;
+			ListView lv = m_FrameServices.lv;
+			if (lv.SelectedItems.Count == 0)
+				return;
+			string stName = lv.SelectedItems[0].Text;
+			ManagementClass services = new ManagementClass("Win32_Service");
+			foreach (ManagementObject mo in services.GetInstances())
+			{
+				if (string.Compare(mo.Properties["Name"].Value.ToString(), stName, true) != 0)
+					continue;
+				svc = mo;
+				object oPath = mo.Properties["PathName"].Value;
+				stPath = oPath == null ? string.Empty : oPath.ToString();
+				stFile = stPath;
+				RetrieveExePath(ref stFile);
+				break;
+			}
+			services.Dispose();
+		}
+
+		#endregion
+
+		#region Paths
+
+		/// <summary>
+		/// Turns a command line into the executable's path: the quoted part, or what ends in
+		/// .exe, or up to the first space; %VARIABLES% expanded.
+		/// </summary>
+		public bool RetrieveExePath(ref string stCmdLine)
+		{
+			string stPath = Environment.ExpandEnvironmentVariables(stCmdLine.Trim());
+			if (stPath.StartsWith("\""))
+			{
+				int iEnd = stPath.IndexOf('"', 1);
+				stPath = iEnd > 0 ? stPath.Substring(1, iEnd - 1) : stPath.Substring(1);
+			}
+			else
+			{
+				int iExe = stPath.IndexOf(".exe", StringComparison.OrdinalIgnoreCase);
+				if (iExe > 0)
+					stPath = stPath.Substring(0, iExe + 4);
+				else if (!File.Exists(stPath) && stPath.IndexOf(' ') > 0)
+					stPath = stPath.Substring(0, stPath.IndexOf(' '));
+			}
+			stCmdLine = stPath;
+			return stPath.Length > 0;
+		}
+
+		/// <summary>
+		/// The bare file name of a path or command line, e.g. "explorer.exe".
+		/// </summary>
+		public bool RetrieveExeName(string stCmdLine, out string stName)
+		{
+			string stPath = stCmdLine;
+			RetrieveExePath(ref stPath);
+			stName = stPath.Substring(stPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+			return stName.Length > 0;
+		}
+
+		/// <summary>
+		/// The folder of the executable, with its closing separator.
+		/// </summary>
+		public bool RetrieveExeFolder(string stExePath, out string stFolder)
+		{
+			string stPath = stExePath;
+			RetrieveExePath(ref stPath);
+			stFolder = stPath.Substring(0, stPath.LastIndexOfAny(new char[] { '\\', '/' }) + 1);
+			return stFolder.Length > 0;
+		}
+
+		#endregion
+
+		#region Filters beside the exe
+
+		public void Filter_Save(string stFilename, ListView lv)
+		{
+			using (StreamWriter writer = new StreamWriter(Application.StartupPath + "\\" + stFilename))
+			{
+				foreach (ListViewItem item in lv.Items)
+					writer.WriteLine(item.Text);
+			}
+		}
+
+		public bool Filter_Read(string stFilename, out ArrayList arrItems)
+		{
+			arrItems = new ArrayList();
+			string stFile = Application.StartupPath + "\\" + stFilename;
+			if (!File.Exists(stFile))
+				return false;
+			foreach (string stLine in File.ReadAllLines(stFile))
+			{
+				if (stLine.Length > 0)
+					arrItems.Add(stLine);
+			}
+			return true;
+		}
+
+		#endregion
 	}
 }
