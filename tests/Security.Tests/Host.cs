@@ -1,0 +1,75 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Security.Tests
+{
+	/// <summary>
+	/// A fresh $WINAPI_STANDIN_DIR for one test, set in this process's environment.
+	/// </summary>
+	public sealed class StandInDir : IDisposable
+	{
+		public readonly string Path;
+		private readonly string m_stOld;
+
+		public StandInDir()
+		{
+			Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(System.IO.Path.Combine(Path, "services"));
+			m_stOld = Environment.GetEnvironmentVariable("WINAPI_STANDIN_DIR");
+			Environment.SetEnvironmentVariable("WINAPI_STANDIN_DIR", Path);
+		}
+
+		public void Service(string stName, string stLines)
+		{
+			File.WriteAllText(System.IO.Path.Combine(Path, "services", stName), stLines.Replace(";", "\n") + "\n");
+		}
+
+		public void Dispose()
+		{
+			Environment.SetEnvironmentVariable("WINAPI_STANDIN_DIR", m_stOld);
+			try { Directory.Delete(Path, true); } catch (IOException) { }
+		}
+	}
+
+	public static class Host
+	{
+		public static string Out(string stFile)
+		{
+			return System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, stFile);
+		}
+
+		/// <summary>
+		/// Runs "mono ARGS" to its end and returns what it printed.
+		/// </summary>
+		public static string Run(string stArgs, StandInDir dir)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo("mono", stArgs);
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.EnvironmentVariables["WINAPI_STANDIN_DIR"] = dir.Path;
+			using (Process p = Process.Start(psi))
+			{
+				string stOut = p.StandardOutput.ReadToEnd();
+				Assert.True(p.WaitForExit(60000));
+				return stOut;
+			}
+		}
+
+		public static bool WaitFor(Func<bool> condition, int iMilliseconds = 20000)
+		{
+			DateTime end = DateTime.Now.AddMilliseconds(iMilliseconds);
+			while (!condition())
+			{
+				if (DateTime.Now > end)
+					return false;
+				Thread.Sleep(50);
+			}
+			return true;
+		}
+	}
+}
