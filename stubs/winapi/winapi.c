@@ -628,7 +628,8 @@ WINAPI_EXPORT BOOL CloseServiceHandle(HANDLE handle)
  * hookclient that someone decides. */
 
 #define DEV_MAGIC 0x44455643
-#define MAX_SLOTS 3
+#define MAX_SLOTS 3 /* FileHook: read, write, delete; RegHook: the first two, create key and set value */
+#define SLOTS(d) ((d)->is_file ? 3 : 2)
 #define MAX_LOG 256
 #define KEY_LEN 520
 #define VALUE_LEN 260
@@ -797,7 +798,7 @@ static void write_verdict(const char *request, int32_t access)
 static void device_poll(DEVICE *d)
 {
 	/* A request whose hookclient gave up (its file is gone) leaves its slot. */
-	for (int i = 0; i < MAX_SLOTS; i++)
+	for (int i = 0; i < SLOTS(d); i++)
 		if (d->slots[i].busy && access(d->slots[i].request, F_OK) != 0) {
 			device_log(d, d->slots[i].pid, ACCESS_ALLOW, d->slots[i].path);
 			d->slots[i].busy = 0;
@@ -816,7 +817,7 @@ static void device_poll(DEVICE *d)
 		if (access(verdict, F_OK) == 0)
 			continue; /* decided, not yet collected */
 		int taken = 0;
-		for (int i = 0; i < MAX_SLOTS; i++)
+		for (int i = 0; i < SLOTS(d); i++)
 			taken |= d->slots[i].busy && strcmp(d->slots[i].request, request) == 0;
 		if (taken || read_file(request, text, sizeof text) <= 0)
 			continue;
@@ -826,7 +827,7 @@ static void device_poll(DEVICE *d)
 			lines[i] = tok;
 		int function = atoi(lines[0]);
 		int32_t pid = atoi(lines[1]);
-		if (function < 0 || function >= MAX_SLOTS)
+		if (function < 0 || function >= SLOTS(d))
 			function = 0;
 		char name[256];
 		process_name(pid, name, sizeof name);
@@ -870,7 +871,7 @@ WINAPI_EXPORT BOOL DeviceIoControl(HANDLE handle, DWORD code, void *in, DWORD in
 		device_mark_hooked(d, 1);
 		break;
 	case 0x801: /* unhook: whatever waits is let through */
-		for (int i = 0; i < MAX_SLOTS; i++)
+		for (int i = 0; i < SLOTS(d); i++)
 			if (d->slots[i].busy) {
 				write_verdict(d->slots[i].request, ACCESS_ALLOW);
 				d->slots[i].busy = 0;
@@ -903,13 +904,13 @@ WINAPI_EXPORT BOOL DeviceIoControl(HANDLE handle, DWORD code, void *in, DWORD in
 	case 0x805: { /* the wait slots, each as RECORD_*_WAIT */
 		size_t rec = 12 + KEY_LEN + (d->is_file ? 0 : VALUE_LEN);
 		device_poll(d);
-		ok = out && out_size >= rec * MAX_SLOTS;
+		ok = out && out_size >= rec * SLOTS(d);
 		if (!ok) {
 			set_error(ERROR_INSUFFICIENT_BUFFER);
 			break;
 		}
-		memset(out, 0, rec * MAX_SLOTS);
-		for (int i = 0; i < MAX_SLOTS; i++) {
+		memset(out, 0, rec * SLOTS(d));
+		for (int i = 0; i < SLOTS(d); i++) {
 			char *p = (char *)out + rec * i;
 			SLOT *s = &d->slots[i];
 			if (!s->busy)
@@ -921,7 +922,7 @@ WINAPI_EXPORT BOOL DeviceIoControl(HANDLE handle, DWORD code, void *in, DWORD in
 				snprintf(p + 12 + KEY_LEN, VALUE_LEN, "%s", s->value);
 		}
 		if (returned)
-			*returned = (DWORD)(rec * MAX_SLOTS);
+			*returned = (DWORD)(rec * SLOTS(d));
 		break;
 	}
 	case 0x806: { /* the decided requests since the last call: count, then RECORDs */
@@ -945,7 +946,7 @@ WINAPI_EXPORT BOOL DeviceIoControl(HANDLE handle, DWORD code, void *in, DWORD in
 	}
 	case 0x807: { /* the verdict for a slot */
 		int32_t *args = in;
-		ok = in && in_size >= 8 && args[0] >= 0 && args[0] < MAX_SLOTS && d->slots[args[0]].busy;
+		ok = in && in_size >= 8 && args[0] >= 0 && args[0] < SLOTS(d) && d->slots[args[0]].busy;
 		if (!ok) {
 			set_error(ERROR_INVALID_PARAMETER);
 			break;
@@ -1172,7 +1173,7 @@ WINAPI_EXPORT BOOL CloseHandle(HANDLE handle)
 		return 0;
 	}
 	pthread_mutex_lock(&d->lock);
-	for (int i = 0; i < MAX_SLOTS; i++)
+	for (int i = 0; i < SLOTS(d); i++)
 		if (d->slots[i].busy)
 			write_verdict(d->slots[i].request, ACCESS_ALLOW);
 	if (d->hooked)
