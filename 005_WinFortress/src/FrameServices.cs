@@ -363,7 +363,7 @@ namespace WinFortress{
 			if( result == DialogResult.No )
 				{ return; }
 			// Call the delete method and check the result...
-			int	iResult = (int)currentService.InvokeMethod("Delete",null);
+			int	iResult = (int)(UInt32)currentService.InvokeMethod("Delete",null);
 
 			// Clean up object memory...
 			if( currentService != null ){ currentService.Dispose(); currentService = null; }

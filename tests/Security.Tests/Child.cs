@@ -1,0 +1,74 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Xunit;
+
+namespace Security.Tests
+{
+	/// <summary>
+	/// The program keeps its data beside its executable (Application.StartupPath, the folder of
+	/// the process's first argument), so tests of the main window run in a process of their own
+	/// started from out/: "mono out/Security.Tests.exe CLASS METHOD" runs that test's body.
+	/// </summary>
+	public static class Child
+	{
+		private static bool s_bInChild;
+
+		public static void Run(Action body, [CallerMemberName] string stMethod = null)
+		{
+			if (s_bInChild)
+			{
+				body();
+				return;
+			}
+			string stClass = new StackTrace().GetFrame(1).GetMethod().DeclaringType.FullName;
+			ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("--debug \"{0}\" {1} {2}", Host.Out("Security.Tests.exe"), stClass, stMethod));
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.RedirectStandardError = true;
+			psi.EnvironmentVariables["MONO_IOMAP"] = "all";
+			// Programs the test starts may keep the output open after the child ends, so the output
+			// is collected as it comes rather than read to its end.
+			System.Text.StringBuilder sbOut = new System.Text.StringBuilder();
+			using (Process p = new Process())
+			{
+				p.StartInfo = psi;
+				p.OutputDataReceived += delegate (object sender, DataReceivedEventArgs e) { lock (sbOut) sbOut.AppendLine(e.Data); };
+				p.ErrorDataReceived += delegate (object sender, DataReceivedEventArgs e) { lock (sbOut) sbOut.AppendLine(e.Data); };
+				p.Start();
+				p.BeginOutputReadLine();
+				p.BeginErrorReadLine();
+				bool bExited = p.WaitForExit(240000);
+				if (!bExited)
+					p.Kill();
+				lock (sbOut)
+					Assert.True(bExited && p.ExitCode == 0, sbOut.ToString());
+			}
+		}
+
+		/// <summary>
+		/// Ends the process as soon as the body is done: the frames' worker threads are not waited
+		/// for.
+		/// </summary>
+		[STAThread]
+		public static void Main(string[] args)
+		{
+			s_bInChild = true;
+			int iResult = 0;
+			try
+			{
+				Type type = typeof(Child).Assembly.GetType(args[0]);
+				type.GetMethod(args[1]).Invoke(Activator.CreateInstance(type), null);
+			}
+			catch (Exception ex)
+			{
+				Console.WriteLine(ex);
+				iResult = 1;
+			}
+			Console.Out.Flush();
+			Environment.Exit(iResult);
+		}
+	}
+}

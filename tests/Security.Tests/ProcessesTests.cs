@@ -1,0 +1,82 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using WCLPro;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class ProcessesTests
+	{
+		private static Process Sleeper(string stExe)
+		{
+			return Process.Start(new ProcessStartInfo(stExe, "600") { UseShellExecute = false });
+		}
+
+		private static ListViewItem Row(MainWindow main, int iPID)
+		{
+			WinFortress.FrameProcessList frame = main.Form.m_FrameProcList;
+			ListViewItem row = null;
+			Assert.True(Host.WaitFor(delegate
+			{
+				row = Ui.Do(delegate
+				{
+					ListViewItem item = frame.lv.Items.Cast<ListViewItem>().FirstOrDefault(i => ((WinFortress.ProcessData)i.Tag).PID == iPID);
+					if (item == null)
+						Ui.Field<ButtonXP>(frame, "buttonRefresh_Process").PerformClick();
+					return item;
+				});
+				return row != null;
+			}), "process " + iPID + " listed");
+			return row;
+		}
+
+		private static void Select(MainWindow main, ListViewItem row)
+		{
+			Ui.Do(delegate
+			{
+				main.Form.m_FrameProcList.lv.SelectedItems.Clear();
+				row.Selected = true;
+			});
+		}
+
+		[Fact]
+		public void ListsAndKills() => Child.Run(delegate
+		{
+			using (MainWindow main = new MainWindow())
+			{
+				Process sleeper = Sleeper("/bin/sleep");
+				ListViewItem row = Row(main, sleeper.Id);
+				Assert.Equal("sleep", Ui.Do(() => row.Text));
+
+				Select(main, row);
+				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonKill").PerformClick());
+				Ui.Click(Ui.WaitForm("Kill process"), "Yes");
+				Assert.True(sleeper.WaitForExit(10000));
+			}
+		});
+
+		[Fact]
+		public void KillAndDeleteRemovesTheProgram() => Child.Run(delegate
+		{
+			string stDir = Path.Combine(Path.GetTempPath(), "kd-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(stDir);
+			string stExe = Path.Combine(stDir, "sleeper");
+			File.Copy("/bin/sleep", stExe);
+			Process.Start("chmod", "+x " + stExe).WaitForExit();
+			using (MainWindow main = new MainWindow())
+			{
+				Process sleeper = Sleeper(stExe);
+				Select(main, Row(main, sleeper.Id));
+				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonXP_Remove").PerformClick());
+				Ui.Click(Ui.WaitForm("Kill process and delete"), "Yes");
+				Assert.True(sleeper.WaitForExit(10000));
+				Assert.True(Host.WaitFor(() => !File.Exists(stExe)));
+				Assert.Empty(Directory.GetFiles(stDir));
+			}
+			Directory.Delete(stDir, true);
+		});
+	}
+}

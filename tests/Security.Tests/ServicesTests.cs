@@ -1,0 +1,59 @@
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using WCLPro;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class ServicesTests
+	{
+		private static string Store(MainWindow main, string stName)
+		{
+			string stFile = Path.Combine(main.Dir.Path, "services", stName);
+			return File.Exists(stFile) ? File.ReadAllText(stFile) : null;
+		}
+
+		[Fact]
+		public void ListsDetailsStartsStopsChangesAndDeletes() => Child.Run(delegate
+		{
+			using (MainWindow main = new MainWindow(dir =>
+			{
+				dir.Service("Sleeper", "DisplayName=Sleeper service;PathName=\\bin\\sleep 1000;StartMode=Manual;State=Stopped;ServiceType=Own Process;ProcessId=0");
+				dir.Service("Waker", "DisplayName=Waker service;PathName=\\bin\\true;StartMode=Auto;State=Running;ServiceType=Own Process;ProcessId=0");
+			}))
+			{
+				main.ShowTab("Services");
+				WinFortress.FrameServices frame = main.Form.m_FrameServices;
+				ButtonXP refresh = Ui.Field<ButtonXP>(frame, "btn_Service_Refresh");
+				main.SelectRow(frame.lv, i => i.Text == "Waker", refresh);
+				Assert.Equal(new[] { "Waker", "Waker service", "Running", "Auto" }, Ui.Do(() => frame.lv.SelectedItems[0].SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()));
+				main.SelectRow(frame.lv, i => i.Text == "Sleeper", refresh);
+				Assert.Equal("", Ui.Do(() => frame.lv.SelectedItems[0].SubItems[2].Text));
+
+				Ui.Post(() => Ui.Field<ButtonXP>(frame, "btn_Service_Details").PerformClick());
+				Form details = Ui.WaitForm("Service Details");
+				Assert.Equal("Sleeper", details.Invoke(new System.Func<string>(() => Ui.Field<TextBox>(details, "TB_Service").Text)));
+				Ui.Click(details, "Start");
+				Assert.Contains("State=Running", Store(main, "Sleeper"));
+				Ui.Click(details, "Pause");
+				Assert.Contains("State=Paused", Store(main, "Sleeper"));
+				Ui.Click(details, "Resume");
+				Assert.Contains("State=Running", Store(main, "Sleeper"));
+				Ui.Click(details, "Stop");
+				Assert.Contains("State=Stopped", Store(main, "Sleeper"));
+				details.Invoke(new MethodInvoker(() => Ui.Field<ComboBox>(details, "CB_Startup").SelectedItem = "Disabled"));
+				Ui.Click(details, "Apply");
+				Assert.Contains("StartMode=Disabled", Store(main, "Sleeper"));
+				Ui.Click(details, "Close");
+
+				main.SelectRow(frame.lv, i => i.Text == "Sleeper", refresh);
+				Ui.Post(() => Ui.Field<ButtonXP>(frame, "btn_Service_Delete").PerformClick());
+				Ui.Click(Ui.WaitForm("Delete Service"), "Yes");
+				Assert.True(Host.WaitFor(() => Store(main, "Sleeper") == null));
+				Assert.True(Host.WaitFor(() => Ui.Do(() => frame.lv.Items.Cast<ListViewItem>().All(i => i.Text != "Sleeper"))));
+				Assert.Null(Ui.Do(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Delete Service" && f.Visible)));
+			}
+		});
+	}
+}
