@@ -809,19 +809,28 @@ namespace WinFortress
             if (bDisabled == false)
             {
                 RegistryKey rkDisabled = null;
-                // The order of these tests matters. "Run" is a substring of "RunServices" and
-                // "Runonce", so the longer names must be tested first. "> 0" is enough here
+                // The order of these tests matters. "Run" is a substring of the other names, and
+                // "RunServices" and "Runonce" of "RunServicesOnce" and "RunOnceEx", so the longer
+                // names must be tested first; registry names ignore case. "> 0" is enough here
                 // because every sub key passed in begins with "SOFTWARE", so a match never sits at
                 // index 0.
-                if (stSubKey.IndexOf(@"RunServices") > 0)
+                if (stSubKey.IndexOf(@"RunServicesOnce", StringComparison.OrdinalIgnoreCase) > 0)
+                {
+                    rkDisabled = rkRoot.CreateSubKey(m_cstProgDisabledKey + @"RunServicesOnce\");
+                }
+                else if (stSubKey.IndexOf(@"RunServices", StringComparison.OrdinalIgnoreCase) > 0)
                 {
                     rkDisabled = rkRoot.CreateSubKey(m_cstProgDisabledKey + @"RunServices\");
                 }
-                else if (stSubKey.IndexOf(@"Runonce") > 0)
+                else if (stSubKey.IndexOf(@"RunOnceEx", StringComparison.OrdinalIgnoreCase) > 0)
+                {
+                    rkDisabled = rkRoot.CreateSubKey(m_cstProgDisabledKey + @"RunonceEx\");
+                }
+                else if (stSubKey.IndexOf(@"Runonce", StringComparison.OrdinalIgnoreCase) > 0)
                 {
                     rkDisabled = rkRoot.CreateSubKey(m_cstProgDisabledKey + @"Runonce\");
                 }
-                else if (stSubKey.IndexOf(@"Run") > 0)
+                else if (stSubKey.IndexOf(@"Run", StringComparison.OrdinalIgnoreCase) > 0)
                 {
                     rkDisabled = rkRoot.CreateSubKey(m_cstProgDisabledKey + @"Run\");
                 }
@@ -836,15 +845,23 @@ namespace WinFortress
                 RegistryKey rkDisabled = null;
                 // This is the same longest-name-first test as above, mapping a disabled key back
                 // to its standard Windows run key in the same hive.
-                if (stSubKey.IndexOf(@"RunServices") > 0)
+                if (stSubKey.IndexOf(@"RunServicesOnce", StringComparison.OrdinalIgnoreCase) > 0)
+                {
+                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServicesOnce", true);
+                }
+                else if (stSubKey.IndexOf(@"RunServices", StringComparison.OrdinalIgnoreCase) > 0)
                 {
                     rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServices", true);
                 }
-                else if (stSubKey.IndexOf(@"Runonce") > 0)
+                else if (stSubKey.IndexOf(@"RunOnceEx", StringComparison.OrdinalIgnoreCase) > 0)
+                {
+                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnceEx", true);
+                }
+                else if (stSubKey.IndexOf(@"Runonce", StringComparison.OrdinalIgnoreCase) > 0)
                 {
                     rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Runonce", true);
                 }
-                else if (stSubKey.IndexOf(@"Run") > 0)
+                else if (stSubKey.IndexOf(@"Run", StringComparison.OrdinalIgnoreCase) > 0)
                 {
                     rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
                 }

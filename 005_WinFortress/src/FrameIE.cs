@@ -381,7 +381,7 @@ namespace WinFortress {
                         // The product name replaces the CLSID only when it is non-empty.
                         row[1] = ver.ProductName; //CLSID if no ProductName
                     }
-                    if (ver.CompanyName.Length != 0)
+                    if (ver.CompanyName != null && ver.CompanyName.Length != 0)
                     {
                         row[3] = ver.CompanyName;
                     }

@@ -1,7 +1,8 @@
 // Stand-in for the Windows shell's logon step: Explorer keeps the user's and all users' startup
 // folders under "Explorer\Shell Folders" in the registry, where FrameAutorun reads them. This
-// writes them into Mono's registry, as folders under $WINAPI_STANDIN_DIR, and creates the
-// folders. Run once before the program (the README's start command and the tests do).
+// writes them into Mono's registry, in the profiles %USERPROFILE% and %ALLUSERSPROFILE%
+// (stubs/windows-env.sh), and creates the folders. Run once before the program (the README's
+// start command and the tests do).
 using System;
 using System.IO;
 using Microsoft.Win32;
@@ -14,11 +15,16 @@ namespace StandIn
 
 		private static void Main()
 		{
-			string stRoot = Environment.GetEnvironmentVariable("WINAPI_STANDIN_DIR");
-			if (string.IsNullOrEmpty(stRoot))
-				stRoot = Path.Combine(Environment.GetEnvironmentVariable("HOME") ?? "/tmp", ".winapi-standin");
-			Write(Registry.CurrentUser, "Startup", Path.Combine(stRoot, "Start Menu/Programs/Startup"));
-			Write(Registry.LocalMachine, "Common Startup", Path.Combine(stRoot, "All Users/Start Menu/Programs/Startup"));
+			Write(Registry.CurrentUser, "Startup", Path.Combine(Profile("USERPROFILE"), "Start Menu/Programs/Startup"));
+			Write(Registry.LocalMachine, "Common Startup", Path.Combine(Profile("ALLUSERSPROFILE"), "Start Menu/Programs/Startup"));
+		}
+
+		private static string Profile(string stVariable)
+		{
+			string stProfile = Environment.GetEnvironmentVariable(stVariable);
+			if (string.IsNullOrEmpty(stProfile))
+				throw new InvalidOperationException(stVariable + " is not set: source stubs/windows-env.sh first");
+			return stProfile;
 		}
 
 		private static void Write(RegistryKey root, string stName, string stFolder)

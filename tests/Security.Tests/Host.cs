@@ -16,12 +16,27 @@ namespace Security.Tests
 		public readonly string Path;
 		private readonly string m_stOld;
 
+		/// <summary>
+		/// Also lays out the Windows host's environment in it, as stubs/windows-env.sh does.
+		/// </summary>
 		public StandInDir()
 		{
 			Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(System.IO.Path.Combine(Path, "services"));
 			m_stOld = Environment.GetEnvironmentVariable("WINAPI_STANDIN_DIR");
 			Environment.SetEnvironmentVariable("WINAPI_STANDIN_DIR", Path);
+			string stProfile = System.IO.Path.Combine(Path, "Users/user");
+			SetFolder("USERPROFILE", stProfile);
+			SetFolder("ALLUSERSPROFILE", System.IO.Path.Combine(Path, "Users/All Users"));
+			SetFolder("APPDATA", System.IO.Path.Combine(stProfile, "Application Data"));
+			SetFolder("ProgramFiles", System.IO.Path.Combine(Path, "Program Files"));
+			SetFolder("TEMP", System.IO.Path.Combine(Path, "Temp"));
+		}
+
+		private static void SetFolder(string stVariable, string stFolder)
+		{
+			Directory.CreateDirectory(stFolder);
+			Environment.SetEnvironmentVariable(stVariable, stFolder);
 		}
 
 		public void Service(string stName, string stLines)

@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using WCLPro;
+using Xunit;
+
+namespace Security.Tests
+{
+	public class StartupTests
+	{
+		private const string m_cstRun = @"SOFTWARE\Microsoft\Windows\CurrentVersion\";
+		private const string m_cstDisabled = @"SOFTWARE\Tallatro.com\WinFortress\Startup\";
+
+		private static object Value(string stKey, string stName)
+		{
+			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(stKey))
+				return key == null ? null : key.GetValue(stName);
+		}
+
+		private static void Press(MainWindow main, string stButton)
+		{
+			Ui.Do(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, stButton).PerformClick());
+		}
+
+		private static bool IsLink(ListViewItem item)
+		{
+			return ((WinFortress.AutorunData)item.Tag).Path.EndsWith("sleeper.lnk");
+		}
+
+		private static ListViewItem Select(MainWindow main, Func<ListViewItem, bool> match)
+		{
+			return main.SelectRow(main.Form.m_FrameAutorun.lv, match, Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_refresh"));
+		}
+
+		[Fact]
+		public void RunValueListsDisablesEnablesAndDeletes() => Child.Run(delegate
+		{
+			string stName = "WFTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
+			string stCommand = "/bin/sleep 1000 " + stName;
+			using (RegistryKey run = Registry.CurrentUser.CreateSubKey(m_cstRun + "RunOnceEx"))
+				run.SetValue(stName, stCommand);
+			using (MainWindow main = new MainWindow())
+			{
+				main.ShowTab("Startup");
+				ListViewItem row = Select(main, i => i.SubItems[1].Text == stName);
+				Assert.Equal(new[] { "sleep", stName, "Enabled" }, Ui.Do(() => new[] { row.SubItems[0].Text, row.SubItems[1].Text, row.SubItems[3].Text }));
+
+				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_Details_Autorun").PerformClick());
+				Form details = Ui.WaitForm("Startup Item Details");
+				Assert.Equal("/bin/sleep", (string)details.Invoke(new Func<string>(() => Ui.Field<TextBox>(details, "TB_FilePath").Text)));
+				Ui.Click(details, "Close");
+
+				Press(main, "btn_Autorun_Disable");
+				Assert.True(Host.WaitFor(() => Value(m_cstRun + "RunOnceEx", stName) == null));
+				Assert.Equal(stCommand, Value(m_cstDisabled + "RunonceEx", stName));
+				Assert.Equal("Disabled", Select(main, i => i.SubItems[1].Text == stName && i.SubItems[3].Text == "Disabled").SubItems[3].Text);
+
+				Press(main, "btn_Autorun_Disable");
+				Assert.True(Host.WaitFor(() => Value(m_cstDisabled + "RunonceEx", stName) == null));
+				Assert.Equal(stCommand, Value(m_cstRun + "RunOnceEx", stName));
+
+				Select(main, i => i.SubItems[1].Text == stName && i.SubItems[3].Text == "Enabled");
+				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_Autorun_Remove").PerformClick());
+				Ui.Click(Ui.WaitForm("Delete autorun item"), "Yes");
+				Assert.True(Host.WaitFor(() => Value(m_cstRun + "RunOnceEx", stName) == null));
+			}
+		});
+
+		[Fact]
+		public void StartupFolderShortcutDisablesEnablesAndDeletes() => Child.Run(delegate
+		{
+			using (MainWindow main = new MainWindow())
+			{
+				string stFolder = Path.Combine(Environment.GetEnvironmentVariable("USERPROFILE"), "Start Menu/Programs/Startup");
+				string stLink = Path.Combine(stFolder, "sleeper.lnk");
+				Ui.Do(() => WinFortressShortcut.Create("/bin/sleep", stLink));
+				string stBackup = Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), "Tallatro.com/WinFortress/Startup/sleeper.lnk");
+
+				main.ShowTab("Startup");
+				ListViewItem row = Select(main, IsLink);
+				Assert.Equal("sleep", Ui.Do(() => row.Text));
+				Assert.Equal("Enabled", Ui.Do(() => row.SubItems[3].Text));
+
+				Press(main, "btn_Autorun_Disable");
+				Assert.True(Host.WaitFor(() => File.Exists(stBackup) && !File.Exists(stLink)));
+				Select(main, i => IsLink(i) && i.SubItems[3].Text == "Disabled");
+				Press(main, "btn_Autorun_Disable");
+				Assert.True(Host.WaitFor(() => File.Exists(stLink) && !File.Exists(stBackup)));
+
+				Select(main, i => IsLink(i) && i.SubItems[3].Text == "Enabled");
+				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_Autorun_Remove").PerformClick());
+				Ui.Click(Ui.WaitForm("Delete autorun item"), "Yes");
+				Assert.True(Host.WaitFor(() => !File.Exists(stLink)));
+				Assert.True(File.Exists("/bin/sleep"));
+			}
+		});
+	}
+
+	/// <summary>
+	/// The program's own shortcut call, as the shell makes a shortcut.
+	/// </summary>
+	internal static class WinFortressShortcut
+	{
+		public static void Create(string stTarget, string stLink)
+		{
+			Type shortcuts = typeof(WinFortress.WinFortress).Assembly.GetType("WinFortress.ShortCuts");
+			Assert.True((bool)shortcuts.GetMethod("CreateShortcut").Invoke(null, new object[] { stTarget, stLink }));
+		}
+	}
+}
