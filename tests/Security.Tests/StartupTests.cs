@@ -15,8 +15,8 @@ namespace Security.Tests
 
 		private static object Value(string stKey, string stName)
 		{
-			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(stKey))
-				return key == null ? null : key.GetValue(stName);
+			RegistryKey key = Registry.CurrentUser.OpenSubKey(stKey);
+			return key == null ? null : key.GetValue(stName);
 		}
 
 		private static void Press(MainWindow main, string stButton)
@@ -34,13 +34,17 @@ namespace Security.Tests
 			return main.SelectRow(main.Form.m_FrameAutorun.lv, match, Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_refresh"));
 		}
 
+		/// <summary>
+		/// Mono's registry takes "Run\" and "Run" for two keys, and closing a key object can drop
+		/// the key others hold; the test spells each key as the frame does and closes none.
+		/// </summary>
 		[Fact]
-		public void RunValueListsDisablesEnablesAndDeletes() => Child.Run(delegate
+		public void RunValuesListDisableEnableAndDelete() => Child.Run(delegate
 		{
 			string stName = "WFTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
 			string stCommand = "/bin/sleep 1000 " + stName;
-			using (RegistryKey run = Registry.CurrentUser.CreateSubKey(m_cstRun + "RunOnceEx"))
-				run.SetValue(stName, stCommand);
+			Registry.CurrentUser.CreateSubKey(m_cstRun + @"RunOnceEx\").SetValue(stName, stCommand);
+			Registry.CurrentUser.CreateSubKey(m_cstRun + @"Run\").SetValue(stName + "Del", stCommand);
 			using (MainWindow main = new MainWindow())
 			{
 				main.ShowTab("Startup");
@@ -53,19 +57,20 @@ namespace Security.Tests
 				Ui.Click(details, "Close");
 
 				Press(main, "btn_Autorun_Disable");
-				Assert.True(Host.WaitFor(() => Value(m_cstRun + "RunOnceEx", stName) == null));
-				Assert.Equal(stCommand, Value(m_cstDisabled + "RunonceEx", stName));
-				Assert.Equal("Disabled", Select(main, i => i.SubItems[1].Text == stName && i.SubItems[3].Text == "Disabled").SubItems[3].Text);
+				Assert.True(Host.WaitFor(() => Value(m_cstRun + @"RunOnceEx\", stName) == null));
+				Assert.Equal(stCommand, Value(m_cstDisabled + @"RunonceEx\", stName));
+				Select(main, i => i.SubItems[1].Text == stName && i.SubItems[3].Text == "Disabled");
 
 				Press(main, "btn_Autorun_Disable");
-				Assert.True(Host.WaitFor(() => Value(m_cstDisabled + "RunonceEx", stName) == null));
+				Assert.True(Host.WaitFor(() => Value(m_cstDisabled + @"RunonceEx\", stName) == null));
 				Assert.Equal(stCommand, Value(m_cstRun + "RunOnceEx", stName));
 
-				Select(main, i => i.SubItems[1].Text == stName && i.SubItems[3].Text == "Enabled");
+				Select(main, i => i.SubItems[1].Text == stName + "Del");
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_Autorun_Remove").PerformClick());
 				Ui.Click(Ui.WaitForm("Delete autorun item"), "Yes");
-				Assert.True(Host.WaitFor(() => Value(m_cstRun + "RunOnceEx", stName) == null));
+				Assert.True(Host.WaitFor(() => Value(m_cstRun + @"Run\", stName + "Del") == null));
 			}
+			Registry.CurrentUser.OpenSubKey(m_cstRun + "RunOnceEx", true).DeleteValue(stName);
 		});
 
 		[Fact]

@@ -182,14 +182,20 @@ namespace Security.Tests
 		}
 
 		/// <summary>
-		/// Selects the row whose text is stText in the list, refreshing with the refresh button
-		/// until it shows; returns it.
+		/// Selects the row that matches in the list, refreshing with the refresh button until it
+		/// shows, and until a refresh running meanwhile keeps it selected; returns it.
 		/// </summary>
 		public static ListViewItem SelectRow(this MainWindow main, ListView lv, Func<ListViewItem, bool> match, Button refresh)
 		{
 			ListViewItem row = null;
 			Assert.True(Host.WaitFor(delegate
 			{
+				if (row != null)
+				{
+					Thread.Sleep(300);
+					if (Ui.Do(() => lv.SelectedItems.Count == 1 && match(lv.SelectedItems[0])))
+						return true;
+				}
 				row = Ui.Do(delegate
 				{
 					ListViewItem item = lv.Items.Cast<ListViewItem>().FirstOrDefault(match);
@@ -203,8 +209,8 @@ namespace Security.Tests
 					}
 					return item;
 				});
-				return row != null;
-			}), "row listed");
+				return false;
+			}), "row listed in: " + Ui.Do(() => string.Join(" | ", lv.Items.Cast<ListViewItem>().Select(i => string.Join(",", i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text))))));
 			return row;
 		}
 	}
