@@ -919,7 +919,9 @@ namespace WinFortress
             alertForm.FormMain = ParentForm;
             alertForm.Owner = null;
             alertForm.InitLock(m_recWait, m_fileFunc);
-            alertForm.ShowDialog();
+            // InitLock answers and closes the alert itself when the process is gone.
+            if (!alertForm.IsDisposed)
+                alertForm.ShowDialog();
             alertForm.Dispose();
         }
 
@@ -1278,11 +1280,11 @@ namespace WinFortress
                 fmMain.Filter_Save(m_cstFilenameExt, listViewExtenstions);
             }
 
-            // Only the first load attempt decides whether the hook is installed. If it failed, the
-            // manager is not initialised, but the timer below still starts.
+            // Loading is tried twice; if both attempts fail the manager is not initialised, but
+            // the timer below still starts.
             bool bInit = m_drvFile.LoadDeviceDriver();
             if (!bInit)
-                m_drvFile.LoadDeviceDriver();
+                bInit = m_drvFile.LoadDeviceDriver();
 
             if (bInit)
             {

@@ -861,7 +861,9 @@ namespace WinFortress
 			formAlert.FormMain = ParentForm;
 			formAlert.Owner = null;
 			formAlert.InitLock(m_recWait, m_regFunc);
-			formAlert.ShowDialog();
+			// InitLock answers and closes the alert itself when the process is gone.
+			if (!formAlert.IsDisposed)
+				formAlert.ShowDialog();
 			formAlert.Dispose();
 		}
 

@@ -88,3 +88,49 @@ namespace Security.Tests
 		}
 	}
 }
+
+namespace Security.Tests
+{
+	/// <summary>
+	/// A running program's requests through the hook drivers, as hookclient makes them.
+	/// </summary>
+	public static class Hook
+	{
+		public const string RunKey = @"HKEY_CURRENT_USER\SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+
+		/// <summary>
+		/// Starts hookclient; its verdict is the task's result.
+		/// </summary>
+		public static System.Threading.Tasks.Task<string> Request(string stArgs)
+		{
+			ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Host.Out("hookclient.exe") + "\" " + stArgs);
+			psi.UseShellExecute = false;
+			psi.RedirectStandardOutput = true;
+			psi.EnvironmentVariables["HOOKCLIENT_TIMEOUT"] = "30";
+			Process p = Process.Start(psi);
+			return p.StandardOutput.ReadToEndAsync().ContinueWith(t => t.Result.Trim());
+		}
+
+		public static System.Threading.Tasks.Task<string> Reg(int iPID, string stKey)
+		{
+			// Single quotes keep the backslashes through Mono's argument splitting.
+			return Request(string.Format("reg {0} '{1}'", iPID, stKey));
+		}
+
+		public static System.Threading.Tasks.Task<string> File(int iPID, string stPath)
+		{
+			return Request(string.Format("file {0} '{1}' write", iPID, stPath));
+		}
+
+		/// <summary>
+		/// A process of its own program file, to make the requests.
+		/// </summary>
+		public static Process Requester(string stName)
+		{
+			string stExe = Path.Combine(Environment.GetEnvironmentVariable("TEMP"), stName);
+			System.IO.File.Copy("/bin/sleep", stExe, true);
+			Process.Start("chmod", "+x \"" + stExe + "\"").WaitForExit();
+			return Process.Start(new ProcessStartInfo(stExe, "600") { UseShellExecute = false });
+		}
+	}
+}

@@ -105,8 +105,12 @@ namespace Security.Tests
 
 		public static T Field<T>(object obj, string stName)
 		{
-			FieldInfo field = obj.GetType().GetField(stName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-			return (T)field.GetValue(obj);
+			for (Type type = obj.GetType(); ; type = type.BaseType)
+			{
+				FieldInfo field = type.GetField(stName, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				if (field != null)
+					return (T)field.GetValue(obj);
+			}
 		}
 
 		public static object Call(object obj, string stMethod, params object[] args)

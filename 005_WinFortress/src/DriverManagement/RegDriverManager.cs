@@ -151,6 +151,8 @@ namespace DriverManagement
 			byte[] buffer = new byte[8];
 			BitConverter.GetBytes((int)function).CopyTo(buffer, 0);
 			BitConverter.GetBytes((int)access).CopyTo(buffer, 4);
+			// The slot's next request is a new one to ask about.
+			m_bAsked[(int)function] = false;
 			return DriverIo.Control(m_hDevice, IOCTL_CLEAR_LOCK, buffer, null);
 		}
 	}
