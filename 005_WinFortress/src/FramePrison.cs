@@ -849,6 +849,8 @@ namespace WinFortress
 				ListViewItem item = lv.Items[j];
 				appArrList.Add(item.Text);
 			}
+			// PrisonContainer.Find searches the list by halves, so it must stay sorted.
+			appArrList.Sort();
 			tbSource.Text = String.Empty;
 			m_prisonContainer.Save();
 		}
