@@ -910,6 +910,8 @@ namespace ObveVik
             // The interval is stored as a DWORD by UpdateLastCheck, so it comes back as a boxed
             // int that can be cast to the enum; an unknown value matches no case and gives false.
             EN_WEBUPDATE   updInterval  = (EN_WEBUPDATE)vInterval;
+            // The stored choice is the one in force, for the dialog and the next save.
+            m_ewUpdates = updInterval;
             // lastcheck holds DateTime.ToBinary output in a QWORD, read back as Int64.
             DateTime  dtLastCheck = DateTime.FromBinary( (Int64)vLastCheck );
 

@@ -1,9 +1,9 @@
 // Stand-in for the maker's web site (DESIGN.md item 6): a small HTTP server on 127.0.0.1 that
 // the program reaches through the system proxy setting (http_proxy=http://127.0.0.1:PORT/).
 //   website PORT VERSION
-// It keeps each mail posted to send_mail.php (submit, version, from, to, subject, message) as a
-// file in $WINAPI_STANDIN_DIR/website/mail/, and serves the product pages, whose update tag
-// announces VERSION as the last version.
+// It keeps each mail posted to send_mail.php (submit, version, from, to, subject, message, and
+// the form as it came) as a file in $WINAPI_STANDIN_DIR/website/mail/, and serves the product
+// pages, whose update tag announces VERSION as the last version.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -35,7 +35,17 @@ namespace StandIn
 			while (true)
 			{
 				TcpClient client = listener.AcceptTcpClient();
-				ThreadPool.QueueUserWorkItem(delegate { Serve(client); });
+				ThreadPool.QueueUserWorkItem(delegate
+				{
+					try
+					{
+						Serve(client);
+					}
+					catch (IOException)
+					{
+						// The client went away before the answer was written.
+					}
+				});
 			}
 		}
 
@@ -99,6 +109,7 @@ namespace StandIn
 				fields.TryGetValue(stField, out stValue);
 				sb.Append(stField).Append(": ").Append(stValue ?? string.Empty).Append('\n');
 			}
+			sb.Append("raw: ").Append(stForm).Append('\n');
 			string stFile = Path.Combine(m_stMailDir, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + "-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".txt");
 			File.WriteAllText(stFile, sb.ToString());
 			return "<html><body>Message sent</body></html>\n";

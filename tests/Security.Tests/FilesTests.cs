@@ -12,7 +12,7 @@ namespace Security.Tests
 	{
 		private static bool NoAlert()
 		{
-			return Ui.Do(() => Application.OpenForms.Cast<Form>().All(f => !(f is WinFortress.FileAlert)));
+			return Ui.OpenForms().All(f => !(f is WinFortress.FileAlert));
 		}
 
 		[Fact]

@@ -52,7 +52,7 @@ namespace Security.Tests
 				Ui.Click(Ui.WaitForm("Delete Service"), "Yes");
 				Assert.True(Host.WaitFor(() => Store(main, "Sleeper") == null));
 				Assert.True(Host.WaitFor(() => Ui.Do(() => frame.lv.Items.Cast<ListViewItem>().All(i => i.Text != "Sleeper"))));
-				Assert.Null(Ui.Do(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Delete Service" && f.Visible)));
+				Assert.Null(Ui.OpenForms().FirstOrDefault(f => f.Text == "Delete Service" && f.Visible));
 			}
 		});
 	}

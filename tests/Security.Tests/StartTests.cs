@@ -25,7 +25,7 @@ namespace Security.Tests
 			Assert.Contains("sys012k.dll", stText);
 			Ui.Click(message, "OK");
 			Assert.True(start.Join(10000));
-			Assert.Empty(Ui.Do(() => Application.OpenForms.OfType<WinFortress.WinFortress>().ToArray()));
+			Assert.Empty(Ui.OpenForms().OfType<WinFortress.WinFortress>());
 		});
 	}
 }

@@ -68,6 +68,23 @@ namespace Security.Tests
 		}
 
 		/// <summary>
+		/// The open forms of every thread; forms of other threads may come and go meanwhile.
+		/// </summary>
+		public static Form[] OpenForms()
+		{
+			while (true)
+			{
+				try
+				{
+					return Do(() => Application.OpenForms.Cast<Form>().ToArray());
+				}
+				catch (TargetInvocationException ex) when (ex.InnerException is InvalidOperationException)
+				{
+				}
+			}
+		}
+
+		/// <summary>
 		/// The open form of that title (any thread), once it shows.
 		/// </summary>
 		public static Form WaitForm(string stTitle, int iMilliseconds = 20000)
@@ -75,7 +92,7 @@ namespace Security.Tests
 			Form found = null;
 			Assert.True(Host.WaitFor(delegate
 			{
-				found = Do(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text.Contains(stTitle) && f.Visible));
+				found = OpenForms().FirstOrDefault(f => f.Text.Contains(stTitle) && f.Visible);
 				return found != null;
 			}, iMilliseconds), "no window \"" + stTitle + "\"");
 			return found;
@@ -158,7 +175,7 @@ namespace Security.Tests
 		{
 			Ui.Do(delegate
 			{
-				foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+				foreach (Form f in Ui.OpenForms())
 					if (f != Form && f.Owner == Form)
 						f.Close();
 				Form.Close();
