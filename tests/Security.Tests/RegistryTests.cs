@@ -85,6 +85,7 @@ namespace Security.Tests
 					var asked = Hook.Reg(requester.Id, Hook.RunKey + @"\e1");
 					Ui.Click(Ui.WaitForm("Registry Alert"), "Deny");
 					Assert.Equal("denied", asked.Result);
+					Assert.True(Host.WaitFor(NoAlert));
 					Ui.Do(() => Ui.Field<CheckBox>(frame, "tcbStartupEntries").Checked = false);
 					Assert.Equal("allowed", Hook.Reg(requester.Id, Hook.RunKey + @"\e2").Result);
 					Assert.False(main.Form.Config.Reg.bProtectStartup);
@@ -102,11 +103,13 @@ namespace Security.Tests
 					asked = Hook.Reg(requester.Id, @"HKEY_CURRENT_USER\SOFTWARE\WFCustom\c2");
 					Ui.Click(Ui.WaitForm("Registry Alert"), "Deny");
 					Assert.Equal("denied", asked.Result);
+					Assert.True(Host.WaitFor(NoAlert));
 
 					// File associations: ".exe" is protected until it is unchecked.
 					asked = Hook.Reg(requester.Id, @"HKEY_CLASSES_ROOT\.exe\shell");
 					Ui.Click(Ui.WaitForm("Registry Alert"), "Deny");
 					Assert.Equal("denied", asked.Result);
+					Assert.True(Host.WaitFor(NoAlert));
 					Ui.Post(() => Ui.Field<ButtonXP>(frame, "buttonXPAssociations").PerformClick());
 					Form associations = Ui.WaitForm("File Associations");
 					associations.Invoke(new MethodInvoker(delegate
