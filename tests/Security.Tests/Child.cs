@@ -40,9 +40,14 @@ namespace Security.Tests
 				p.Start();
 				p.BeginOutputReadLine();
 				p.BeginErrorReadLine();
-				bool bExited = p.WaitForExit(240000);
+				bool bExited = p.WaitForExit(180000);
 				if (!bExited)
+				{
+					// Mono prints every thread's stack on SIGQUIT: the report shows where it hangs.
+					Process.Start("kill", "-QUIT " + p.Id).WaitForExit();
+					System.Threading.Thread.Sleep(3000);
 					p.Kill();
+				}
 				lock (sbOut)
 					Assert.True(bExited && p.ExitCode == 0, sbOut.ToString());
 			}

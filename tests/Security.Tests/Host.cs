@@ -14,17 +14,16 @@ namespace Security.Tests
 	public sealed class StandInDir : IDisposable
 	{
 		public readonly string Path;
-		private readonly string m_stOld;
+		private readonly System.Collections.Generic.Dictionary<string, string> m_old = new System.Collections.Generic.Dictionary<string, string>();
 
 		/// <summary>
 		/// Also lays out the Windows host's environment in it, as stubs/windows-env.sh does.
 		/// </summary>
 		public StandInDir()
 		{
-			Path = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "standin-" + Guid.NewGuid().ToString("N"));
+			Path = System.IO.Path.Combine("/tmp", "standin-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(System.IO.Path.Combine(Path, "services"));
-			m_stOld = Environment.GetEnvironmentVariable("WINAPI_STANDIN_DIR");
-			Environment.SetEnvironmentVariable("WINAPI_STANDIN_DIR", Path);
+			SetFolder("WINAPI_STANDIN_DIR", Path);
 			string stProfile = System.IO.Path.Combine(Path, "Users/user");
 			SetFolder("USERPROFILE", stProfile);
 			SetFolder("ALLUSERSPROFILE", System.IO.Path.Combine(Path, "Users/All Users"));
@@ -33,9 +32,10 @@ namespace Security.Tests
 			SetFolder("TEMP", System.IO.Path.Combine(Path, "Temp"));
 		}
 
-		private static void SetFolder(string stVariable, string stFolder)
+		private void SetFolder(string stVariable, string stFolder)
 		{
 			Directory.CreateDirectory(stFolder);
+			m_old[stVariable] = Environment.GetEnvironmentVariable(stVariable);
 			Environment.SetEnvironmentVariable(stVariable, stFolder);
 		}
 
@@ -46,7 +46,8 @@ namespace Security.Tests
 
 		public void Dispose()
 		{
-			Environment.SetEnvironmentVariable("WINAPI_STANDIN_DIR", m_stOld);
+			foreach (System.Collections.Generic.KeyValuePair<string, string> variable in m_old)
+				Environment.SetEnvironmentVariable(variable.Key, variable.Value);
 			try { Directory.Delete(Path, true); } catch (IOException) { }
 		}
 	}

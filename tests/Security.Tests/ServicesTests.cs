@@ -10,8 +10,14 @@ namespace Security.Tests
 	{
 		private static string Store(MainWindow main, string stName)
 		{
-			string stFile = Path.Combine(main.Dir.Path, "services", stName);
-			return File.Exists(stFile) ? File.ReadAllText(stFile) : null;
+			try
+			{
+				return File.ReadAllText(Path.Combine(main.Dir.Path, "services", stName));
+			}
+			catch (FileNotFoundException)
+			{
+				return null;
+			}
 		}
 
 		[Fact]
