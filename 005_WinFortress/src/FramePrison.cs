@@ -725,6 +725,8 @@ namespace WinFortress
 				ListViewItem newItem = new ListViewItem((string)item.m_listDirs[i], 1);
 				listViewDirs.Items.Add(newItem);
 			}
+			cbLogToFileRegistry.Checked = item.m_bLogRegistry;
+			cbLogToFileFiles.Checked = item.m_bLogFiles;
 		}
 
 		private void listViewProgram_SelectedIndexChanged(object sender, System.EventArgs e)

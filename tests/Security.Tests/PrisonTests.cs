@@ -75,13 +75,29 @@ namespace Security.Tests
 					jailed.Kill();
 				}
 
+				// Each program shows and keeps its own logging choice.
+				CheckBox logRegistry = Ui.Field<CheckBox>(frame, "cbLogToFileRegistry");
+				Ui.Do(() => logRegistry.Checked = false);
+				Ui.Do(delegate
+				{
+					DataObject data = new DataObject(DataFormats.FileDrop, new[] { stWinExe.Replace("jailed", "other") });
+					Ui.Call(frame, "listViewProgram_DragDrop", Ui.Field<ListView>(frame, "listViewProgram"), new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+				});
+				Assert.True(Ui.Do(() => logRegistry.Checked));
 				Ui.Do(delegate
 				{
 					ListView programs = Ui.Field<ListView>(frame, "listViewProgram");
-					programs.Items[0].Selected = true;
+					programs.SelectedItems.Clear();
+					programs.Items.Cast<ListViewItem>().First(i => i.Text == "jailed").Selected = true;
+				});
+				Assert.False(Ui.Do(() => logRegistry.Checked));
+
+				Ui.Do(delegate
+				{
+					ListView programs = Ui.Field<ListView>(frame, "listViewProgram");
 					Ui.Field<ButtonXP>(frame, "buttonProgramRemove").PerformClick();
 				});
-				Assert.Empty(Texts(Ui.Field<ListView>(frame, "listViewProgram")));
+				Assert.Equal(new[] { "other" }, Texts(Ui.Field<ListView>(frame, "listViewProgram")));
 				Assert.False(Directory.Exists(Host.Out("Data/Prison/jailed")));
 			}
 		});
