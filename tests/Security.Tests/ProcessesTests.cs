@@ -51,6 +51,14 @@ namespace Security.Tests
 				ListViewItem row = Row(main, sleeper.Id);
 				Assert.Equal("sleep", Ui.Do(() => row.Text));
 
+				main.ShowTab("Processes");
+				Select(main, row);
+				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonDetailsProcess").PerformClick());
+				Form details = Ui.WaitForm("Process Details");
+				Assert.EndsWith("sleep", (string)details.Invoke(new Func<string>(() => Ui.Field<TextBox>(details, "TB_Path").Text)));
+				Ui.Click(details, "Close");
+				Assert.True(Host.WaitFor(() => Ui.Do(() => !details.Visible)));
+
 				Select(main, row);
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonKill").PerformClick());
 				Ui.Click(Ui.WaitForm("Kill process"), "Yes");
