@@ -103,6 +103,17 @@ namespace Security.Tests
 							Assert.Contains("&message=Hello%20%3Cworld%3E%200", stKept);
 					}
 					Assert.Contains("Total Mem: " + (long.Parse(File.ReadAllLines("/proc/meminfo")[0].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]) / 1024) + "Mb", File.ReadAllText(Directory.GetFiles(stMailDir).OrderBy(f => f).Last()));
+
+					// The report of an unhandled exception, as Main hands it over.
+					Ui.Post(() => ObveVik.OnlineSupport.ExceptionReport(new InvalidOperationException("boom")));
+					Form report = Ui.WaitForm("Send Message");
+					Ui.Click(report, "Send");
+					Form sent;
+					Assert.Contains("Message has been sent successfully", Message(out sent));
+					Ui.Click(sent, "OK");
+					string stReport = File.ReadAllText(Directory.GetFiles(stMailDir).OrderBy(f => f).Last());
+					Assert.Contains("subject: Bug - boom, ", stReport);
+					Assert.Contains("Exception Type:  System.InvalidOperationException", stReport);
 				}
 				finally
 				{
