@@ -1534,10 +1534,9 @@ namespace WinFortress
             ShowCache();
         }
         /// <summary>
-        /// Returns false when the record is not marked as a prison record (bPrison != 1), or when
-        /// a process that is no prisoner writes under a protected folder. Otherwise access is set
-        /// to allow or deny and the method returns true, so the caller's cache lookup and alert
-        /// are skipped.
+        /// Returns false only when the record is not marked as a prison record (bPrison != 1).
+        /// Otherwise access is always set to allow or deny and the method returns true, so the
+        /// caller's cache lookup and alert are skipped.
         /// </summary>
         private bool CheckFromPrison(RECORD_FILE_WAIT rec, out EN_ACCESS access)
         {
@@ -1552,6 +1551,8 @@ namespace WinFortress
             bool bIsAccess = fmMain.m_FramePrison.IsPrisoner(rec.iPID, rec.chFilePath,
                 PrisonContainer.EN_SEARCH_TYPE.DIRS, out bHaveRule);
 
+            // Default for prison records that have no prisoner match: allow.
+            access = EN_ACCESS.AC_ALLOW;
             if (bIsAccess)
             {
                 access = bHaveRule ? EN_ACCESS.AC_ALLOW : EN_ACCESS.AC_DENY;
@@ -1561,14 +1562,13 @@ namespace WinFortress
 
             bool bFound = false;
 
-            // Matches the protected folders by a case-insensitive prefix of the row text, compared
-            // over the row text's length. A match leaves access undefined, so the caller goes on
-            // to the cache and the user, as the registry frame does.
-            for (int j = 0; j < listViewDirs.Items.Count; j++)
+            // Matches listViewFiles rows by a case-insensitive prefix of the row text, compared
+            // over the row text's length. A match leaves access as set above.
+            for (int j = 0; j < listViewFiles.Items.Count; j++)
             {
                 if (string.Compare(rec.chFilePath, 0,
-                    listViewDirs.Items[j].Text, 0,
-                    listViewDirs.Items[j].Text.Length, true) == 0)
+                    listViewFiles.Items[j].Text, 0,
+                    listViewFiles.Items[j].Text.Length, true) == 0)
                 {
                     bFound = true;
                     break;
