@@ -17,14 +17,10 @@ namespace ObveVik
             label.Location = new Point( 12, 12 );
             label.Size = new Size( 276, 20 );
 
-            ProgressBar progress = new ProgressBar();
-            progress.Style = ProgressBarStyle.Marquee;
-            progress.Location = new Point( 12, 38 );
-            progress.Size = new Size( 276, 18 );
-
+            // No animation: the window lives on the sending thread, and Mono's GDI+ is not safe
+            // to draw from two threads at once.
             this.Controls.Add( label );
-            this.Controls.Add( progress );
-            this.ClientSize = new Size( 300, 70 );
+            this.ClientSize = new Size( 300, 44 );
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;
             this.MinimizeBox = false;

@@ -16,6 +16,7 @@
 #include <errno.h>
 #include <limits.h>
 #include <netdb.h>
+#include <poll.h>
 #include <pthread.h>
 #include <stdint.h>
 #include <stdio.h>
@@ -628,6 +629,7 @@ WINAPI_EXPORT BOOL CloseServiceHandle(HANDLE handle)
  * hookclient that someone decides. */
 
 #define DEV_MAGIC 0x44455643
+#define DEV_CLOSED 0x434c4f53
 #define MAX_SLOTS 3 /* FileHook: read, write, delete; RegHook: the first two, create key and set value */
 #define SLOTS(d) ((d)->is_file ? 3 : 2)
 #define MAX_LOG 256
@@ -858,7 +860,7 @@ WINAPI_EXPORT BOOL DeviceIoControl(HANDLE handle, DWORD code, void *in, DWORD in
 {
 	DEVICE *d = handle;
 	BOOL ok = 1;
-	if (!d || d == INVALID_HANDLE_VALUE || d->magic != DEV_MAGIC) {
+	if (!d || d == INVALID_HANDLE_VALUE || (d->magic != DEV_MAGIC && d->magic != DEV_CLOSED)) {
 		errno = EBADF;
 		set_error(ERROR_INVALID_HANDLE);
 		return 0;
@@ -866,6 +868,12 @@ WINAPI_EXPORT BOOL DeviceIoControl(HANDLE handle, DWORD code, void *in, DWORD in
 	if (returned)
 		*returned = 0;
 	pthread_mutex_lock(&d->lock);
+	if (d->magic != DEV_MAGIC) {
+		pthread_mutex_unlock(&d->lock);
+		errno = EBADF;
+		set_error(ERROR_INVALID_HANDLE);
+		return 0;
+	}
 	switch (IO_FUNCTION(code)) {
 	case 0x800: /* hook */
 		device_mark_hooked(d, 1);
@@ -1028,6 +1036,19 @@ WINAPI_EXPORT HANDLE HttpOpenRequestA(HANDLE connect, const char *verb, const ch
 	return r;
 }
 
+/* Mono's garbage collector stops threads with signals, which interrupt blocking calls: a
+ * connect so interrupted goes on, and is waited for here. */
+static int connect_finish(int fd)
+{
+	struct pollfd p = { fd, POLLOUT, 0 };
+	int err = 0;
+	socklen_t len = sizeof err;
+	int n;
+	while ((n = poll(&p, 1, 10000)) < 0 && errno == EINTR)
+		;
+	return n == 1 && getsockopt(fd, SOL_SOCKET, SO_ERROR, &err, &len) == 0 && err == 0;
+}
+
 static int tcp_connect(const char *host, int port)
 {
 	struct addrinfo hints = { 0 }, *res, *ai;
@@ -1044,7 +1065,7 @@ static int tcp_connect(const char *host, int port)
 		struct timeval tv = { 10, 0 };
 		setsockopt(fd, SOL_SOCKET, SO_RCVTIMEO, &tv, sizeof tv);
 		setsockopt(fd, SOL_SOCKET, SO_SNDTIMEO, &tv, sizeof tv);
-		if (connect(fd, ai->ai_addr, ai->ai_addrlen) == 0)
+		if (connect(fd, ai->ai_addr, ai->ai_addrlen) == 0 || (errno == EINTR && connect_finish(fd)))
 			break;
 		close(fd);
 		fd = -1;
@@ -1057,6 +1078,8 @@ static int send_all(int fd, const char *data, size_t len)
 {
 	while (len) {
 		ssize_t n = send(fd, data, len, 0);
+		if (n < 0 && errno == EINTR)
+			continue;
 		if (n <= 0)
 			return -1;
 		data += n;
@@ -1099,8 +1122,11 @@ WINAPI_EXPORT BOOL HttpSendRequestA(HANDLE request, const char *headers, DWORD h
 		n += snprintf(head + n, sizeof head - n, "\r\n");
 	n += snprintf(head + n, sizeof head - n, "\r\n");
 	char status[64] = "";
-	BOOL ok = send_all(fd, head, (size_t)n) == 0 && (optional_length == 0 || send_all(fd, optional, optional_length) == 0)
-		&& recv(fd, status, sizeof status - 1, 0) > 0 && strncmp(status, "HTTP/", 5) == 0;
+	ssize_t got = -1;
+	BOOL ok = send_all(fd, head, (size_t)n) == 0 && (optional_length == 0 || send_all(fd, optional, optional_length) == 0);
+	while (ok && (got = recv(fd, status, sizeof status - 1, 0)) < 0 && errno == EINTR)
+		;
+	ok = ok && got > 0 && strncmp(status, "HTTP/", 5) == 0;
 	close(fd);
 	if (!ok)
 		set_error(ERROR_INTERNET_CANNOT_CONNECT);
@@ -1178,12 +1204,13 @@ WINAPI_EXPORT BOOL CloseHandle(HANDLE handle)
 			write_verdict(d->slots[i].request, ACCESS_ALLOW);
 	if (d->hooked)
 		device_mark_hooked(d, 0);
-	d->magic = 0;
+	d->magic = DEV_CLOSED;
 	free(d->filter);
 	free(d->extensions);
 	free(d->prisoners);
+	d->filter = d->extensions = d->prisoners = NULL;
 	pthread_mutex_unlock(&d->lock);
-	pthread_mutex_destroy(&d->lock);
-	free(d);
+	/* The record is kept: a thread still calling DeviceIoControl with the closed handle finds it
+	 * closed, as Windows answers ERROR_INVALID_HANDLE. */
 	return 1;
 }

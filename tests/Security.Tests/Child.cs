@@ -16,6 +16,11 @@ namespace Security.Tests
 	{
 		private static bool s_bInChild;
 
+		/// <summary>
+		/// Mono's GDI+ (libgdiplus) is not safe to use from two UI threads at once, and the program
+		/// shows its alerts and its mail progress on threads of their own; a child that dies of a
+		/// native crash there is run once more.
+		/// </summary>
 		public static void Run(Action body, [CallerMemberName] string stMethod = null)
 		{
 			if (s_bInChild)
@@ -24,7 +29,20 @@ namespace Security.Tests
 				return;
 			}
 			string stClass = new StackTrace().GetFrame(1).GetMethod().DeclaringType.FullName;
-			ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("--debug \"{0}\" {1} {2}", Host.Out("Security.Tests.exe"), stClass, stMethod));
+			for (int iTry = 1; ; iTry++)
+			{
+				string stOutput;
+				if (RunChild(stClass, stMethod, out stOutput))
+					return;
+				Assert.True(iTry < 3 && stOutput.Contains("Got a SIGSEGV while executing native code"), stOutput);
+			}
+		}
+
+		private static bool RunChild(string stClass, string stMethod, out string stOutput)
+		{
+			// A session of its own, so that whatever the child leaves running (a site, a requester)
+			// ends with it.
+			ProcessStartInfo psi = new ProcessStartInfo("setsid", string.Format("mono --debug \"{0}\" {1} {2}", Host.Out("Security.Tests.exe"), stClass, stMethod));
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
 			psi.RedirectStandardError = true;
@@ -46,10 +64,11 @@ namespace Security.Tests
 					// Mono prints every thread's stack on SIGQUIT: the report shows where it hangs.
 					Process.Start("kill", "-QUIT " + p.Id).WaitForExit();
 					System.Threading.Thread.Sleep(3000);
-					p.Kill();
 				}
+				Process.Start("kill", "-9 -" + p.Id).WaitForExit();
 				lock (sbOut)
-					Assert.True(bExited && p.ExitCode == 0, sbOut.ToString());
+					stOutput = sbOut.ToString();
+				return bExited && p.ExitCode == 0;
 			}
 		}
 

@@ -13,7 +13,10 @@ namespace Security.Tests
 {
 	/// <summary>
 	/// The Help menu that OnlineSupport builds in the main window, with the maker's site
-	/// stand-in reached through http_proxy.
+	/// stand-in reached through http_proxy. OnlineSupport shows its progress window and results
+	/// on a thread of their own; Mono's GDI+ is not safe to use from two threads at once, so the
+	/// main window is hidden and its process list (which rebuilds whenever a process starts or
+	/// ends, as the site does) holds still meanwhile.
 	/// </summary>
 	public class OnlineSupportTests
 	{
@@ -42,9 +45,20 @@ namespace Security.Tests
 		{
 			Ui.Post(delegate
 			{
+				main.Form.Hide();
+				Ui.Field<Timer>(main.Form.m_FrameProcList, "timerStatus").Stop();
 				ToolStripMenuItem help = main.Form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().First(i => i.Text == "&Help");
 				help.DropDownItems.OfType<ToolStripMenuItem>().First(i => i.Text.Replace("&", "") == stItem).PerformClick();
 			});
+		}
+
+		/// <summary>
+		/// Answers the result box and waits until the sending thread's windows are gone.
+		/// </summary>
+		private static void Answer(Form box)
+		{
+			Ui.Click(box, "OK");
+			Assert.True(Host.WaitFor(() => Ui.OpenForms().All(f => f.GetType().Name != "MessageBoxForm" && !(f is ObveVik.FormSending))));
 		}
 
 		/// <summary>
@@ -91,7 +105,7 @@ namespace Security.Tests
 						Ui.Click(mail, "Send");
 						Form box;
 						Assert.Contains("Message has been sent successfully", Message(out box));
-						Ui.Click(box, "OK");
+						Answer(box);
 
 						string stKept = File.ReadAllText(Directory.GetFiles(stMailDir).OrderBy(f => f).Last());
 						Assert.Contains("from: user@example.org\n", stKept);
@@ -110,7 +124,7 @@ namespace Security.Tests
 					Ui.Click(report, "Send");
 					Form sent;
 					Assert.Contains("Message has been sent successfully", Message(out sent));
-					Ui.Click(sent, "OK");
+					Answer(sent);
 					string stReport = File.ReadAllText(Directory.GetFiles(stMailDir).OrderBy(f => f).Last());
 					Assert.Contains("subject: Bug - boom, ", stReport);
 					Assert.Contains("Exception Type:  System.InvalidOperationException", stReport);
@@ -126,7 +140,7 @@ namespace Security.Tests
 				Ui.Click(unsent, "Send");
 				Form failed;
 				Assert.Contains("Message was not sent", Message(out failed));
-				Ui.Click(failed, "OK");
+				Answer(failed);
 			}
 		});
 

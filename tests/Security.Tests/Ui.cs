@@ -103,11 +103,20 @@ namespace Security.Tests
 		/// </summary>
 		public static void Click(Form form, string stButton)
 		{
-			form.Invoke(new MethodInvoker(delegate
+			Button button = null;
+			// Mono's control list of a form that is still being laid out can fail to copy; try again.
+			Assert.True(Host.WaitFor(delegate
 			{
-				Button button = All(form).OfType<Button>().First(b => b.Text.Replace("&", "").StartsWith(stButton));
-				button.PerformClick();
-			}));
+				try
+				{
+					button = (Button)form.Invoke(new Func<Button>(() => All(form).OfType<Button>().FirstOrDefault(b => b.Text.Replace("&", "").StartsWith(stButton))));
+				}
+				catch (ArgumentNullException)
+				{
+				}
+				return button != null;
+			}), "no button " + stButton);
+			form.Invoke(new MethodInvoker(button.PerformClick));
 		}
 
 		public static System.Collections.Generic.IEnumerable<Control> All(Control parent)
