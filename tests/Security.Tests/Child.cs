@@ -40,9 +40,7 @@ namespace Security.Tests
 
 		private static bool RunChild(string stClass, string stMethod, out string stOutput)
 		{
-			// A session of its own, so that whatever the child leaves running (a site, a requester)
-			// ends with it.
-			ProcessStartInfo psi = new ProcessStartInfo("setsid", string.Format("mono --debug \"{0}\" {1} {2}", Host.Out("Security.Tests.exe"), stClass, stMethod));
+			ProcessStartInfo psi = new ProcessStartInfo("mono", string.Format("--debug \"{0}\" {1} {2}", Host.Out("Security.Tests.exe"), stClass, stMethod));
 			psi.UseShellExecute = false;
 			psi.RedirectStandardOutput = true;
 			psi.RedirectStandardError = true;
@@ -64,8 +62,8 @@ namespace Security.Tests
 					// Mono prints every thread's stack on SIGQUIT: the report shows where it hangs.
 					Process.Start("kill", "-QUIT " + p.Id).WaitForExit();
 					System.Threading.Thread.Sleep(3000);
+					p.Kill();
 				}
-				Process.Start("kill", "-9 -" + p.Id).WaitForExit();
 				lock (sbOut)
 					stOutput = sbOut.ToString();
 				return bExited && p.ExitCode == 0;

@@ -36,6 +36,7 @@ namespace Security.Tests
 					Assert.Equal(Path.Combine(stTemp, "setup.exe").Replace('/', '\\'), alert.Invoke(new Func<string>(() => Ui.Field<TextBox>(alert, "TB_CreatePath").Text)));
 					Ui.Click(alert, "Deny");
 					Assert.Equal("denied", denied.Result);
+					Assert.True(Host.WaitFor(NoAlert));
 
 					var allowed = Hook.File(requester.Id, Path.Combine(stTemp, "tool.dll"));
 					alert = Ui.WaitForm("File Alert");

@@ -40,6 +40,7 @@ namespace Security.Tests
 					Assert.EndsWith(@"\regclient", (string)alert.Invoke(new Func<string>(() => Ui.Field<TextBox>(alert, "TB_FilePath").Text)));
 					Ui.Click(alert, "Deny");
 					Assert.Equal("denied", denied.Result);
+					Assert.True(Host.WaitFor(NoAlert));
 
 					var allowed = Hook.Reg(requester.Id, Hook.RunKey + @"\wf2");
 					alert = Ui.WaitForm("Registry Alert");
