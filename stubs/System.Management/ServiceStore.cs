@@ -1,14 +1,22 @@
 // Stand-in for the Windows service control manager's database (DESIGN.md item 2):
 // one file a service, $WINAPI_STANDIN_DIR/services/NAME, Key=Value lines.
-// Shared by the System.Management and System.ServiceProcess stand-ins.
+// Shared by the System.Management and System.ServiceProcess stand-ins. A started service runs
+// its PathName as a process of its own; one whose process has ended reads as Stopped.
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Runtime.InteropServices;
 
 namespace StandIn
 {
 	internal static class ServiceStore
 	{
+		public const int SIGTERM = 15, SIGCONT = 18, SIGSTOP = 19;
+
+		[DllImport("libc")]
+		private static extern int kill(int iPID, int iSignal);
+
 		public static string Root
 		{
 			get
@@ -45,7 +53,60 @@ namespace StandIn
 				if (i > 0)
 					values[stLine.Substring(0, i).Trim()] = stLine.Substring(i + 1).Trim();
 			}
+			string stState, stPID;
+			int iPID;
+			if (values.TryGetValue("State", out stState) && stState != "Stopped" && values.TryGetValue("ProcessId", out stPID)
+				&& int.TryParse(stPID, out iPID) && iPID > 0 && !Alive(iPID))
+			{
+				values["State"] = "Stopped";
+				values["ProcessId"] = "0";
+				Write(stName, values);
+			}
 			return values;
+		}
+
+		// A process that has ended, or is left as a zombie, is not alive.
+		private static bool Alive(int iPID)
+		{
+			try
+			{
+				string stStat = File.ReadAllText("/proc/" + iPID + "/stat");
+				return stStat.Substring(stStat.LastIndexOf(')') + 2, 1) != "Z";
+			}
+			catch (IOException)
+			{
+				return false;
+			}
+		}
+
+		// Runs the service's PathName (a program, quoted or up to the first space, and its
+		// arguments) as a process of its own and keeps its PID; false where it cannot start.
+		public static bool Run(string stName)
+		{
+			string stPath = (Get(stName, "PathName") ?? "").Trim();
+			int i = stPath.StartsWith("\"") ? stPath.IndexOf('"', 1) + 1 : stPath.IndexOf(' ');
+			if (i <= 0)
+				i = stPath.Length;
+			ProcessStartInfo info = new ProcessStartInfo(stPath.Substring(0, i).Trim('"'), stPath.Substring(i).Trim());
+			info.UseShellExecute = false;
+			try
+			{
+				using (Process process = Process.Start(info))
+					return Set(stName, "ProcessId", process.Id.ToString());
+			}
+			catch (System.ComponentModel.Win32Exception)
+			{
+				return false;
+			}
+		}
+
+		// Sends the service's process a signal: SIGTERM ends it, SIGSTOP and SIGCONT pause and
+		// resume it.
+		public static void Signal(string stName, int iSignal)
+		{
+			int iPID;
+			if (int.TryParse(Get(stName, "ProcessId"), out iPID) && iPID > 0)
+				kill(iPID, iSignal);
 		}
 
 		public static string Get(string stName, string stKey)
@@ -61,11 +122,16 @@ namespace StandIn
 			if (values == null)
 				return false;
 			values[stKey] = stValue;
+			Write(stName, values);
+			return true;
+		}
+
+		private static void Write(string stName, Dictionary<string, string> values)
+		{
 			List<string> lines = new List<string>();
 			foreach (KeyValuePair<string, string> kv in values)
 				lines.Add(kv.Key + "=" + kv.Value);
 			File.WriteAllLines(Path.Combine(Folder, stName), lines.ToArray());
-			return true;
 		}
 
 		public static bool Delete(string stName)

@@ -29,22 +29,43 @@ namespace System.ServiceProcess
 			get { return (ServiceControllerStatus)Enum.Parse(typeof(ServiceControllerStatus), Get("State") ?? "Stopped", true); }
 		}
 
-		// Drivers take no pause; Win32 services here do.
+		// As Windows reports it: only a service whose process runs (running or paused) accepts
+		// pause and continue; drivers never.
 		public bool CanPauseAndContinue
 		{
-			get { return (Get("ServiceType") ?? "Own Process").IndexOf("Driver", StringComparison.OrdinalIgnoreCase) < 0; }
+			get { return Status != ServiceControllerStatus.Stopped && (Get("ServiceType") ?? "Own Process").IndexOf("Driver", StringComparison.OrdinalIgnoreCase) < 0; }
 		}
 
 		public void Start()
 		{
 			if (Get("StartMode") == "Disabled")
 				throw new InvalidOperationException("Cannot start service " + m_stName + ": it is disabled.");
+			if (Status == ServiceControllerStatus.Stopped && !ServiceStore.Run(m_stName))
+				throw new InvalidOperationException("Cannot start service " + m_stName + ": its program did not start.");
 			Change(ServiceControllerStatus.Stopped, ServiceControllerStatus.Running);
 		}
 
-		public void Stop() { Change(null, ServiceControllerStatus.Stopped); }
-		public void Pause() { Change(ServiceControllerStatus.Running, ServiceControllerStatus.Paused); }
-		public void Continue() { Change(ServiceControllerStatus.Paused, ServiceControllerStatus.Running); }
+		public void Stop()
+		{
+			Change(null, ServiceControllerStatus.Stopped);
+			// A paused process takes the end signal once it goes on.
+			ServiceStore.Signal(m_stName, ServiceStore.SIGTERM);
+			ServiceStore.Signal(m_stName, ServiceStore.SIGCONT);
+			ServiceStore.Set(m_stName, "ProcessId", "0");
+		}
+
+		public void Pause()
+		{
+			Change(ServiceControllerStatus.Running, ServiceControllerStatus.Paused);
+			ServiceStore.Signal(m_stName, ServiceStore.SIGSTOP);
+		}
+
+		public void Continue()
+		{
+			Change(ServiceControllerStatus.Paused, ServiceControllerStatus.Running);
+			ServiceStore.Signal(m_stName, ServiceStore.SIGCONT);
+		}
+
 		public void Refresh() { }
 		public void Dispose() { }
 

@@ -53,7 +53,7 @@ namespace Win32Mapi
 			sb.Append("Content-Type: text/plain; charset=utf-8\r\n\r\n");
 			sb.Append(stBody);
 			string stFile = Path.Combine(stOutbox, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + "-" + Guid.NewGuid().ToString("N").Substring(0, 8) + ".eml");
-			File.WriteAllText(stFile, sb.ToString(), Encoding.UTF8);
+			File.WriteAllText(stFile, sb.ToString(), new UTF8Encoding(false));
 			return true;
 		}
 	}

@@ -25,7 +25,7 @@ namespace Security.Tests
 		{
 			using (MainWindow main = new MainWindow(dir =>
 			{
-				dir.Service("Sleeper", "DisplayName=Sleeper service;PathName=\\bin\\sleep 1000;StartMode=Manual;State=Stopped;ServiceType=Own Process;ProcessId=0");
+				dir.Service("Sleeper", "DisplayName=Sleeper service;PathName=/bin/sleep 1000;StartMode=Manual;State=Stopped;ServiceType=Own Process;ProcessId=0");
 				dir.Service("Waker", "DisplayName=Waker service;PathName=\\bin\\true;StartMode=Auto;State=Running;ServiceType=Own Process;ProcessId=0");
 			}))
 			{
@@ -40,14 +40,18 @@ namespace Security.Tests
 				Ui.Post(() => Ui.Field<ButtonXP>(frame, "btn_Service_Details").PerformClick());
 				Form details = Ui.WaitForm("Service Details");
 				Assert.Equal("Sleeper", details.Invoke(new System.Func<string>(() => Ui.Field<TextBox>(details, "TB_Service").Text)));
+				Assert.False((bool)details.Invoke(new System.Func<bool>(() => Ui.Field<Button>(details, "btn_Pause").Enabled)));
 				Ui.Click(details, "Start");
 				Assert.Contains("State=Running", Store(main, "Sleeper"));
+				string stPID = Store(main, "Sleeper").Split('\n').First(l => l.StartsWith("ProcessId=")).Substring(10);
+				Assert.EndsWith("sleep", File.ReadAllText("/proc/" + stPID + "/comm").Trim());
 				Ui.Click(details, "Pause");
 				Assert.Contains("State=Paused", Store(main, "Sleeper"));
 				Ui.Click(details, "Resume");
 				Assert.Contains("State=Running", Store(main, "Sleeper"));
 				Ui.Click(details, "Stop");
 				Assert.Contains("State=Stopped", Store(main, "Sleeper"));
+				Assert.True(Host.WaitFor(() => !File.Exists("/proc/" + stPID + "/stat") || File.ReadAllText("/proc/" + stPID + "/stat").Contains(") Z ")));
 				details.Invoke(new MethodInvoker(() => Ui.Field<ComboBox>(details, "CB_Startup").SelectedItem = "Disabled"));
 				Ui.Click(details, "Apply");
 				Assert.Contains("StartMode=Disabled", Store(main, "Sleeper"));
