@@ -73,10 +73,10 @@ namespace ObveVik
             this.btnCancel.DialogResult = DialogResult.Cancel;
             this.btnCancel.Anchor    = AnchorStyles.Bottom | AnchorStyles.Right;
 
+            this.ClientSize      = new Size( 480, 366 );
             this.Controls.AddRange( new Control[] { tbFrom, tbTo, tbSubject, tbMessage, btnSend, btnCancel } );
             this.AcceptButton    = null;
             this.CancelButton    = btnCancel;
-            this.ClientSize      = new Size( 480, 366 );
             this.MinimumSize     = new Size( 320, 240 );
             this.StartPosition   = FormStartPosition.CenterScreen;
             this.Text            = "Send Message";

@@ -160,7 +160,7 @@ namespace WinFortress
 				this.L_Description.Text = data.Description;
 				this.TB_State.Text = data.Disabled ? "Disabled" : "Enabled";
 				this.TB_Source.Text = data.RegKeyRoot != null
-					? data.RegKeyRoot.Name + "\\" + data.RegSubKey + "\\" + data.RegSubKeyValue
+					? data.RegKeyRoot.Name + "\\" + data.RegSubKey + data.RegSubKeyValue
 					: data.Path;
 				this.TB_FilePath.Text = stPath;
 				System.Drawing.Icon icon;

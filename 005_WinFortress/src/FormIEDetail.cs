@@ -586,6 +586,7 @@ namespace WinFortress
 			// Dispose calls it on close.
 			if (this.tpSkinFull.Image != null) {
 				this.tpSkinFull.Image.Dispose ();
+				this.tpSkinFull.Image = null;
 			}
 		}
 

@@ -480,6 +480,7 @@ namespace WinFortress
 			if(this.tpSkinFull.Image != null)
 			{
 				this.tpSkinFull.Image.Dispose();
+				this.tpSkinFull.Image = null;
 			}
 		}
 		private void LoadSkin()

@@ -498,6 +498,7 @@ namespace WinFortress
             if (tpSkinFull.Image != null)
             {
                 tpSkinFull.Image.Dispose();
+                tpSkinFull.Image = null;
             }
         }
         private void LoadSkin()

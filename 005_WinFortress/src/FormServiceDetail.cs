@@ -790,6 +790,7 @@ namespace WinFortress
 			if (tpSkinFull.Image != null)
 			{
 				tpSkinFull.Image.Dispose();
+				tpSkinFull.Image = null;
 			}
 
 		}

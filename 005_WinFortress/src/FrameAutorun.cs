@@ -847,23 +847,23 @@ namespace WinFortress
                 // to its standard Windows run key in the same hive.
                 if (stSubKey.IndexOf(@"RunServicesOnce", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServicesOnce", true);
+                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServicesOnce\", true);
                 }
                 else if (stSubKey.IndexOf(@"RunServices", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServices", true);
+                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServices\", true);
                 }
                 else if (stSubKey.IndexOf(@"RunOnceEx", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnceEx", true);
+                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnceEx\", true);
                 }
                 else if (stSubKey.IndexOf(@"Runonce", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Runonce", true);
+                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Runonce\", true);
                 }
                 else if (stSubKey.IndexOf(@"Run", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", true);
+                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\", true);
                 }
 
                 rkDisabled.SetValue(stValueName, stExePath);

@@ -320,6 +320,7 @@ namespace WinFortress {
 
                 row[1] = stCLSID;
                 row[2] = IEType.ToString();
+                row[3] = string.Empty;
                 IEData data = new IEData();
 
                 // When a CLSID is known, the server DLL is looked up under

@@ -77,6 +77,7 @@ namespace Security.Tests
 		{
 			Menu(main, stItem);
 			Form mail = Ui.WaitForm("Send Message");
+			Assert.True((bool)mail.Invoke(new Func<bool>(() => mail.ClientRectangle.Contains(Ui.Field<Button>(mail, "btnSend").Bounds))));
 			mail.Invoke(new MethodInvoker(delegate
 			{
 				Ui.Field<TextBox>(mail, "tbFrom").Text = stFrom;

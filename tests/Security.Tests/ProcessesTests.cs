@@ -56,6 +56,9 @@ namespace Security.Tests
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonDetailsProcess").PerformClick());
 				Form details = Ui.WaitForm("Process Details");
 				Assert.EndsWith("sleep", (string)details.Invoke(new Func<string>(() => Ui.Field<TextBox>(details, "TB_Path").Text)));
+				// Locate's shell call fails here and a box says so; the dialog then still closes.
+				details.BeginInvoke(new MethodInvoker(Ui.Field<ButtonXP>(details, "But_Locate").PerformClick));
+				Ui.Click(Ui.WaitForm("Locate"), "OK");
 				Ui.Click(details, "Close");
 				Assert.True(Host.WaitFor(() => Ui.Do(() => !details.Visible)));
 

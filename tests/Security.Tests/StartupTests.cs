@@ -44,7 +44,7 @@ namespace Security.Tests
 			string stName = "WFTest" + Guid.NewGuid().ToString("N").Substring(0, 6);
 			string stCommand = "/bin/sleep 1000 " + stName;
 			Registry.CurrentUser.CreateSubKey(m_cstRun + @"RunOnceEx\").SetValue(stName, stCommand);
-			Registry.CurrentUser.CreateSubKey(m_cstRun + @"Run\").SetValue(stName + "Del", stCommand);
+			Registry.CurrentUser.CreateSubKey(m_cstRun + @"RunOnceEx\").SetValue(stName + "Del", stCommand);
 			using (MainWindow main = new MainWindow())
 			{
 				main.ShowTab("Startup");
@@ -54,6 +54,7 @@ namespace Security.Tests
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_Details_Autorun").PerformClick());
 				Form details = Ui.WaitForm("Startup Item Details");
 				Assert.Equal("/bin/sleep", (string)details.Invoke(new Func<string>(() => Ui.Field<TextBox>(details, "TB_FilePath").Text)));
+				Assert.Equal(@"HKEY_CURRENT_USER\" + m_cstRun + @"RunOnceEx\" + stName, (string)details.Invoke(new Func<string>(() => Ui.Field<TextBox>(details, "TB_Source").Text)));
 				Ui.Click(details, "Close");
 
 				Press(main, "btn_Autorun_Disable");
@@ -63,14 +64,21 @@ namespace Security.Tests
 
 				Press(main, "btn_Autorun_Disable");
 				Assert.True(Host.WaitFor(() => Value(m_cstDisabled + @"RunonceEx\", stName) == null));
-				Assert.Equal(stCommand, Value(m_cstRun + "RunOnceEx", stName));
+				Assert.Equal(stCommand, Value(m_cstRun + @"RunOnceEx\", stName));
+				Select(main, i => i.SubItems[1].Text == stName && i.SubItems[3].Text == "Enabled");
 
+				// Disabling a second value of that key keeps the one enabled again.
 				Select(main, i => i.SubItems[1].Text == stName + "Del");
+				Press(main, "btn_Autorun_Disable");
+				Assert.True(Host.WaitFor(() => Value(m_cstRun + @"RunOnceEx\", stName + "Del") == null));
+				Assert.Equal(stCommand, Value(m_cstRun + @"RunOnceEx\", stName));
+
+				Select(main, i => i.SubItems[1].Text == stName + "Del" && i.SubItems[3].Text == "Disabled");
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_Autorun_Remove").PerformClick());
 				Ui.Click(Ui.WaitForm("Delete autorun item"), "Yes");
-				Assert.True(Host.WaitFor(() => Value(m_cstRun + @"Run\", stName + "Del") == null));
+				Assert.True(Host.WaitFor(() => Value(m_cstDisabled + @"RunonceEx\", stName + "Del") == null));
 			}
-			Registry.CurrentUser.OpenSubKey(m_cstRun + "RunOnceEx", true).DeleteValue(stName);
+			Registry.CurrentUser.OpenSubKey(m_cstRun + @"RunOnceEx\", true).DeleteValue(stName);
 		});
 
 		[Fact]
