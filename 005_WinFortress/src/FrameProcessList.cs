@@ -924,9 +924,9 @@ namespace WinFortress
 				// are neither killed nor deleted and m_iArrPID is left uncleared.
 				if(!bOkProc)return;
                 win.KillProcess(iPid);
-				// With no backslash in the stored filename nothing is moved or deleted, though the
-				// process has already been killed.
-				int iPos = cp.m_stFilename.LastIndexOf('\\');
+				// With no directory separator in the stored filename nothing is moved or deleted,
+				// though the process has already been killed.
+				int iPos = cp.m_stFilename.LastIndexOf(System.IO.Path.DirectorySeparatorChar);
 				if(iPos>=0)
 				{					
 					string filename = cp.m_stFilename.Substring(iPos+1);

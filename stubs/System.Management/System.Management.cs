@@ -170,7 +170,7 @@ namespace System.Management
 							continue;
 						ManagementObject mo = New();
 						mo["Name"] = stName;
-						mo["ExecutablePath"] = stExe == null ? null : stExe.Replace('/', '\\');
+						mo["ExecutablePath"] = stExe;
 						mo["ProcessId"] = uiPID;
 						list.Add(mo);
 					}

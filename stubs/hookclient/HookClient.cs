@@ -30,7 +30,7 @@ namespace StandIn
 				iFunction = Array.IndexOf(new string[] { "read", "write", "delete" }, stOp);
 				if (iFunction < 0)
 					return Main(new string[0]);
-				stPath = Path.GetFullPath(stPath).Replace('/', '\\');
+				stPath = Path.GetFullPath(stPath);
 			}
 			else
 			{

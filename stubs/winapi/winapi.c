@@ -90,14 +90,6 @@ static void host_path(const char *in, char *out, size_t size)
 			*p = '/';
 }
 
-static void windows_path(const char *in, char *out, size_t size)
-{
-	snprintf(out, size, "%s", in ? in : "");
-	for (char *p = out; *p; p++)
-		if (*p == '/')
-			*p = '\\';
-}
-
 static int read_file(const char *path, char *buf, size_t size)
 {
 	FILE *f = fopen(path, "r");
@@ -389,7 +381,7 @@ WINAPI_EXPORT BOOL ResolveShortcut(const char *shortcut, char *file, uint32_t ma
 	if (n < 0 || !file || max == 0)
 		return 0;
 	target[n] = 0;
-	windows_path(target, file, max);
+	snprintf(file, max, "%s", target);
 	return 1;
 }
 
@@ -721,8 +713,8 @@ static int multi_contains(const char *multi, const char *s)
 	return 0;
 }
 
-/* A copy of the multi-string at in (at most size bytes); folders take the Windows form. */
-static char *multi_copy(const char *in, size_t size, size_t *used, int to_windows)
+/* A copy of the multi-string at in (at most size bytes). */
+static char *multi_copy(const char *in, size_t size, size_t *used)
 {
 	size_t n = 0;
 	while (n + 1 < size && (in[n] || in[n + 1]))
@@ -730,10 +722,6 @@ static char *multi_copy(const char *in, size_t size, size_t *used, int to_window
 	n = n + 2 <= size ? n + 2 : size;
 	char *out = calloc(n + 2, 1);
 	memcpy(out, in, n);
-	if (to_windows)
-		for (size_t i = 0; i < n; i++)
-			if (out[i] == '/')
-				out[i] = '\\';
 	if (used)
 		*used = n;
 	return out;
@@ -765,7 +753,7 @@ static int in_filter(DEVICE *d, const char *path)
 	if (!multi_contains_prefix(d->filter, path))
 		return 0;
 	const char *dot = strrchr(path, '.');
-	const char *slash = strrchr(path, '\\');
+	const char *slash = strrchr(path, '/');
 	return dot && (!slash || dot > slash) && multi_contains(d->extensions, dot + 1);
 }
 
@@ -898,15 +886,15 @@ WINAPI_EXPORT BOOL DeviceIoControl(HANDLE handle, DWORD code, void *in, DWORD in
 			break;
 		free(d->filter);
 		free(d->extensions);
-		d->filter = multi_copy(in, in_size, &used, d->is_file);
-		d->extensions = d->is_file && used < in_size ? multi_copy((char *)in + used, in_size - used, NULL, 0) : NULL;
+		d->filter = multi_copy(in, in_size, &used);
+		d->extensions = d->is_file && used < in_size ? multi_copy((char *)in + used, in_size - used, NULL) : NULL;
 		break;
 	}
 	case 0x804: /* prisoners */
 		ok = in && in_size > 0;
 		if (ok) {
 			free(d->prisoners);
-			d->prisoners = multi_copy(in, in_size, NULL, 0);
+			d->prisoners = multi_copy(in, in_size, NULL);
 		}
 		break;
 	case 0x805: { /* the wait slots, each as RECORD_*_WAIT */

@@ -28,12 +28,12 @@ namespace Security.Tests
 				{
 					Assert.Equal("allowed", Hook.File(requester.Id, Path.Combine(stTemp, "notes.txt")).Result);
 					ListView lv = Ui.Field<ListView>(frame, "listViewFiles");
-					string stNotes = Path.Combine(stTemp, "notes.txt").Replace('/', '\\');
+					string stNotes = Path.Combine(stTemp, "notes.txt");
 					Assert.True(Host.WaitFor(() => Ui.Do(() => lv.Items.Cast<ListViewItem>().Any(i => i.SubItems[2].Text == "allowed" && i.SubItems[3].Text == stNotes))));
 
 					var denied = Hook.File(requester.Id, Path.Combine(stTemp, "setup.exe"));
 					Form alert = Ui.WaitForm("File Alert");
-					Assert.Equal(Path.Combine(stTemp, "setup.exe").Replace('/', '\\'), alert.Invoke(new Func<string>(() => Ui.Field<TextBox>(alert, "TB_CreatePath").Text)));
+					Assert.Equal(Path.Combine(stTemp, "setup.exe"), alert.Invoke(new Func<string>(() => Ui.Field<TextBox>(alert, "TB_CreatePath").Text)));
 					Ui.Click(alert, "Deny");
 					Assert.Equal("denied", denied.Result);
 					Assert.True(Host.WaitFor(NoAlert));

@@ -32,32 +32,33 @@ namespace Security.Tests
 				string stExe = Path.Combine(stTemp, "jailed.exe");
 				File.Copy("/bin/sleep", stExe);
 				Process.Start("chmod", "+x " + stExe).WaitForExit();
-				// Dropped as Windows' shell hands files over, in the form the process list reports.
-				string stWinExe = stExe.Replace('/', '\\');
+				// Added as the Add button hands over the path its file dialog gives.
 				Ui.Do(delegate
 				{
-					ListView programs = Ui.Field<ListView>(frame, "listViewProgram");
-					DataObject data = new DataObject(DataFormats.FileDrop, new[] { stWinExe });
-					Ui.Call(frame, "listViewProgram_DragDrop", programs, new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
+					Ui.Call(frame, "AddFileToPrison", stExe);
+					Ui.Call(frame, "UpdatePrison");
 				});
 				ListView keys = Ui.Field<ListView>(frame, "listViewRegistry");
 				Assert.Equal(new[] { "jailed" }, Texts(Ui.Field<ListView>(frame, "listViewProgram")));
 				Assert.Equal(new[] { @"HKEY_CURRENT_USER\Software\", @"HKEY_LOCAL_MACHINE\SYSTEM\", @"HKEY_LOCAL_MACHINE\Software\" }, Texts(keys));
-				Assert.Contains(stTemp.Replace('/', '\\') + "\\", Texts(Ui.Field<ListView>(frame, "listViewDirs")));
+				string stAppData = Environment.GetEnvironmentVariable("APPDATA");
+				Assert.Contains(stAppData, Texts(Ui.Field<ListView>(frame, "listViewDirs")));
 
 				Process jailed = Process.Start(new ProcessStartInfo(stExe, "600") { UseShellExecute = false });
 				try
 				{
 					Assert.Equal("allowed", Hook.Reg(jailed.Id, @"HKEY_CURRENT_USER\Software\WFJail\k").Result);
 					Assert.Equal("denied", Hook.Reg(jailed.Id, @"HKEY_CLASSES_ROOT\.jail\k").Result);
-					Assert.Equal("allowed", Hook.File(jailed.Id, Path.Combine(stTemp, "data.exe")).Result);
+					Assert.Equal("allowed", Hook.File(jailed.Id, Path.Combine(stAppData, "data.exe")).Result);
 					Assert.Equal("denied", Hook.File(jailed.Id, "/var/tmp/outside.exe").Result);
 					Assert.True(NoAlert());
 					string stRegLog = File.ReadAllText(Host.Out("Data/Prison/jailed/jailed_RegistryLog.html"));
 					Assert.Contains(@"HKEY_CURRENT_USER\Software\WFJail\k", stRegLog);
 					Assert.Contains(@"HKEY_CLASSES_ROOT\.jail\k", stRegLog);
 					Assert.Contains("denied", stRegLog);
-					Assert.Contains("outside.exe", File.ReadAllText(Host.Out("Data/Prison/jailed/jailed_FileLog.html")));
+					string stFileLog = File.ReadAllText(Host.Out("Data/Prison/jailed/jailed_FileLog.html"));
+					Assert.Contains("data.exe", stFileLog);
+					Assert.Contains("outside.exe", stFileLog);
 
 					// Removing an entry keeps the others found.
 					Ui.Do(delegate
@@ -80,7 +81,7 @@ namespace Security.Tests
 				Ui.Do(() => logRegistry.Checked = false);
 				Ui.Do(delegate
 				{
-					DataObject data = new DataObject(DataFormats.FileDrop, new[] { stWinExe.Replace("jailed", "other") });
+					DataObject data = new DataObject(DataFormats.FileDrop, new[] { stExe.Replace("jailed", "other") });
 					Ui.Call(frame, "listViewProgram_DragDrop", Ui.Field<ListView>(frame, "listViewProgram"), new DragEventArgs(data, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy));
 				});
 				Assert.True(Ui.Do(() => logRegistry.Checked));

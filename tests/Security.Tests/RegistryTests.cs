@@ -37,7 +37,7 @@ namespace Security.Tests
 					var denied = Hook.Reg(requester.Id, Hook.RunKey + @"\wf1");
 					Form alert = Ui.WaitForm("Registry Alert");
 					Assert.Equal(Hook.RunKey + @"\wf1", alert.Invoke(new Func<string>(() => Ui.Field<TextBox>(alert, "TB_KeyPath").Text)));
-					Assert.EndsWith(@"\regclient", (string)alert.Invoke(new Func<string>(() => Ui.Field<TextBox>(alert, "TB_FilePath").Text)));
+					Assert.EndsWith("/regclient", (string)alert.Invoke(new Func<string>(() => Ui.Field<TextBox>(alert, "TB_FilePath").Text)));
 					Ui.Click(alert, "Deny");
 					Assert.Equal("denied", denied.Result);
 					Assert.True(Host.WaitFor(NoAlert));
