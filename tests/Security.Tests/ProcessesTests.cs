@@ -15,31 +15,13 @@ namespace Security.Tests
 			return Process.Start(new ProcessStartInfo(stExe, "600") { UseShellExecute = false });
 		}
 
-		private static ListViewItem Row(MainWindow main, int iPID)
+		/// <summary>
+		/// Selects the process's row; the list is rebuilt whenever the number of processes changes.
+		/// </summary>
+		private static ListViewItem Select(MainWindow main, int iPID)
 		{
 			WinFortress.FrameProcessList frame = main.Form.m_FrameProcList;
-			ListViewItem row = null;
-			Assert.True(Host.WaitFor(delegate
-			{
-				row = Ui.Do(delegate
-				{
-					ListViewItem item = frame.lv.Items.Cast<ListViewItem>().FirstOrDefault(i => ((WinFortress.ProcessData)i.Tag).PID == iPID);
-					if (item == null)
-						Ui.Field<ButtonXP>(frame, "buttonRefresh_Process").PerformClick();
-					return item;
-				});
-				return row != null;
-			}), "process " + iPID + " listed");
-			return row;
-		}
-
-		private static void Select(MainWindow main, ListViewItem row)
-		{
-			Ui.Do(delegate
-			{
-				main.Form.m_FrameProcList.lv.SelectedItems.Clear();
-				row.Selected = true;
-			});
+			return main.SelectRow(frame.lv, i => ((WinFortress.ProcessData)i.Tag).PID == iPID, Ui.Field<ButtonXP>(frame, "buttonRefresh_Process"));
 		}
 
 		[Fact]
@@ -48,11 +30,9 @@ namespace Security.Tests
 			using (MainWindow main = new MainWindow())
 			{
 				Process sleeper = Sleeper("/bin/sleep");
-				ListViewItem row = Row(main, sleeper.Id);
-				Assert.Equal("sleep", Ui.Do(() => row.Text));
-
 				main.ShowTab("Processes");
-				Select(main, row);
+				ListViewItem row = Select(main, sleeper.Id);
+				Assert.Equal("sleep", Ui.Do(() => row.Text));
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonDetailsProcess").PerformClick());
 				Form details = Ui.WaitForm("Process Details");
 				Assert.EndsWith("sleep", (string)details.Invoke(new Func<string>(() => Ui.Field<TextBox>(details, "TB_Path").Text)));
@@ -62,7 +42,7 @@ namespace Security.Tests
 				Ui.Click(details, "Close");
 				Assert.True(Host.WaitFor(() => Ui.Do(() => !details.Visible)));
 
-				Select(main, row);
+				Select(main, sleeper.Id);
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonKill").PerformClick());
 				Ui.Click(Ui.WaitForm("Kill process"), "Yes");
 				Assert.True(sleeper.WaitForExit(10000));
@@ -80,9 +60,11 @@ namespace Security.Tests
 			using (MainWindow main = new MainWindow())
 			{
 				Process sleeper = Sleeper(stExe);
-				Select(main, Row(main, sleeper.Id));
+				Select(main, sleeper.Id);
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonXP_Remove").PerformClick());
-				Ui.Click(Ui.WaitForm("Kill process and delete"), "Yes");
+				Form question = Ui.WaitForm("Kill process and delete");
+				Assert.EndsWith("delete:\nsleeper\n", Ui.Field<string>(question, "msgbox_text"));
+				Ui.Click(question, "Yes");
 				Assert.True(sleeper.WaitForExit(10000));
 				Assert.True(Host.WaitFor(() => !File.Exists(stExe)));
 				Assert.Empty(Directory.GetFiles(stDir));
