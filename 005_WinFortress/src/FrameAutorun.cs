@@ -760,11 +760,13 @@ namespace WinFortress
             int i;
             // The index pairs each profile variable with a folder. Index 0 (USERPROFILE) goes with
             // the user's startup folder and its backup, and index 1 (ALLUSERSPROFILE) goes with
-            // the common ones. The first profile found inside the path decides where the file
-            // goes.
-            for (i = 0; i < strUserP.Length; i++)
+            // the common ones. An enabled file is matched by the first profile found inside its
+            // path; a disabled one by its backup folder (in the full form the listing gives), as
+            // both backups lie inside USERPROFILE.
+            String[] stFrom = bDisabled ? Array.ConvertAll(stStartupBackup, Path.GetFullPath) : strUserP;
+            for (i = 0; i < stFrom.Length; i++)
             {
-                if (stFilePath.IndexOf(strUserP[i]) >= 0)
+                if (stFilePath.IndexOf(stFrom[i]) >= 0)
                 {
                     // Enabling an entry moves it into the backup folder, creating that folder if
                     // needed. Disabling an entry moves it back to the real startup folder.

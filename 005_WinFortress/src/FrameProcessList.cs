@@ -50,6 +50,8 @@ namespace WinFortress
 	private System.Windows.Forms.ToolStripMenuItem killProcessToolStripMenuItem;
 	private System.Windows.Forms.ToolStripMenuItem killAndDeleteToolStripMenuItem;
 	private ArrayList m_iArrPID=new ArrayList();
+	// The list whose selection the menu's PIDs came from, named by its kill questions.
+	private ListView m_lvMenu=null;
 	public System.Collections.ArrayList ArrPID
 	{get{return m_iArrPID;}set{m_iArrPID.Clear();m_iArrPID=value;}}
 	private System.Threading.Thread m_threadRefresh=null;
@@ -678,6 +680,7 @@ namespace WinFortress
 		m_iArrPID.Clear();
 		if(iArrPid.Count==0)return;
 		m_iArrPID=iArrPid;
+		m_lvMenu=(ListView)control;
 		this.UpdateMenu();
 		this.contextMenuStripProcess.Show(control,control.PointToClient(System.Windows.Forms.Cursor.Position));
 	}
@@ -803,6 +806,7 @@ namespace WinFortress
 			FormOneProcDetail proc = new FormOneProcDetail();
 			proc.Owner = this.ParentForm;
 			proc.Filename = cp.m_stFilename;
+			proc.ExeName = cp.m_stName;
 			proc.ShowDialog();
 			proc.Dispose();
 			proc = null;
@@ -853,6 +857,7 @@ namespace WinFortress
 			FormOneProcDetail proc = new FormOneProcDetail();
 			proc.Owner = this.ParentForm;
 			proc.Filename = cp.m_stFilename;
+			proc.ExeName = cp.m_stName;
 			proc.ShowDialog();
 			proc.Dispose();
 			proc=null;
@@ -893,7 +898,7 @@ namespace WinFortress
 		{
 			if(m_iArrPID.Count==0)return;
 			WinFortress win = (WinFortress)this.ParentForm;
-			bool bOk=win.IsQuestionShowOk("Kill process","Are you sure that you want to kill:\n",listViewProcess);
+			bool bOk=win.IsQuestionShowOk("Kill process","Are you sure that you want to kill:\n",sender == null ? listViewProcess : m_lvMenu);
 			if(!bOk)return;
 			for(int i=0;i<m_iArrPID.Count;i++)
 			{
@@ -913,7 +918,7 @@ namespace WinFortress
 		{
 			if(m_iArrPID.Count==0)return;
 			WinFortress win = (WinFortress)this.ParentForm;
-			bool bOk=win.IsQuestionShowOk("Kill process and delete","Are you sure that you want to kill and delete:\n",listViewProcess);
+			bool bOk=win.IsQuestionShowOk("Kill process and delete","Are you sure that you want to kill and delete:\n",sender == null ? listViewProcess : m_lvMenu);
 			if(!bOk)return;
 			for(int i=0;i<m_iArrPID.Count;i++)
 			{

@@ -52,10 +52,27 @@ namespace Security.Tests
 				Ui.Click(details, "Stop");
 				Assert.Contains("State=Stopped", Store(main, "Sleeper"));
 				Assert.True(Host.WaitFor(() => !File.Exists("/proc/" + stPID + "/stat") || File.ReadAllText("/proc/" + stPID + "/stat").Contains(") Z ")));
+				Ui.Click(details, "Start");
 				details.Invoke(new MethodInvoker(() => Ui.Field<ComboBox>(details, "CB_Startup").SelectedItem = "Disabled"));
 				Ui.Click(details, "Apply");
 				Assert.Contains("StartMode=Disabled", Store(main, "Sleeper"));
 				Ui.Click(details, "Close");
+
+				// The process menu, opened on the service's row, names that row and acts on its program.
+				ListViewItem row = main.SelectRow(frame.lv, i => i.Text == "Sleeper" && (int)i.Tag != 0, refresh);
+				int iPID = Ui.Do(() => (int)row.Tag);
+				MouseEventArgs right = new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0);
+				Ui.Do(() => Ui.Call(frame, "LV_Services_MouseUp", frame.lv, right));
+				Ui.Post(Ui.Field<ToolStripMenuItem>(main.Form.m_FrameProcList, "detailsToolStripMenuItem").PerformClick);
+				Form process = Ui.WaitForm("Process Details");
+				Assert.Equal("sleep", process.Invoke(new System.Func<string>(() => Ui.Field<TextBox>(process, "TB_Process").Text)));
+				Ui.Click(process, "Close");
+				Ui.Do(() => Ui.Call(frame, "LV_Services_MouseUp", frame.lv, right));
+				Ui.Post(Ui.Field<ToolStripMenuItem>(main.Form.m_FrameProcList, "killProcessToolStripMenuItem").PerformClick);
+				Form question = Ui.WaitForm("Kill process");
+				Assert.EndsWith("kill:\nSleeper\n", Ui.Field<string>(question, "msgbox_text"));
+				Ui.Click(question, "Yes");
+				Assert.True(Host.WaitFor(() => !File.Exists("/proc/" + iPID + "/stat") || File.ReadAllText("/proc/" + iPID + "/stat").Contains(") Z ")));
 
 				main.SelectRow(frame.lv, i => i.Text == "Sleeper", refresh);
 				Ui.Post(() => Ui.Field<ButtonXP>(frame, "btn_Service_Delete").PerformClick());

@@ -90,6 +90,9 @@ namespace Security.Tests
 				string stLink = Path.Combine(stFolder, "sleeper.lnk");
 				Ui.Do(() => WinFortressShortcut.Create("/bin/sleep", stLink));
 				string stBackup = Path.Combine(Environment.GetEnvironmentVariable("APPDATA"), "Tallatro.com/WinFortress/Startup/sleeper.lnk");
+				string stCommon = Path.Combine(Environment.GetEnvironmentVariable("ALLUSERSPROFILE"), "Start Menu/Programs/Startup/common1.exe");
+				File.Copy("/bin/sleep", stCommon);
+				Func<ListViewItem, bool> isCommon = i => ((WinFortress.AutorunData)i.Tag).Path.EndsWith("common1.exe");
 
 				main.ShowTab("Startup");
 				ListViewItem row = Select(main, IsLink);
@@ -101,6 +104,13 @@ namespace Security.Tests
 				Select(main, i => IsLink(i) && i.SubItems[3].Text == "Disabled");
 				Press(main, "btn_Autorun_Disable");
 				Assert.True(Host.WaitFor(() => File.Exists(stLink) && !File.Exists(stBackup)));
+
+				// An all-users file goes back to the all-users folder.
+				Select(main, isCommon);
+				Press(main, "btn_Autorun_Disable");
+				Select(main, i => isCommon(i) && i.SubItems[3].Text == "Disabled");
+				Press(main, "btn_Autorun_Disable");
+				Assert.True(Host.WaitFor(() => File.Exists(stCommon)));
 
 				Select(main, i => IsLink(i) && i.SubItems[3].Text == "Enabled");
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_Autorun_Remove").PerformClick());
