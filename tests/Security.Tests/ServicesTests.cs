@@ -20,6 +20,15 @@ namespace Security.Tests
 			}
 		}
 
+		/// <summary>
+		/// The process is gone, or a zombie that its parent has not reaped yet.
+		/// </summary>
+		private static bool Ended(object oPID)
+		{
+			string stStat = "/proc/" + oPID + "/stat";
+			return !File.Exists(stStat) || File.ReadAllText(stStat).Contains(") Z ");
+		}
+
 		[Fact]
 		public void ListsDetailsStartsStopsChangesAndDeletes() => Child.Run(delegate
 		{
@@ -51,7 +60,7 @@ namespace Security.Tests
 				Assert.Contains("State=Running", Store(main, "Sleeper"));
 				Ui.Click(details, "Stop");
 				Assert.Contains("State=Stopped", Store(main, "Sleeper"));
-				Assert.True(Host.WaitFor(() => !File.Exists("/proc/" + stPID + "/stat") || File.ReadAllText("/proc/" + stPID + "/stat").Contains(") Z ")));
+				Assert.True(Host.WaitFor(() => Ended(stPID)));
 				Ui.Click(details, "Start");
 				details.Invoke(new MethodInvoker(() => Ui.Field<ComboBox>(details, "CB_Startup").SelectedItem = "Disabled"));
 				Ui.Click(details, "Apply");
@@ -72,7 +81,7 @@ namespace Security.Tests
 				Form question = Ui.WaitForm("Kill process");
 				Assert.EndsWith("kill:\nSleeper\n", Ui.Field<string>(question, "msgbox_text"));
 				Ui.Click(question, "Yes");
-				Assert.True(Host.WaitFor(() => !File.Exists("/proc/" + iPID + "/stat") || File.ReadAllText("/proc/" + iPID + "/stat").Contains(") Z ")));
+				Assert.True(Host.WaitFor(() => Ended(iPID)));
 
 				main.SelectRow(frame.lv, i => i.Text == "Sleeper", refresh);
 				Ui.Post(() => Ui.Field<ButtonXP>(frame, "btn_Service_Delete").PerformClick());
