@@ -72,9 +72,9 @@ namespace nativegen
             else
                 i=Environment.CommandLine.IndexOf(' ',1);
             string NGenArgs;
-            // IndexOf returns -1 when no quote or space follows the first character, so the whole
-            // command line is forwarded.
-            if(i>0)  //If there are more arguments, extract them
+            // IndexOf returns -1 when no quote or space follows the first character, and a closing
+            // quote may end the line; in both cases the whole command line is forwarded.
+            if(i>0 && i<Environment.CommandLine.Length-1)  //If there are more arguments, extract them
             {
                 // Step past the closing quote or separating space. For "C:\x\nativegen.exe" /show,
                 // i lands just after the quote and Trim leaves /show.
