@@ -113,11 +113,10 @@ namespace ObveVik
 
             FileVersionInfo fileVer = FileVersionInfo.GetVersionInfo( Assembly.GetEntryAssembly().Location );
             string stInstalled = String.Format( "{0}.{1}", fileVer.FileMajorPart, fileVer.FileMinorPart );
-            System.Globalization.CultureInfo invariant = System.Globalization.CultureInfo.InvariantCulture;
-            double dServer, dInstalled;
-            if ( double.TryParse( match.Groups[1].Value, System.Globalization.NumberStyles.Float, invariant, out dServer )
-                && double.TryParse( stInstalled, System.Globalization.NumberStyles.Float, invariant, out dInstalled )
-                && dInstalled < dServer )
+            Version verServer, verInstalled;
+            if ( Version.TryParse( match.Groups[1].Value, out verServer )
+                && Version.TryParse( stInstalled, out verInstalled )
+                && verInstalled < verServer )
             {
                 return String.Format( "A new version {0} is available (installed: {1})", match.Groups[1].Value, stInstalled );
             }

@@ -190,6 +190,17 @@ namespace ObveVik
             m_tsmiCheckForUpdatesSeparator.Visible = bShowMenu;
             m_stURL_WebUpdate = stURL;
 
+            // The stored interval is the one in force, for the dialog and every later save.
+            RegistryKey rkey = Registry.CurrentUser.OpenSubKey( CheckUpdatesGetResourcePath(), false );
+            if ( rkey != null && rkey.GetValue( "interval" ) != null )
+            {
+                m_ewUpdates = (EN_WEBUPDATE)rkey.GetValue( "interval" );
+            }
+            if ( rkey != null )
+            {
+                rkey.Close();
+            }
+
             // Show Webupdates on start
             if ( bAllowAutoCheck == true )
             {
@@ -397,6 +408,7 @@ namespace ObveVik
             // A cancelled dialog returns here without sending.
             if ( form.ShowDialog() != DialogResult.OK )
             {
+                form.Dispose();
                 return;
             }
 
@@ -415,6 +427,7 @@ namespace ObveVik
             
             if ( form.ShowDialog() != DialogResult.OK )
             {
+                form.Dispose();
                 return;
             }
 
@@ -437,6 +450,7 @@ namespace ObveVik
             
             if ( form.ShowDialog() != DialogResult.OK )
             {
+                form.Dispose();
                 return;
             }
 
@@ -458,6 +472,7 @@ namespace ObveVik
             
             if ( form.ShowDialog() != DialogResult.OK )
             {
+                form.Dispose();
                 return;
             }
 
@@ -543,6 +558,7 @@ namespace ObveVik
             
             if ( form.ShowDialog() != DialogResult.OK )
             {
+                form.Dispose();
                 return;
             }
 
@@ -615,16 +631,9 @@ namespace ObveVik
         private static string CanonicalizeString( string stIn )
         {
             // This assumes a non-null input; every caller passes form fields or constant text, and
-            // ExceptionReport passes an empty sender.
-            int    iLength      = stIn.Length * 3;
-            StringBuilder stringBody    = new StringBuilder( iLength );
-
-            // The buffer starts at three times the input length, enough when every character
-            // escapes to a three-character sequence such as "%2F"; a 10-character input gets room
-            // for 30.
-            Win32.UrlEscape( stIn, stringBody, ref iLength, 0 );
-
-            return stringBody.ToString();
+            // ExceptionReport passes an empty sender. Form encoding escapes '&', '=', '+', '%' and
+            // the rest, so each value stays whole in the body.
+            return WebUtility.UrlEncode( stIn );
         }
 
 
@@ -820,31 +829,24 @@ namespace ObveVik
             string   stServerVersion;
             stServerVersion = match.Groups[1].Value;
 
-            // Compare versions
-            System.Globalization.NumberFormatInfo provider = new System.Globalization.NumberFormatInfo();
+            // Compare versions part by part
+            Version verCurrentVersion;
+            Version verServerVersion;
 
-            provider.NumberDecimalSeparator = ".";
-            provider.NumberDecimalDigits = 4;
-            provider.NumberGroupSeparator = "";
-
-            double dValCurrentVersion = 0;
-            double dValServerVersion = 0;
-
-            // A version with more than one dot, such as "2.5.1", fails to parse and so reports no
-            // update.
+            // A version without a dot, such as "2", fails to parse and so reports no update.
             try
             {
-                dValCurrentVersion = double.Parse( stCurrentVersion, provider );
-                dValServerVersion  = double.Parse( stServerVersion,  provider );
+                verCurrentVersion = new Version( stCurrentVersion );
+                verServerVersion  = new Version( stServerVersion );
             }
             catch
             {
                 return false;
             }
 
-            // Compared as numbers, "2.10" equals 2.1 and is lower than "2.9"; an equal version is
-            // not an update.
-            if ( dValCurrentVersion < dValServerVersion )
+            // Compared part by part, "2.10" is higher than "2.9"; an equal version is not an
+            // update.
+            if ( verCurrentVersion < verServerVersion )
             {
                 return true;
             }
@@ -910,8 +912,6 @@ namespace ObveVik
             // The interval is stored as a DWORD by UpdateLastCheck, so it comes back as a boxed
             // int that can be cast to the enum; an unknown value matches no case and gives false.
             EN_WEBUPDATE   updInterval  = (EN_WEBUPDATE)vInterval;
-            // The stored choice is the one in force, for the dialog and the next save.
-            m_ewUpdates = updInterval;
             // lastcheck holds DateTime.ToBinary output in a QWORD, read back as Int64.
             DateTime  dtLastCheck = DateTime.FromBinary( (Int64)vLastCheck );
 

@@ -29,7 +29,7 @@ namespace ObveVik {
 		public static extern int CloseThemeData(IntPtr hwnd);
 
 		[DllImport("uxtheme.dll", ExactSpelling = true, CharSet = CharSet.Unicode, SetLastError = false)]
-		public static extern int GetWindowTheme(IntPtr hWnd);
+		public static extern IntPtr GetWindowTheme(IntPtr hWnd);
 
 		[DllImport("uxtheme.dll", ExactSpelling = true, CharSet = System.Runtime.InteropServices.CharSet.Unicode, SetLastError = false)]
 		private extern static bool IsThemeActive();

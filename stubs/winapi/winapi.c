@@ -166,7 +166,7 @@ typedef struct { int32_t left, top, right, bottom; } RECT;
 WINAPI_EXPORT BOOL IsThemeActive(void) { return 0; }
 WINAPI_EXPORT HANDLE OpenThemeData(HANDLE hwnd, const uint16_t *classes) { return NULL; }
 WINAPI_EXPORT int32_t CloseThemeData(HANDLE theme) { return 0; }
-WINAPI_EXPORT int32_t GetWindowTheme(HANDLE hwnd) { return 0; }
+WINAPI_EXPORT HANDLE GetWindowTheme(HANDLE hwnd) { return NULL; }
 WINAPI_EXPORT int32_t GetThemeColor(HANDLE theme, int part, int state, int prop, int32_t *color) { return E_HANDLE; }
 WINAPI_EXPORT int32_t GetThemeBackgroundContentRect(HANDLE theme, HANDLE hdc, int part, int state, const RECT *bounds, RECT *content)
 {

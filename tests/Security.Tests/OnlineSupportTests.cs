@@ -101,7 +101,7 @@ namespace Security.Tests
 					string[] subjects = { "Suggest Features", "Feedback", "Support", "Bug" };
 					for (int i = 0; i < items.Length; i++)
 					{
-						Form mail = Compose(main, items[i], "user@example.org", i < 2 ? "Hello <world> " + i : null);
+						Form mail = Compose(main, items[i], "user@example.org", i < 2 ? "Hello <world> " + i + " a&b=c+d 100%" : null);
 						string stBody = (string)mail.Invoke(new Func<string>(() => Ui.Field<TextBox>(mail, "tbMessage").Text));
 						Ui.Click(mail, "Send");
 						Form box;
@@ -114,8 +114,10 @@ namespace Security.Tests
 						Assert.Contains("subject: " + subjects[i] + ", ", stKept);
 						Assert.Contains(" (" + stVersion + ")\n", stKept);
 						Assert.Contains("message: " + stBody.Replace("\r\n", "\n").Split('\n')[0], stKept);
+						if (i < 2)
+							Assert.Contains("message: " + stBody + "\n", stKept);
 						if (i == 0)
-							Assert.Contains("&message=Hello%20%3Cworld%3E%200", stKept);
+							Assert.Contains("&message=Hello+%3Cworld%3E+0", stKept);
 					}
 					Assert.Contains("Total Mem: " + (long.Parse(File.ReadAllLines("/proc/meminfo")[0].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries)[1]) / 1024) + "Mb", File.ReadAllText(Directory.GetFiles(stMailDir).OrderBy(f => f).Last()));
 
@@ -148,21 +150,32 @@ namespace Security.Tests
 		[Fact]
 		public void UpdateCheckTellsAHigherVersionNotTheSameAndSavesTheInterval() => Child.Run(delegate
 		{
+			string stKey = @"Software\Tallatro.com\" + FileVersionInfo.GetVersionInfo(Host.Out("Security.Tests.exe")).ProductName + @"\CheckUpdates\";
+			// An interval chosen before (monthly), and no check made yet with this version.
+			Registry.CurrentUser.DeleteSubKeyTree(stKey, false);
+			Registry.CurrentUser.CreateSubKey(stKey).SetValue("interval", 2, RegistryValueKind.DWord);
 			using (MainWindow main = new MainWindow())
 			{
-				string stKey = @"Software\Tallatro.com\" + FileVersionInfo.GetVersionInfo(Host.Out("Security.Tests.exe")).ProductName + @"\CheckUpdates\";
+				// The tests' own version is 2.9 (Security.Tests.csproj): 2.10 is a newer one, found by
+				// the check the program makes by itself 30 seconds after it starts.
 				FileVersionInfo installed = FileVersionInfo.GetVersionInfo(Host.Out("Security.Tests.exe"));
-				foreach (string stVersion in new[] { "99.0", installed.FileMajorPart + "." + installed.FileMinorPart })
+				foreach (string stVersion in new[] { "2.10", "99.0", installed.FileMajorPart + "." + installed.FileMinorPart })
 				{
 					Process site = Site(stVersion);
 					try
 					{
-						Menu(main, "Check for Updates");
-						Form check = Ui.WaitForm("Check for Updates");
+						if (stVersion != "2.10")
+							Menu(main, "Check for Updates");
+						Form check = Ui.WaitForm("Check for Updates", 60000);
 						Label status = (Label)check.Invoke(new Func<Label>(() => Ui.Field<Label>(check, "lblStatus")));
 						Assert.True(Host.WaitFor(() => !((string)check.Invoke(new Func<string>(() => status.Text))).StartsWith("Checking")));
 						string stStatus = (string)check.Invoke(new Func<string>(() => status.Text));
-						if (stVersion == "99.0")
+						if (stVersion == "2.10")
+						{
+							Assert.StartsWith("A new version 2.10 is available", stStatus);
+							Assert.Equal(2, check.Invoke(new Func<int>(() => Ui.Field<ComboBox>(check, "cbInterval").SelectedIndex)));
+						}
+						else if (stVersion == "99.0")
 						{
 							Assert.StartsWith("A new version 99.0 is available", stStatus);
 							check.Invoke(new MethodInvoker(() => Ui.Field<ComboBox>(check, "cbInterval").SelectedIndex = 0));
@@ -171,7 +184,8 @@ namespace Security.Tests
 							Assert.StartsWith("You have the latest version", stStatus);
 						Ui.Click(check, "OK");
 						Assert.True(Host.WaitFor(() => Ui.Do(() => !check.Visible)));
-						Assert.Equal(0, Registry.CurrentUser.OpenSubKey(stKey).GetValue("interval"));
+						Assert.True(Host.WaitFor(() => Registry.CurrentUser.OpenSubKey(stKey).GetValue("lastcheck") != null));
+						Assert.Equal(stVersion == "2.10" ? 2 : 0, Registry.CurrentUser.OpenSubKey(stKey).GetValue("interval"));
 					}
 					finally
 					{
