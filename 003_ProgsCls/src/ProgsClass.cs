@@ -351,7 +351,10 @@ namespace ProgsCls
 				// Capacity is reported in bytes per memory module and summed over all modules. Two
 				// 4 GB modules give 8589934592 bytes, shown below as 8192Mb.
 				ulTotalMem += Convert.ToUInt64(mo.Properties["Capacity"].Value);
+				mo.Dispose();
 			}
+			moc.Dispose();
+			mc.Dispose();
 
 			// Integer division truncates, so capacity under 1 Mb for the whole total shows as 0Mb.
 			sBody += string.Format("Total Mem: {0}Mb", ulTotalMem/1024/1024);

@@ -92,6 +92,7 @@ namespace WCLPro
 
 		public TransparentGroupBoxXP()
 		{
+			SetTransparent(m_bTransparent);
 		}
 
 		protected override void OnPaint(PaintEventArgs e)
@@ -154,6 +155,7 @@ namespace WCLPro
 			set
 			{
 				m_centerText = value;
+				Invalidate();
 			}
 		}
         
