@@ -635,8 +635,19 @@ namespace WinFortress
 						// Waits 100 ms, then kills the process and waits up to 1000 ms for it to
 						// exit.
 						Thread.Sleep(100);
-						if(!m_procID.m_process.HasExited) m_procID.m_process.Kill();
-						if(!m_procID.m_process.HasExited) m_procID.m_process.WaitForExit(1000);
+						try
+						{
+							if(!m_procID.m_process.HasExited) m_procID.m_process.Kill();
+							if(!m_procID.m_process.HasExited) m_procID.m_process.WaitForExit(1000);
+						}
+						catch(InvalidOperationException)
+						{
+							// It ended meanwhile.
+						}
+						catch(Win32Exception ex)
+						{
+							MessageBox.Show(ex.Message, "Kill process");
+						}
 					}		
 				}
 			}
@@ -647,22 +658,34 @@ namespace WinFortress
 			// While an alert is on screen, a new request is ignored and the pending one keeps its
 			// record and function type.
 			if (this.Visible) return;
+			// A new request is answered only by a reply again, not by the system close.
+			m_bToClose = false;
 			m_recordWait = fileWait;
 			m_funcType = funcType;
 			WinFortress myForm = (WinFortress)this.FormMain;
 			// If the requesting process cannot be found, the write is denied at once without
-			// showing the form.
+			// showing the form, and nothing is cached for it.
 			if(!myForm.GetProcessByID(m_recordWait.iPID, out m_procID))
 			{
+				cbAddToCacheProgram.Checked = false;
+				cbAddToCacheValue.Checked = false;
 				buttonDeny_Click(null, null);
 				return;
 			}
 			TB_FilePath.Text = m_procID.m_stFilename;
 
-			FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(m_procID.m_stFilename);
-			TB_FileVersion.Text = myFileVersionInfo.FileVersion;
-			TB_Company.Text = myFileVersionInfo.CompanyName;
-			TB_Copyright.Text = myFileVersionInfo.LegalCopyright;
+			// A program file that is gone or unreadable leaves its details empty.
+			try
+			{
+				FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(m_procID.m_stFilename);
+				TB_FileVersion.Text = myFileVersionInfo.FileVersion;
+				TB_Company.Text = myFileVersionInfo.CompanyName;
+				TB_Copyright.Text = myFileVersionInfo.LegalCopyright;
+			}
+			catch (Exception)
+			{
+				TB_FileVersion.Text = TB_Company.Text = TB_Copyright.Text = string.Empty;
+			}
 			TB_CreatePath.Text = m_recordWait.chFilePath;
 
 			Icon icon;
@@ -670,7 +693,11 @@ namespace WinFortress
 			// returned, the previous picture stays.
 			if (myForm.GetIcon(m_procID.m_stFilename, 256, out icon))
 			{
+				Image imgOld = Pict_Process.Image;
 				Pict_Process.Image = icon.ToBitmap();
+				icon.Dispose();
+				if (imgOld != null)
+					imgOld.Dispose();
 			}	
 			UpdateSearchButtons();
 		}

@@ -70,6 +70,9 @@ namespace WinFortress
 				Win32.SendMessage(listViewProCacheProgram.Handle, (uint)Win32.LVM_SETIMAGELIST, (int)Win32.LVSIL_SMALL, IntPtr.Zero);
 
 				UnLoadSkin();
+				m_imgClose.Dispose();
+				m_imgAllow.Dispose();
+				m_imgDeny.Dispose();
 
 				if (components != null) 
 				{
@@ -204,7 +207,7 @@ namespace WinFortress
 			// 
 			this.buttonXP_Close.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
 			this.buttonXP_Close.BackColor = System.Drawing.Color.LightSteelBlue;
-			this.buttonXP_Close.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.buttonXP_Close.DialogResult = System.Windows.Forms.DialogResult.OK;
 			this.buttonXP_Close.Image = null;
 			this.buttonXP_Close.Location = new System.Drawing.Point(448, 388);
 			this.buttonXP_Close.Name = "buttonXP_Close";
@@ -580,11 +583,15 @@ namespace WinFortress
 
 		private void FormCache_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
-			// The cache is written only when a delete or a toggle has set this flag; closing with
-			// no edits leaves the stored rules untouched.
-			if (m_bDataChanged) 
+			// The cache is written only when a delete or a toggle has set this flag and Save was
+			// pressed; Cancel or closing the dialog takes the stored rules back.
+			if (m_bDataChanged && DialogResult == DialogResult.OK) 
 			{
 				m_cache.Save();
+			}
+			else if (m_bDataChanged)
+			{
+				m_cache.Reload();
 			}
 		}
 		/// <summary>

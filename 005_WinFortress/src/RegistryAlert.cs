@@ -703,13 +703,24 @@ namespace WinFortress
 					// Afterwards this waits at most 1000 ms for it to exit, so the UI thread is
 					// never blocked for long.
 					Thread.Sleep(100);
-					if (!m_procID.m_process.HasExited) 
+					try
 					{
-						m_procID.m_process.Kill();
+						if (!m_procID.m_process.HasExited) 
+						{
+							m_procID.m_process.Kill();
+						}
+						if (!m_procID.m_process.HasExited) 
+						{
+							m_procID.m_process.WaitForExit(1000);
+						}
 					}
-					if (!m_procID.m_process.HasExited) 
+					catch (InvalidOperationException)
 					{
-						m_procID.m_process.WaitForExit(1000);
+						// It ended meanwhile.
+					}
+					catch (Win32Exception ex)
+					{
+						MessageBox.Show(ex.Message, "Kill process");
 					}
 				}
 			}
@@ -722,6 +733,8 @@ namespace WinFortress
 		public void InitLock(RegDriverManager.RECORD_REG_WAIT RegWait, RegDriverManager.EN_REG_FUNCTION funcType) 
 		{
 			if (this.Visible) return;
+			// A new request is answered only by a reply again, not by the system close.
+			m_bToClose = false;
 			m_recordWait = RegWait;
 			m_funcType = funcType;
 			WinFortress pWinFortress;
@@ -729,6 +742,9 @@ namespace WinFortress
 			// Find process by given ID
 			if (!pWinFortress.GetProcessByID(m_recordWait.iPID, out m_procID)) 
 			{
+				// The default answer is given without the form, and nothing is cached for it.
+				this.cbAddToCacheProgram.Checked = false;
+				this.cbAddToCacheValue.Checked = false;
 				if (pWinFortress.Config.bAutoAllow) 
 				{
 					this.buttonAllow_Click(null, null);
@@ -744,18 +760,32 @@ namespace WinFortress
 
 			this.TB_FilePath.Text = m_procID.m_stFilename;
 			// The version details come from the executable on disk, so the same path also drives
-			// the web search buttons and Locate.
-			FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(m_procID.m_stFilename);
-			this.TB_FileVersion.Text = myFileVersionInfo.FileVersion;
-			this.TB_Company.Text = myFileVersionInfo.CompanyName;
-			this.TB_Copyright.Text = myFileVersionInfo.LegalCopyright;
+			// the web search buttons and Locate. A file that is gone or unreadable leaves its
+			// details empty.
+			try
+			{
+				FileVersionInfo myFileVersionInfo = FileVersionInfo.GetVersionInfo(m_procID.m_stFilename);
+				this.TB_FileVersion.Text = myFileVersionInfo.FileVersion;
+				this.TB_Company.Text = myFileVersionInfo.CompanyName;
+				this.TB_Copyright.Text = myFileVersionInfo.LegalCopyright;
+			}
+			catch (Exception)
+			{
+				this.TB_FileVersion.Text = this.TB_Company.Text = this.TB_Copyright.Text = string.Empty;
+			}
 			this.TB_KeyPath.Text = m_recordWait.stRegKey;
 			this.TB_KeyValue.Text = m_recordWait.stRegValue;
 
 			Icon pReciveIcon;
 			if (pWinFortress.GetIcon(m_procID.m_stFilename, 256, out pReciveIcon)) 
 			{
+				Image imgOld = this.Pict_Process.Image;
 				this.Pict_Process.Image = pReciveIcon.ToBitmap();
+				pReciveIcon.Dispose();
+				if (imgOld != null)
+				{
+					imgOld.Dispose();
+				}
 			}
 
 			UpdateSearchButtons();

@@ -182,6 +182,8 @@ namespace WinFortress
 		private string m_stFilename = string.Empty;
 		private string m_stExtProgram	= "_Prog";
 		private string m_stExtItem		= "_Item";
+		// This serializer's constructor builds a new assembly each time, so one is kept for all.
+		private static XmlSerializer m_serializer;
 
 		public CacheContainer(string stDir, string stFilename)
 		{
@@ -272,7 +274,9 @@ namespace WinFortress
 			{
 				// CacheItem is listed as an extra type because the ArrayList fields hold untyped
 				// objects the serializer must recognise.
-				serializer = new XmlSerializer(typeof(CacheData), new Type[] { typeof(CacheItem)});
+				if (m_serializer == null)
+					m_serializer = new XmlSerializer(typeof(CacheData), new Type[] { typeof(CacheItem)});
+				serializer = m_serializer;
 			}
 			catch {}
 			if (serializer == null)
@@ -284,6 +288,15 @@ namespace WinFortress
 			serializer.Serialize(stream, m_data);
 			stream.Close();
 			return true;
+		}
+
+		/// <summary>
+		/// Takes back edits not saved: the rules are read again from the file.
+		/// </summary>
+		public void Reload()
+		{
+			m_data = null;
+			Init();
 		}
 
 		private void InitUnSavedItems(bool bProgs)

@@ -19,7 +19,8 @@ namespace Security.Tests
 		/// <summary>
 		/// Mono's GDI+ (libgdiplus) is not safe to use from two UI threads at once, and the program
 		/// shows its alerts and its mail progress on threads of their own; a child that dies of a
-		/// native crash there is run once more.
+		/// native crash there is run once more, as is one that found the display resetting after
+		/// the child before it left (Xvfb resets when its last client goes).
 		/// </summary>
 		public static void Run(Action body, [CallerMemberName] string stMethod = null)
 		{
@@ -34,7 +35,7 @@ namespace Security.Tests
 				string stOutput;
 				if (RunChild(stClass, stMethod, out stOutput))
 					return;
-				Assert.True(iTry < 3 && stOutput.Contains("Got a SIGSEGV while executing native code"), stOutput);
+				Assert.True(iTry < 3 && (stOutput.Contains("Got a SIGSEGV while executing native code") || stOutput.Contains("Could not open display")), stOutput);
 			}
 		}
 

@@ -47,6 +47,14 @@ namespace Security.Tests
 					Assert.Equal("allowed", Hook.File(requester.Id, Path.Combine(stTemp, "other.exe")).Result);
 					Assert.True(Host.WaitFor(() => Ui.Do(() => main.Form.tsslFiles.Text) == "Files: 4/3/1"), Ui.Do(() => main.Form.tsslFiles.Text));
 
+					// A program whose file is gone since it started is asked about all the same.
+					Process gone = Hook.Gone("filegone");
+					var goneAsked = Hook.File(gone.Id, Path.Combine(stTemp, "gone.exe"));
+					Ui.Click(Ui.WaitForm("File Alert"), "Deny");
+					Assert.Equal("denied", goneAsked.Result);
+					Assert.True(Host.WaitFor(NoAlert));
+					gone.Kill();
+
 					// The cache dialog lists the program; its toggle denies it from then on.
 					Ui.Post(() => Ui.Field<ButtonXP>(frame, "buttonXP_CachView").PerformClick());
 					Form cache = Ui.WaitForm("File Cache");
@@ -61,6 +69,14 @@ namespace Security.Tests
 					}));
 					Ui.Click(cache, "Save");
 					Assert.Equal("denied", Hook.File(requester.Id, Path.Combine(stTemp, "last.exe")).Result);
+					Assert.True(NoAlert());
+
+					// A toggle that is cancelled is taken back.
+					Ui.Post(() => Ui.Field<ButtonXP>(frame, "buttonXP_CachView").PerformClick());
+					cache = Ui.WaitForm("File Cache");
+					cache.Invoke(new MethodInvoker(() => ((ButtonXP)Ui.Field<ListViewPro>(cache, "listViewProCacheProgram").GetEmbeddedControl(1, 0)).PerformClick()));
+					Ui.Click(cache, "Cancel");
+					Assert.Equal("denied", Hook.File(requester.Id, Path.Combine(stTemp, "again.exe")).Result);
 					Assert.True(NoAlert());
 					Assert.Contains("last.exe", File.ReadAllText(Host.Out("Logs/FileLog.html")));
 				}

@@ -133,5 +133,16 @@ namespace Security.Tests
 			Process.Start("chmod", "+x \"" + stExe + "\"").WaitForExit();
 			return Process.Start(new ProcessStartInfo(stExe, "600") { UseShellExecute = false });
 		}
+
+		/// <summary>
+		/// A process whose program file has been deleted since it started.
+		/// </summary>
+		public static Process Gone(string stName)
+		{
+			Process p = Hook.Requester(stName);
+			Assert.True(Host.WaitFor(() => System.IO.File.ReadAllText("/proc/" + p.Id + "/comm").Trim() == stName));
+			System.IO.File.Delete(Path.Combine(Environment.GetEnvironmentVariable("TEMP"), stName));
+			return p;
+		}
 	}
 }

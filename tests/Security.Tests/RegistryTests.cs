@@ -53,6 +53,14 @@ namespace Security.Tests
 					Assert.True(NoAlert());
 					Assert.True(Host.WaitFor(() => Status(main) == "Registry: 4/3/1"), Status(main));
 
+					// A program whose file is gone since it started is asked about all the same.
+					Process gone = Hook.Gone("reggone");
+					var goneAsked = Hook.Reg(gone.Id, Hook.RunKey + @"\wf5");
+					Ui.Click(Ui.WaitForm("Registry Alert"), "Deny");
+					Assert.Equal("denied", goneAsked.Result);
+					Assert.True(Host.WaitFor(NoAlert), string.Join("|", Ui.OpenForms().Select(f => f.Text + f.Visible)));
+					gone.Kill();
+
 					string stLog = File.ReadAllText(Host.Out("Logs/RegistryLog.html"));
 					Assert.Contains(Hook.RunKey + @"\wf1", stLog);
 					Assert.Contains(@"HKEY_CURRENT_USER\SOFTWARE\WFTest\outside", stLog);
