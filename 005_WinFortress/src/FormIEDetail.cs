@@ -476,6 +476,8 @@ namespace WinFortress
 
 			if (ieData.RegKeyRoot != null) {
 				this.TB_KeyPath.Text = ieData.RegKeyRoot.Name + "\\" + ieData.stRegSubKeyFull;
+			} else {
+				this.TB_KeyPath.Text = string.Empty;
 			}
 
 			FileVersionInfo pDetails = null;
@@ -487,6 +489,7 @@ namespace WinFortress
 				System.Drawing.Icon icon;
 				if (m.GetIcon (path, 256, out icon)) {
 					this.ProcessIcon = icon.ToBitmap ();
+					icon.Dispose ();
 				}
 
 				// GetVersionInfo throws for a missing or unreadable file. The error is swallowed
@@ -642,8 +645,12 @@ namespace WinFortress
 		/// </summary>
 		public System.Drawing.Image ProcessIcon {
 			set {
+				System.Drawing.Image imgOld = m_Image;
 				m_Image = value;
 				this.Pict_Process.Image = m_Image;
+				if (imgOld != null && imgOld != value) {
+					imgOld.Dispose ();
+				}
 			}
 		}
 

@@ -518,7 +518,7 @@ namespace WinFortress
 
 		/// <summary>
 		/// Filename must be set before the dialog is shown. If the version info cannot be read,
-		/// every field keeps its designer value and the search buttons stay enabled.
+		/// the file fields are cleared and the search buttons disabled.
 		/// </summary>
 		public void ShowCurrentItem()
 		{
@@ -532,6 +532,7 @@ namespace WinFortress
 
 			if(fviCurrent == null)
 			{
+				Details							= null;
 				return;
 			}
 			//try and get a yummy big icon
@@ -542,6 +543,7 @@ namespace WinFortress
 			if(frmMain.GetIcon(Filename, 256u, out icoCurrent))
 			{
 				ProcessIcon						= icoCurrent.ToBitmap();
+				icoCurrent.Dispose();
 			}
 
 			Details								= fviCurrent; 

@@ -575,10 +575,12 @@ namespace WinFortress
             {
 
             }
-            // If the version info cannot be read, the method returns here, leaving the fields and
-            // icon from the previous entry on screen.
+            // If the version info cannot be read (the file is gone or denied), the file fields and
+            // icon are cleared as for an empty path.
             if (fvi == null)
             {
+                this.Details = null;
+                this.ProcessIcon = null;
                 return;
             }
 
@@ -588,6 +590,7 @@ namespace WinFortress
             if (wf.GetIcon(stTemp, 256, out ico))
             {
                 this.ProcessIcon = ico.ToBitmap();
+                ico.Dispose();
             }
 
             this.Details = fvi;
@@ -627,6 +630,7 @@ namespace WinFortress
 
                 if (m_fvDetails == null)
                 {
+                    this.TB_Process.Text = string.Empty;
                     this.TB_Description2.Text = string.Empty;
                     this.TB_Path.Text = string.Empty;
                     this.TB_FileVersion.Text = string.Empty;
@@ -673,9 +677,13 @@ namespace WinFortress
 		{
 			set
 			{
-				// The image is kept and shown as given, and null clears the picture.
+				// The image is kept and shown as given, and null clears the picture; the one shown
+				// before is freed.
+				Image imgOld = m_Image;
 				m_Image=value;
                 Pict_Process.Image = m_Image;
+				if (imgOld != null && imgOld != value)
+					imgOld.Dispose();
 			}
 		}
 		public string ExeName

@@ -652,11 +652,15 @@ namespace WinFortress
 
 			// The controller is built from the WMI "Name" property, so it targets the service key
 			// name, not the display caption shown in the title.
+			if (m_controller != null)
+			{
+				m_controller.Dispose();
+			}
 			m_controller = new System.ServiceProcess.ServiceController(TB_Service.Text);
-			// Start is offered only when the service is neither running nor paused; Stop is always
-			// the opposite of Start, so a paused service can be stopped.
-			this.btn_Start.Enabled = !((m_controller.Status == System.ServiceProcess.ServiceControllerStatus.Running) || (m_controller.Status == System.ServiceProcess.ServiceControllerStatus.Paused));
-			this.btn_Stop.Enabled = !(this.btn_Start.Enabled);
+			// Start is offered only when the service is stopped and not disabled; Stop whenever it
+			// is neither stopped nor stopping, so a paused or starting service can be stopped.
+			this.btn_Start.Enabled = (m_controller.Status == System.ServiceProcess.ServiceControllerStatus.Stopped) && (m_serviceObject.Properties["StartMode"].Value.ToString() != "Disabled");
+			this.btn_Stop.Enabled = !((m_controller.Status == System.ServiceProcess.ServiceControllerStatus.Stopped) || (m_controller.Status == System.ServiceProcess.ServiceControllerStatus.StopPending));
 
 			// Pause and Resume stay disabled for services that do not accept pause and continue,
 			// so their handlers are only reachable when the controller allows them.
@@ -681,24 +685,25 @@ namespace WinFortress
 			else
 			{
 				System.Diagnostics.FileVersionInfo vi = null;
-				// A file that cannot be read for version data is ignored; the fields then keep
-				// whatever the previous service showed.
+				// A file that cannot be read for version data leaves the fields and icon empty,
+				// not showing the previous service's.
 				try
 				{
                     vi = System.Diagnostics.FileVersionInfo.GetVersionInfo(strFileName);
 				}
 				catch{};
+				this.ProcessIcon = null;
 				if (vi != null)
 				{
                     System.Drawing.Icon proc;
-                    // The icon is replaced only when the owner returns one, so a failed lookup
-                    // leaves the previous picture in place.
+                    // The icon is shown only when the owner returns one.
                     if (wf.GetIcon(strFileName, 256, out proc))
 					{
 						this.ProcessIcon = proc.ToBitmap();
+						proc.Dispose();
 					}
-					this.Details = vi;
 				}
+				this.Details = vi;
 			}
 		}
 		public void ShowNextItem()
@@ -825,7 +830,15 @@ namespace WinFortress
 		{
 			// Start, Stop, Pause and Continue only send the request; the refresh that follows may
 			// still show a pending state rather than the final one.
-			m_controller.Start();
+			// A service that refuses (no rights, its program missing) says why.
+			try
+			{
+				m_controller.Start();
+			}
+			catch (System.InvalidOperationException ex)
+			{
+				System.Windows.Forms.MessageBox.Show(ex.Message, "Start Service");
+			}
 			ShowCurrentItem();
 			// Tells the owner after the dialog closes that the service list needs reloading.
 			UpdateRequred = true;
@@ -833,27 +846,52 @@ namespace WinFortress
 
 		private void btn_Stop_Click(object sender, System.EventArgs e)
 		{
-			m_controller.Stop();
+			try
+			{
+				m_controller.Stop();
+			}
+			catch (System.InvalidOperationException ex)
+			{
+				System.Windows.Forms.MessageBox.Show(ex.Message, "Stop Service");
+			}
 			ShowCurrentItem();
 			this.UpdateRequred = true;
 		}
 
 		private void btn_Pause_Click(object sender, System.EventArgs e)
 		{
-			m_controller.Pause();
+			try
+			{
+				m_controller.Pause();
+			}
+			catch (System.InvalidOperationException ex)
+			{
+				System.Windows.Forms.MessageBox.Show(ex.Message, "Pause Service");
+			}
 			ShowCurrentItem();
 			this.UpdateRequred = true;
 		}
 
 		private void btn_Resume_Click(object sender, System.EventArgs e)
 		{
-			m_controller.Continue();
+			try
+			{
+				m_controller.Continue();
+			}
+			catch (System.InvalidOperationException ex)
+			{
+				System.Windows.Forms.MessageBox.Show(ex.Message, "Resume Service");
+			}
 			ShowCurrentItem();
 			this.UpdateRequred = true;
 		}
 
 		private void btn_Apply_Click(object sender, System.EventArgs e)
 		{
+			if (CB_Startup.SelectedItem == null)
+			{
+				return;
+			}
 			System.Management.ManagementBaseObject inParams;
 			inParams = m_serviceObject.GetMethodParameters("ChangeStartMode");
 			// The selected text is passed as the WMI start mode, so the combo items must stay
@@ -891,8 +929,13 @@ namespace WinFortress
 		{
 			set
 			{
+				System.Drawing.Image imgOld = m_Image;
 				m_Image = value;
 				this.Pict_Process.Image = this.m_Image;
+				if (imgOld != null && imgOld != value)
+				{
+					imgOld.Dispose();
+				}
 			}
 		}
 		

@@ -322,6 +322,10 @@ namespace WinFortress
         {
             WinFortress form = (WinFortress)base.ParentForm;
 
+            if (this.LV_Autorun.SelectedItems.Count == 0)
+            {
+                return;
+            }
             if (form.IsQuestionShowOk("Delete autorun item", "Are you sure that you want to delete:\n", LV_Autorun) == false)
             {
                 return;
@@ -846,26 +850,26 @@ namespace WinFortress
             {
                 RegistryKey rkDisabled = null;
                 // This is the same longest-name-first test as above, mapping a disabled key back
-                // to its standard Windows run key in the same hive.
+                // to its standard Windows run key in the same hive, created if it is missing.
                 if (stSubKey.IndexOf(@"RunServicesOnce", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServicesOnce\", true);
+                    rkDisabled = rkRoot.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServicesOnce\");
                 }
                 else if (stSubKey.IndexOf(@"RunServices", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServices\", true);
+                    rkDisabled = rkRoot.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunServices\");
                 }
                 else if (stSubKey.IndexOf(@"RunOnceEx", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnceEx\", true);
+                    rkDisabled = rkRoot.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\RunOnceEx\");
                 }
                 else if (stSubKey.IndexOf(@"Runonce", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Runonce\", true);
+                    rkDisabled = rkRoot.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Runonce\");
                 }
                 else if (stSubKey.IndexOf(@"Run", StringComparison.OrdinalIgnoreCase) > 0)
                 {
-                    rkDisabled = rkRoot.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\", true);
+                    rkDisabled = rkRoot.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run\");
                 }
 
                 rkDisabled.SetValue(stValueName, stExePath);

@@ -1305,15 +1305,15 @@ namespace WinFortress
             System.Reflection.Assembly thisExe;
             thisExe = GetType().Assembly;
 
-            // One stream feeds two buttons. Image.FromStream reads it for the first, so the second
-            // call depends on how the stream position is handled.
+            // Each button's image reads a stream of its own: Image.FromStream leaves a stream at its
+            // end.
             System.IO.Stream fileBtnAdd = thisExe.GetManifestResourceStream("WinFortress.images.plus.png");
             btn_AddFiles_Dir.ImageNormal = Image.FromStream(fileBtnAdd);
-            btn_AddFiles_Ext.ImageNormal = Image.FromStream(fileBtnAdd);
+            btn_AddFiles_Ext.ImageNormal = Image.FromStream(thisExe.GetManifestResourceStream("WinFortress.images.plus.png"));
 
             System.IO.Stream fileBtnDel = thisExe.GetManifestResourceStream("WinFortress.images.minus.png");
             btn_RemoveFiles_Dir.ImageNormal = Image.FromStream(fileBtnDel);
-            btn_RemoveFiles_Ext.ImageNormal = Image.FromStream(fileBtnDel);
+            btn_RemoveFiles_Ext.ImageNormal = Image.FromStream(thisExe.GetManifestResourceStream("WinFortress.images.minus.png"));
 
             System.IO.Stream fileBtnReload = thisExe.GetManifestResourceStream("WinFortress.images.refresh.png");
             buttonXP_Refresh.ImageNormal = Image.FromStream(fileBtnReload);
@@ -1834,13 +1834,16 @@ namespace WinFortress
             else
                 drivevalue = drivename;
             int icon_index = ((DriveInfo)m_availableDrivesList[e.Index]).Icon;
-            g.FillRectangle(new SolidBrush(e.BackColor), new Rectangle(0, 0, bm.Width, bm.Height));
-            g.DrawString(drivevalue, e.Font, new SolidBrush(e.ForeColor), new Point(20 + prefix, (bm.Height - e.Font.Height) / 2));
+            using (SolidBrush brBack = new SolidBrush(e.BackColor))
+                g.FillRectangle(brBack, new Rectangle(0, 0, bm.Width, bm.Height));
+            using (SolidBrush brText = new SolidBrush(e.ForeColor))
+                g.DrawString(drivevalue, e.Font, brText, new Point(20 + prefix, (bm.Height - e.Font.Height) / 2));
 
             g.DrawImage(imageListDrivesSmall.Images[icon_index], new Rectangle(new Point(3 + prefix, 0), new Size(16, 16)));
 
             e.Graphics.DrawImage(bm, e.Bounds.X, e.Bounds.Y);
 
+            g.Dispose();
             bm.Dispose();
 
         }

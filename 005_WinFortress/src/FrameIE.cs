@@ -344,9 +344,7 @@ namespace WinFortress {
                         data.enIEType = IEType;
                         data.Description = row[1];
                         lvitem.Tag = data;
-                        // This add goes to the list directly, not through the thread-safe helper
-                        // that the normal path uses.
-                        lv.Items.Add(lvitem);                        
+                        ListviewManagerThreadSafe.AddListViewItem(this, lv, lvitem);
                         continue;
                     } 
                     else
@@ -515,19 +513,33 @@ namespace WinFortress {
 
             // Toolbar plug-ins are stored as values under a single key, so only the value is
             // deleted; every other type owns a subkey, which is removed whole. DeleteSubKey fails
-            // if that subkey has children of its own.
-            if (data.enIEType != IE_Type.Toolbar)
+            // if that subkey has children of its own; a failure (that, no rights, an entry already
+            // gone) is shown.
+            try
             {
-                data.RegKeyRoot.DeleteSubKey(data.stRegSubKeyFull);
+                if (data.enIEType != IE_Type.Toolbar)
+                {
+                    data.RegKeyRoot.DeleteSubKey(data.stRegSubKeyFull);
+                }
+                else
+                {
+                    RegistryKey rkTemp;
+                    // Opened writable because DeleteValue needs write access.
+                    rkTemp = data.RegKeyRoot.OpenSubKey(data.stRegSubKey, true);
+                    try
+                    {
+                        rkTemp.DeleteValue(data.stRegValue);
+                    }
+                    finally
+                    {
+                        rkTemp.Close();
+                    }
+                }
             }
-            else
+            catch (Exception ex)
             {
-                RegistryKey rkTemp;
-                // Opened writable because DeleteValue needs write access.
-                rkTemp = data.RegKeyRoot.OpenSubKey(data.stRegSubKey, true);
-                rkTemp.DeleteValue(data.stRegValue);
-                rkTemp.Close();
-            }            
+                MessageBox.Show(ex.Message, "Can't delete IE Plug-in");
+            }
             
             // The list is rebuilt from the registry after a delete, not edited in place.
             Init();

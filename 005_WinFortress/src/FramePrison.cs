@@ -501,19 +501,20 @@ namespace WinFortress
 		private void FramePrison_Load(object sender, System.EventArgs e)
 		{
 			System.Reflection.Assembly myAssembly = this.GetType().Assembly;
+			// Each image reads a stream of its own: a decoded stream is left at its end.
 			Stream iconStream = myAssembly.GetManifestResourceStream("WinFortress.images.plus.png");
 			buttonProgramAdd.ImageNormal = Image.FromStream(iconStream);
-			btnRegistryAddKey.ImageNormal = Image.FromStream(iconStream);
-			btn_AddFiles_Dir.ImageNormal = Image.FromStream(iconStream);
+			btnRegistryAddKey.ImageNormal = Image.FromStream(myAssembly.GetManifestResourceStream("WinFortress.images.plus.png"));
+			btn_AddFiles_Dir.ImageNormal = Image.FromStream(myAssembly.GetManifestResourceStream("WinFortress.images.plus.png"));
 
 			iconStream = myAssembly.GetManifestResourceStream("WinFortress.images.minus.png");
 			buttonProgramRemove.ImageNormal = Image.FromStream(iconStream);
-			btnRegistryRemoveKey.ImageNormal = Image.FromStream(iconStream);
-			btn_RemoveFiles_Dir.ImageNormal = Image.FromStream(iconStream);
+			btnRegistryRemoveKey.ImageNormal = Image.FromStream(myAssembly.GetManifestResourceStream("WinFortress.images.minus.png"));
+			btn_RemoveFiles_Dir.ImageNormal = Image.FromStream(myAssembly.GetManifestResourceStream("WinFortress.images.minus.png"));
 
 			iconStream = myAssembly.GetManifestResourceStream("WinFortress.images.change.png");
 			btnRegistryUpdateKey.ImageNormal = Image.FromStream(iconStream);
-			btn_UpdateFiles_Dir.ImageNormal = Image.FromStream(iconStream);
+			btn_UpdateFiles_Dir.ImageNormal = Image.FromStream(myAssembly.GetManifestResourceStream("WinFortress.images.change.png"));
 
 			iconStream = myAssembly.GetManifestResourceStream("WinFortress.images.Browse.png");
 			buttonXP_Browse.ImageNormal = Image.FromStream(iconStream);

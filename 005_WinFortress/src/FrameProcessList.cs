@@ -390,6 +390,7 @@ namespace WinFortress
 					break;
 				}
 			}
+			processcollection.Dispose();
 			processes.Dispose();
 			processes=null;
 		}
@@ -562,6 +563,9 @@ namespace WinFortress
 			ListviewManagerThreadSafe.Sort(this,listViewProcess);
 			ListviewManagerThreadSafe.EndUpdate(this,listViewProcess);
 			ListviewManagerThreadSafe.SetSelectedItem(this,listViewProcess,iSelected);
+			foreach (ManagementObject proc in processcollection)
+				proc.Dispose();
+			processcollection.Dispose();
 			processes.Dispose();
 			processes=null;			
 		}
@@ -818,9 +822,11 @@ namespace WinFortress
 			for(int i=0;i<m_iArrPID.Count;i++)
 			{
 				int iPid = (int)m_iArrPID[i];
-				System.Diagnostics.Process proc = System.Diagnostics.Process.GetProcessById(iPid);
-			// Processes with base priority 0 are skipped silently. GetProcessById throws if a PID
-			// has exited, which stops the loop before m_iArrPID is cleared.
+				System.Diagnostics.Process proc;
+				// A PID that has exited is skipped.
+				try { proc = System.Diagnostics.Process.GetProcessById(iPid); }
+				catch (ArgumentException) { continue; }
+			// Processes with base priority 0 are skipped silently.
 			if (proc.BasePriority != 0)
 			{
 				// process.BasePriority == 0 means system process or user process
@@ -838,8 +844,10 @@ namespace WinFortress
 		private void bringToFrontToolStripMenuItem_Click(object sender, System.EventArgs e)
 		{
 			if(m_iArrPID.Count==0)return;
-			System.Diagnostics.Process proc = System.Diagnostics.Process.GetProcessById((int)m_iArrPID[0]);
-			if (proc == null)return;
+			System.Diagnostics.Process proc;
+			// The process may have exited since the menu opened.
+			try { proc = System.Diagnostics.Process.GetProcessById((int)m_iArrPID[0]); }
+			catch (ArgumentException) { return; }
 			if (proc.MainWindowHandle == IntPtr.Zero)
 				MessageBox.Show("No visible windows found for this process", "Warning");
 			else
@@ -905,9 +913,8 @@ namespace WinFortress
 				int iPid = (int)m_iArrPID[i];
 				WinFortress.CProcessID  p;
 				bool bOkProc= win.GetProcessByID((int)iPid,out p);
-				// Same early exit as in kill-and-delete: one vanished PID stops the remaining
-				// kills and skips the list refresh.
-				if(!bOkProc)return;
+				// A vanished PID is skipped; the remaining ones are still killed.
+				if(!bOkProc)continue;
 				win.KillProcess(iPid);
 			}
 			m_iArrPID.Clear();
@@ -925,9 +932,9 @@ namespace WinFortress
 				int iPid = (int)m_iArrPID[i];
 				WinFortress.CProcessID cp;
 				bool bOkProc=win.GetProcessByID((int)iPid,out cp);
-				// A PID that can no longer be resolved ends the whole loop early, so later PIDs
-				// are neither killed nor deleted and m_iArrPID is left uncleared.
-				if(!bOkProc)return;
+				// A PID that can no longer be resolved is skipped; later PIDs are still killed and
+				// deleted.
+				if(!bOkProc)continue;
                 win.KillProcess(iPid);
 				// With no directory separator in the stored filename nothing is moved or deleted,
 				// though the process has already been killed.

@@ -305,6 +305,7 @@ namespace WinFortress{
 						ServiceItem.ImageIndex = iImageIndex;
 					}
 					ListviewManagerThreadSafe.AddListViewItem(this, LV_Services, ServiceItem);
+					MO.Dispose();
 				}
 				// Sorting happens before EndUpdate so the list repaints once, already ordered.
 				ListviewManagerThreadSafe.Sort(this, LV_Services);
@@ -313,6 +314,7 @@ namespace WinFortress{
 			// Re-Select the previously selected item if there was one...
 			ListviewManagerThreadSafe.SetSelectedItem(this, LV_Services, selectedItemIndex);
 			// Clean up!!
+			MOC.Dispose();
 			if( MC != null ){ MC.Dispose(); }
 	}
 		

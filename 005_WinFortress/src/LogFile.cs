@@ -132,9 +132,10 @@ tr.header
 			// *********************************************
 			if(oStream.Length > 30000000)
 			{
+				// The file starts again with its header, and this row follows it.
 				oStream.Close();
 				Clear();
-				return;
+				oStream = new FileStream(m_stFilename, FileMode.Append, FileAccess.Write, FileShare.Read);
 			}
 
 			// **************************************************

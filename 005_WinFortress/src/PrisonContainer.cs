@@ -302,6 +302,11 @@ namespace WinFortress {
               // Only the first stValue.Length characters are compared, ignoring case. For example,
               // list entry "C:\\Data" against "C:\\Data\\a.txt" returns 0, which counts as found.
               int iCompare = string.Compare(stValue, 0, stY, 0, stValue.Length, true);
+              // The entry must end at a separator of the path: "C:\\Data" does not cover
+              // "C:\\DataX\\a.txt", which is then ordered by the whole text.
+              if (iCompare == 0 && stY.Length > stValue.Length && !stValue.EndsWith("\\") && !stValue.EndsWith("/")
+                  && stY[stValue.Length] != '\\' && stY[stValue.Length] != '/')
+                  iCompare = string.Compare(stValue, stY, true);
 
               return iCompare;
             }

@@ -28,7 +28,9 @@ namespace WinFortress
             {
                 //win9x, me uses
                 RegistryKey key = Registry.DynData.OpenSubKey(@"PerfStats\StatData", false);
-                int retValue = (int)key.GetValue(@"KERNEL\CPUUsage");
+                // The kernel keeps the value as four bytes of binary data.
+                object oValue = key.GetValue(@"KERNEL\CPUUsage");
+                int retValue = oValue is byte[] ? BitConverter.ToInt32((byte[])oValue, 0) : (int)oValue;
                 key.Close();
                 key = null;
                 return retValue;

@@ -1,7 +1,7 @@
 // Stand-in for the Windows 9x kernel's performance data (DESIGN.md item 10): on Mono,
 // SystemManager.GetCPUUsage reads HKEY_DYN_DATA\PerfStats\StatData, value KERNEL\CPUUsage, as
-// that kernel kept it. This keeps the value current, once a second, from /proc/stat, through
-// Mono's registry. Start it beside the program; it runs until it is stopped.
+// that kernel kept it (four bytes of binary data). This keeps the value current, once a second,
+// from /proc/stat, through Mono's registry. Start it beside the program; it runs until it is stopped.
 using System;
 using System.IO;
 using System.Threading;
@@ -30,7 +30,7 @@ namespace StandIn
 				lLastBusy = lBusy;
 				lLastTotal = lTotal;
 				using (RegistryKey key = Registry.DynData.CreateSubKey(@"PerfStats\StatData"))
-					key.SetValue(@"KERNEL\CPUUsage", iPercent, RegistryValueKind.DWord);
+					key.SetValue(@"KERNEL\CPUUsage", BitConverter.GetBytes(iPercent), RegistryValueKind.Binary);
 				Thread.Sleep(1000);
 			}
 		}

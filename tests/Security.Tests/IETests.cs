@@ -38,6 +38,18 @@ namespace Security.Tests
 				Ui.Click(Ui.WaitForm("Delete IE Plug-in"), "Yes");
 				Assert.True(Host.WaitFor(() => Registry.LocalMachine.OpenSubKey(stExtensions + "\\" + stGuid) == null));
 				Assert.True(Host.WaitFor(() => Ui.Do(() => frame.lv.Items.Cast<ListViewItem>().All(i => !((WinFortress.IEData)i.Tag).stRegSubKeyFull.EndsWith(stGuid)))));
+
+				// An entry removed meanwhile by another program: the failure is shown.
+				string stGone = "{" + Guid.NewGuid() + "}";
+				Registry.LocalMachine.CreateSubKey(stExtensions + "\\" + stGone).SetValue("Exec", "/bin/sleep");
+				main.SelectRow(frame.lv, i => ((WinFortress.IEData)i.Tag).stRegSubKeyFull.EndsWith(stGone), Ui.Field<ButtonXP>(frame, "Btn_Refresh_IE"));
+				Registry.LocalMachine.DeleteSubKeyTree(stExtensions + "\\" + stGone);
+				Ui.Post(() => Ui.Field<ButtonXP>(frame, "btn_Delete_IEPlug").PerformClick());
+				Ui.Click(Ui.WaitForm("Delete IE Plug-in"), "Yes");
+				Ui.Click(Ui.WaitForm("Can't delete IE Plug-in"), "OK");
+				// The list is read again without it.
+				Assert.True(Host.WaitFor(() => Ui.Do(() => frame.lv.Items.Cast<ListViewItem>().All(i => !((WinFortress.IEData)i.Tag).stRegSubKeyFull.EndsWith(stGone)))
+					&& !Ui.Field<System.Threading.Thread>(frame, "m_threadIEList").IsAlive));
 			}
 			Registry.ClassesRoot.DeleteSubKeyTree("CLSID\\" + stClsid);
 		});

@@ -51,6 +51,7 @@ namespace Security.Tests
 					Assert.Equal("denied", Hook.Reg(jailed.Id, @"HKEY_CLASSES_ROOT\.jail\k").Result);
 					Assert.Equal("allowed", Hook.File(jailed.Id, Path.Combine(stAppData, "data.exe")).Result);
 					Assert.Equal("denied", Hook.File(jailed.Id, "/var/tmp/outside.exe").Result);
+					Assert.Equal("denied", Hook.File(jailed.Id, stAppData + "X/beside.exe").Result);
 					Assert.True(NoAlert());
 					string stRegLog = File.ReadAllText(Host.Out("Data/Prison/jailed/jailed_RegistryLog.html"));
 					Assert.Contains(@"HKEY_CURRENT_USER\Software\WFJail\k", stRegLog);

@@ -42,10 +42,32 @@ namespace Security.Tests
 				Ui.Click(details, "Close");
 				Assert.True(Host.WaitFor(() => Ui.Do(() => !details.Visible)));
 
+				// Stepping on to a process whose program file is gone shows nothing of the row before.
+				Process gone = Hook.Gone("gone");
+				Select(main, gone.Id);
+				int[] near = Ui.Do(delegate
+				{
+					ListViewItem[] rows = main.Form.m_FrameProcList.lv.Items.Cast<ListViewItem>().ToArray();
+					int iGone = Array.FindIndex(rows, i => ((WinFortress.ProcessData)i.Tag).PID == gone.Id);
+					int iStep = iGone > 0 && File.Exists(((WinFortress.ProcessData)rows[iGone - 1].Tag).Path) ? 1 : -1;
+					return new[] { ((WinFortress.ProcessData)rows[iGone - iStep].Tag).PID, iStep };
+				});
+				Select(main, near[0]);
+				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonDetailsProcess").PerformClick());
+				Form step = Ui.WaitForm("Process Details");
+				Assert.NotEqual("", step.Invoke(new Func<string>(() => Ui.Field<TextBox>(step, "TB_Path").Text)));
+				step.Invoke(new MethodInvoker(Ui.Field<ButtonXP>(step, near[1] > 0 ? "Btn_Next" : "Btn_Prev").PerformClick));
+				Assert.Equal(new[] { "", "" }, step.Invoke(new Func<string[]>(() => new[] { Ui.Field<TextBox>(step, "TB_Path").Text, Ui.Field<TextBox>(step, "TB_Process").Text })));
+				Ui.Click(step, "Close");
+				Assert.True(Host.WaitFor(() => Ui.Do(() => !step.Visible)));
+				gone.Kill();
+
 				Select(main, sleeper.Id);
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameProcList, "buttonKill").PerformClick());
 				Ui.Click(Ui.WaitForm("Kill process"), "Yes");
 				Assert.True(sleeper.WaitForExit(10000));
+				// The list read again after the kills is done before the window closes.
+				Assert.True(Host.WaitFor(() => !Ui.Field<System.Threading.Thread>(main.Form.m_FrameProcList, "m_threadRefresh").IsAlive));
 			}
 		});
 

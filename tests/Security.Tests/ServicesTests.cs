@@ -36,6 +36,7 @@ namespace Security.Tests
 			{
 				dir.Service("Sleeper", "DisplayName=Sleeper service;PathName=/bin/sleep 1000;StartMode=Manual;State=Stopped;ServiceType=Own Process;ProcessId=0");
 				dir.Service("Waker", "DisplayName=Waker service;PathName=\\bin\\true;StartMode=Auto;State=Running;ServiceType=Own Process;ProcessId=0");
+				dir.Service("Broken", "DisplayName=Broken service;PathName=/nonexistent/broken;StartMode=Manual;State=Stopped;ServiceType=Own Process;ProcessId=0");
 			}))
 			{
 				main.ShowTab("Services");
@@ -66,6 +67,19 @@ namespace Security.Tests
 				Ui.Click(details, "Apply");
 				Assert.Contains("StartMode=Disabled", Store(main, "Sleeper"));
 				Ui.Click(details, "Close");
+				Assert.True(Host.WaitFor(() => Ui.Do(() => !details.Visible)));
+
+				// A service whose program is missing says so; once disabled it offers no Start.
+				main.SelectRow(frame.lv, i => i.Text == "Broken", refresh);
+				Ui.Post(() => Ui.Field<ButtonXP>(frame, "btn_Service_Details").PerformClick());
+				Form broken = Ui.WaitForm("Service Details");
+				broken.BeginInvoke(new MethodInvoker(Ui.Field<ButtonXP>(broken, "btn_Start").PerformClick));
+				Ui.Click(Ui.WaitForm("Start Service"), "OK");
+				Assert.Contains("State=Stopped", Store(main, "Broken"));
+				broken.Invoke(new MethodInvoker(() => Ui.Field<ComboBox>(broken, "CB_Startup").SelectedItem = "Disabled"));
+				Ui.Click(broken, "Apply");
+				Assert.False((bool)broken.Invoke(new System.Func<bool>(() => Ui.Field<Button>(broken, "btn_Start").Enabled)));
+				Ui.Click(broken, "Close");
 
 				// The process menu, opened on the service's row, names that row and acts on its program.
 				ListViewItem row = main.SelectRow(frame.lv, i => i.Text == "Sleeper" && (int)i.Tag != 0, refresh);

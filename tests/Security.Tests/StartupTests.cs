@@ -73,6 +73,14 @@ namespace Security.Tests
 				Assert.True(Host.WaitFor(() => Value(m_cstRun + @"RunOnceEx\", stName + "Del") == null));
 				Assert.Equal(stCommand, Value(m_cstRun + @"RunOnceEx\", stName));
 
+				// With no row selected, the Delete key asks nothing.
+				Ui.Post(delegate
+				{
+					main.Form.m_FrameAutorun.lv.SelectedItems.Clear();
+					Ui.Call(main.Form.m_FrameAutorun, "LV_Autorun_KeyDown", main.Form.m_FrameAutorun.lv, new KeyEventArgs(Keys.Delete));
+				});
+				Assert.DoesNotContain(Ui.OpenForms(), f => f.Text == "Delete autorun item");
+
 				Select(main, i => i.SubItems[1].Text == stName + "Del" && i.SubItems[3].Text == "Disabled");
 				Ui.Post(() => Ui.Field<ButtonXP>(main.Form.m_FrameAutorun, "btn_Autorun_Remove").PerformClick());
 				Ui.Click(Ui.WaitForm("Delete autorun item"), "Yes");

@@ -44,9 +44,9 @@ namespace DriverManagement
         /// </summary>
         ~DriverBase()
         {
-            // A finalizer that still holds an open device removes the whole driver service, not
-            // only the handle.
-            if (Device != IntPtr.Zero)
+            // A finalizer that still holds an open device, or the service of a device that did not
+            // open, removes the whole driver service, not only the handle.
+            if (Device != IntPtr.Zero || m_hHandle != IntPtr.Zero)
                 UnloadDeviceDriver();
         }
         #endregion
