@@ -192,12 +192,13 @@ namespace ObveVik
 
             // The stored interval is the one in force, for the dialog and every later save.
             RegistryKey rkey = Registry.CurrentUser.OpenSubKey( CheckUpdatesGetResourcePath(), false );
-            if ( rkey != null && rkey.GetValue( "interval" ) != null )
-            {
-                m_ewUpdates = (EN_WEBUPDATE)rkey.GetValue( "interval" );
-            }
             if ( rkey != null )
             {
+                object vInterval = rkey.GetValue( "interval" );
+                if ( vInterval != null )
+                {
+                    m_ewUpdates = (EN_WEBUPDATE)vInterval;
+                }
                 rkey.Close();
             }
 
