@@ -88,8 +88,7 @@ namespace ObveVik
             Assembly       assembly    = Assembly.GetEntryAssembly();
             FileVersionInfo fileVer     = FileVersionInfo.GetVersionInfo( assembly.Location );
             
-            string stFileVersion = String.Format( "{0}.{1}", fileVer.FileMajorPart, fileVer.FileMinorPart );
-            return stFileVersion;
+            return String.Format( "{0}.{1}", fileVer.FileMajorPart, fileVer.FileMinorPart );
         }
 
         private static string GetProductName()
@@ -132,7 +131,7 @@ namespace ObveVik
 
             tsmiMain = (ToolStripMenuItem) tsmiAllPrograms.DropDownItems.Add( "&Personal Web Helper" );
                 tsmiMain.DropDownItems.Add( "&Details", null, onPWHDetails_click );
-                tsmiMain.DropDownItems.Add( "&Download", null, onPWHFDownload_click );
+                tsmiMain.DropDownItems.Add( "&Download", null, onPWHDownload_click );
 
             tsmiMain = (ToolStripMenuItem) tsmiAllPrograms.DropDownItems.Add( "&Popup Assassin Pro" );
                 tsmiMain.DropDownItems.Add( "&Details", null, onPAPDetails_click );
@@ -216,16 +215,12 @@ namespace ObveVik
         /// </summary>
         private string GetURL_ViewDetails( int iProgID )
         {
-            string stURL;
-            stURL = String.Format("http://www.tallatro.com/viewprogram.php?prog={0}", iProgID );
-            return stURL;
+            return String.Format("http://www.tallatro.com/viewprogram.php?prog={0}", iProgID );
         }
 
         private string GetURL_Download( int iProgID )
         {
-            string stURL;
-            stURL = String.Format("http://www.tallatro.com/download_prog.php?id_prog={0}", iProgID );
-            return stURL;
+            return String.Format("http://www.tallatro.com/download_prog.php?id_prog={0}", iProgID );
         }
 
 
@@ -234,7 +229,7 @@ namespace ObveVik
             Process.Start( GetURL_ViewDetails(12) );
         }
 
-        private void onPWHFDownload_click(object sender, EventArgs e)
+        private void onPWHDownload_click(object sender, EventArgs e)
         {
             Process.Start( GetURL_Download(12) );
         }

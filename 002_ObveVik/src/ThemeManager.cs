@@ -117,12 +117,7 @@ namespace ObveVik {
 			if (5 < pdvi.dwMajorVersion) {
 				// A new enough shell is not enough on its own: the user can still have visual
 				// styles switched off, so the current state is checked too.
-				bool themeActive = IsThemeActive();
-
-				if (themeActive == false)
-					return false;
-
-				return true;
+				return IsThemeActive();
 			}
 			else {
 				return false;
