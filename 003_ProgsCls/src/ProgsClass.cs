@@ -37,7 +37,7 @@ namespace ProgsCls
 			// Personal Web Helper
 			MenuItem mcoPWH = mcoProgs.MenuItems.Add("&Personal Web Helper");
 			mcoPWH.MenuItems.Add(new MenuItem("&Details", new System.EventHandler(this.onPWHDetails_click)));
-			mcoPWH.MenuItems.Add(new MenuItem("&Download", new System.EventHandler(this.onPWHFDownload_click)));
+			mcoPWH.MenuItems.Add(new MenuItem("&Download", new System.EventHandler(this.onPWHDownload_click)));
 
 			// Popup Assassin Free
 			MenuItem mcoPAF = mcoProgs.MenuItems.Add("&Popup Assassin Free");
@@ -124,9 +124,7 @@ namespace ProgsCls
 		/// </summary>
 		private string GetURL_ViewDetails(int iProgID)
 		{
-			string starHits = string.Format("http://www.tallatro.com/viewprogram.php?prog={0}", iProgID);
-
-			return starHits;
+			return string.Format("http://www.tallatro.com/viewprogram.php?prog={0}", iProgID);
 		}
 
 		/// <summary>
@@ -134,9 +132,7 @@ namespace ProgsCls
 		/// </summary>
 		private string GetURL_Download(int iProgID)
 		{
-			string starDownload = string.Format("http://www.tallatro.com/download_prog.php?id_prog={0}", iProgID);
-			
-			return starDownload;
+			return string.Format("http://www.tallatro.com/download_prog.php?id_prog={0}", iProgID);
 		}
 
 		// All programs, PWH
@@ -145,7 +141,7 @@ namespace ProgsCls
 			// Opens the URL with the shell, so it appears in the user's default browser.
 			Process.Start(GetURL_ViewDetails(12));
 		}
-		private void onPWHFDownload_click(object sender, EventArgs e)
+		private void onPWHDownload_click(object sender, EventArgs e)
 		{
 			Process.Start(GetURL_Download(12));
 		}
