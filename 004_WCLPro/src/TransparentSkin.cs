@@ -48,7 +48,6 @@ namespace WCLPro
             {
                 var im = (Image) ImList[i];
                 im.Dispose();
-                im = null;
             }
 
             m_imList.Clear();
