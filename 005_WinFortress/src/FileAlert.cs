@@ -48,7 +48,7 @@ namespace WinFortress
 		private TransparentLabel L_Copyright;
 		private TransparentLabel L_FileVersion;
 		private ButtonXP But_Locate;
-		private System.Windows.Forms.Timer timerRegAlert;
+		private System.Windows.Forms.Timer timerFileAlert;
 		private FileDriverManager.RECORD_FILE_WAIT m_recordWait;
 		private TransparentCheckBox cbKillReply;
 		private FileDriverManager.EN_FILE_FUNCTION m_funcType;
@@ -108,7 +108,7 @@ namespace WinFortress
 			this.L_Copyright = new WCLPro.TransparentLabel();
 			this.L_FileVersion = new WCLPro.TransparentLabel();
 			this.But_Locate = new WCLPro.ButtonXP();
-			this.timerRegAlert = new System.Windows.Forms.Timer(this.components);
+			this.timerFileAlert = new System.Windows.Forms.Timer(this.components);
 			this.transparentLabel1 = new WCLPro.TransparentLabel();
 			this.TTip = new System.Windows.Forms.ToolTip(this.components);
 			this.cbAddToCacheValue = new WCLPro.TransparentCheckBox();
@@ -292,10 +292,10 @@ namespace WinFortress
 			this.TTip.SetToolTip(this.But_Locate, "Open program folder");
 			this.But_Locate.Click += new System.EventHandler(this.But_Locate_Click);
 			// 
-			// timerRegAlert
+			// timerFileAlert
 			// 
-			this.timerRegAlert.Interval = 1000;
-			this.timerRegAlert.Tick += new System.EventHandler(this.timerRegAlert_Tick);
+			this.timerFileAlert.Interval = 1000;
+			this.timerFileAlert.Tick += new System.EventHandler(this.timerFileAlert_Tick);
 			// 
 			// transparentLabel1
 			// 
@@ -431,8 +431,8 @@ namespace WinFortress
 			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
 			this.Text = "File Alert";
 			this.TopMost = true;
-			this.Load += new System.EventHandler(this.RegistryAlert_Load);
-			this.VisibleChanged += new System.EventHandler(this.RegistryAlert_VisibleChanged);
+			this.Load += new System.EventHandler(this.FileAlert_Load);
+			this.VisibleChanged += new System.EventHandler(this.FileAlert_VisibleChanged);
 			this.ResumeLayout(false);
 
 		}
@@ -483,7 +483,7 @@ namespace WinFortress
 			buttonDeny.BackColor = colorBack;
 		}
 		
-		private void RegistryAlert_Load(object sender, System.EventArgs e)
+		private void FileAlert_Load(object sender, System.EventArgs e)
 		{		
 			// The controls are re-parented onto the skin picture so their transparent backgrounds
 			// draw over the skin image instead of the form.
@@ -584,7 +584,7 @@ namespace WinFortress
 			}
 		}
 
-		private void timerRegAlert_Tick(object sender, System.EventArgs e)
+		private void timerFileAlert_Tick(object sender, System.EventArgs e)
 		{
 			m_iTimerCounter--;
 			// The counter starts at m_ciSecDelay and drops once per 1000 ms tick, so the default
@@ -592,7 +592,7 @@ namespace WinFortress
 			// seconds after the form is shown.
 			if (m_iTimerCounter < 0)			
 			{
-				timerRegAlert.Enabled=false;
+				timerFileAlert.Enabled=false;
 				WinFortress myForm = (WinFortress)this.FormMain;
 				if (myForm.Config.bAutoAllow)			
 				{
@@ -608,7 +608,7 @@ namespace WinFortress
 			UpdateButtons();
 		}
 
-		private void RegistryAlert_VisibleChanged(object sender, System.EventArgs e)
+		private void FileAlert_VisibleChanged(object sender, System.EventArgs e)
 		{
 			if (this.Visible)
 			{	
@@ -618,7 +618,7 @@ namespace WinFortress
 				cbAddToCacheValue.Checked = false;
 				cbKillReply.Checked = false;
 				m_iTimerCounter = FileAlert.m_ciSecDelay;
-				timerRegAlert.Enabled=true;
+				timerFileAlert.Enabled=true;
 				UpdateButtons();				
 				Activate();
 			}
@@ -627,7 +627,7 @@ namespace WinFortress
 				// Close hides the form, so this branch runs after every reply. The lock has
 				// already been cleared by then, so the kill happens only after the driver has its
 				// answer.
-				timerRegAlert.Enabled=false;
+				timerFileAlert.Enabled=false;
 				if(cbKillReply.Checked)
 				{
 					if(m_procID != null)

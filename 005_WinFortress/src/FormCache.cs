@@ -620,18 +620,18 @@ namespace WinFortress
 
 			WinFortress wf = (WinFortress)Owner;
 
-			ArrayList aimage = new ArrayList();
+			ArrayList arrImages = new ArrayList();
 
-			aimage.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache1.png"));
-			aimage.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache2.png"));
-			aimage.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache3.png"));
-			aimage.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache4.png"));
-			aimage.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache5.png"));
-			aimage.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache6.png"));
-			aimage.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache7.png"));
-			aimage.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache8.png"));
+			arrImages.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache1.png"));
+			arrImages.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache2.png"));
+			arrImages.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache3.png"));
+			arrImages.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache4.png"));
+			arrImages.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache5.png"));
+			arrImages.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache6.png"));
+			arrImages.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache7.png"));
+			arrImages.Add(Image.FromFile(wf.Config.stSkinCurrentPath + "cache8.png"));
 
-			tSkin.ImList = aimage;
+			tSkin.ImList = arrImages;
 
 			// The stored colour values are cast to int so they can be read as ARGB.
 			Color cBk = Color.FromArgb((int)wf.SkinConfig.iColBk);

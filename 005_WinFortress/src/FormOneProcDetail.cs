@@ -398,7 +398,7 @@ namespace WinFortress
             this.Name = "FormOneProcDetail";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterParent;
             this.Text = "Process Details";
-            this.Load += new System.EventHandler(this.FormSpyDetail_Load);
+            this.Load += new System.EventHandler(this.FormOneProcDetail_Load);
             this.ResumeLayout(false);
 		}
 
@@ -428,7 +428,7 @@ namespace WinFortress
 		/// Runs on Load, not in the constructor, because Owner is only set once the dialog is
 		/// shown; opening the form without an owner makes every cast to WinFortress fail.
 		/// </summary>
-		private void FormSpyDetail_Load(object sender, System.EventArgs e)
+		private void FormOneProcDetail_Load(object sender, System.EventArgs e)
 		{
 			// Reparenting onto the skin picture box lets the transparent controls paint over the
 			// skin image; left on the form they would draw over the form background instead.

@@ -896,7 +896,7 @@ namespace WinFortress
 			inParams = m_serviceObject.GetMethodParameters("ChangeStartMode");
 			// The selected text is passed as the WMI start mode, so the combo items must stay
 			// spelled as the values ChangeStartMode accepts.
-			inParams["StartMode"] = (object)CB_Startup.SelectedItem.ToString();
+			inParams["StartMode"] = CB_Startup.SelectedItem.ToString();
 			// The return value of ChangeStartMode is not checked; the refresh below shows whatever
 			// start mode WMI now reports.
 			m_serviceObject.InvokeMethod("ChangeStartMode", inParams, null);

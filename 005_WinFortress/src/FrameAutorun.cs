@@ -36,8 +36,8 @@ namespace WinFortress
         private ColumnHeader columnHeader2;
         private ColumnHeader columnHeader3;
         private ColumnHeader columnHeader4;
-        private String m_stCommonSartup = String.Empty;
-        private String m_stLocalSartup = String.Empty;
+        private String m_stCommonStartup = String.Empty;
+        private String m_stLocalStartup = String.Empty;
         private ButtonXP btn_Details_Autorun;
         private ButtonXP btn_refresh;
         private TransparentLabel transparentLabel6;
@@ -51,11 +51,11 @@ namespace WinFortress
             // A trailing backslash is added to both folders so that file names can be appended
             // directly.
             RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders\");
-            m_stCommonSartup = (String)rk.GetValue("Common Startup");
-            m_stCommonSartup += "\\";
+            m_stCommonStartup = (String)rk.GetValue("Common Startup");
+            m_stCommonStartup += "\\";
             rk = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders\");
-            m_stLocalSartup = (String)rk.GetValue("Startup");
-            m_stLocalSartup += "\\";
+            m_stLocalStartup = (String)rk.GetValue("Startup");
+            m_stLocalStartup += "\\";
         }
 
         public ListView lv
@@ -383,14 +383,14 @@ namespace WinFortress
         {
             get
             {
-                return m_stCommonSartup;
+                return m_stCommonStartup;
             }
         }
         public String Local_Startup
         {
             get
             {
-                return m_stLocalSartup;
+                return m_stLocalStartup;
             }
         }
         private void LV_Autorun_DoubleClick(object sender, System.EventArgs e)
@@ -550,9 +550,7 @@ namespace WinFortress
                 return;
             }
 
-            FileInfo[] diarr = di.GetFiles();
-
-            foreach (FileInfo f in diarr)
+            foreach (FileInfo f in di.GetFiles())
             {
                 // .ini files such as desktop.ini live in startup folders but are not programs.
                 if (String.Compare(f.Extension, ".ini", true) == 0)
@@ -562,14 +560,13 @@ namespace WinFortress
                 FileVersionInfo file_vers = null;
                 String stFilePath = String.Empty;
 
-                String fext = f.Extension;
                 // A shortcut is resolved to its target, with a buffer of up to 1024 characters,
                 // for version info, the icon and the running check. obj.Path still holds the .lnk
                 // itself, so Delete and Disable act on the shortcut, not on the target.
-                if (String.Compare(fext, ".lnk", true) == 0)
+                if (String.Compare(f.Extension, ".lnk", true) == 0)
                 {
                     StringBuilder targetPath = new StringBuilder(1024);
-                    ShortCuts.ResolveShortcut(f.FullName, targetPath, (uint)1024);
+                    ShortCuts.ResolveShortcut(f.FullName, targetPath, 1024);
 
                     stFilePath = targetPath.ToString();
                 }
@@ -777,8 +774,8 @@ namespace WinFortress
                     if (bDisabled == false)
                     {
                         stMoveto = stStartupBackup[i];
-                        DirectoryInfo di1 = Directory.CreateDirectory(stMoveto);
-                        if (di1 == null)
+                        DirectoryInfo diMoveto = Directory.CreateDirectory(stMoveto);
+                        if (diMoveto == null)
                         {
                             MessageBox.Show("Can't create directory", "error");
                             return;

@@ -179,7 +179,7 @@ namespace WinFortress
         private DriverBase m_drvFile = null;
         private FileDriverManager m_drvManagerFile = null;
         private System.Windows.Forms.ToolTip toolTips;
-        private WCLPro.ListViewPro listViewExtenstions;
+        private WCLPro.ListViewPro listViewExtensions;
         private System.Windows.Forms.ColumnHeader columnHeader1;
         private System.Windows.Forms.ColumnHeader columnHeader9;
         private WCLPro.ButtonXP btn_RemoveFiles_Dir;
@@ -238,7 +238,7 @@ namespace WinFortress
             this.listViewDirs = new WCLPro.ListViewPro();
             this.columnHeader9 = new System.Windows.Forms.ColumnHeader();
             this.imageListDrivesSmallProt = new System.Windows.Forms.ImageList(this.components);
-            this.listViewExtenstions = new WCLPro.ListViewPro();
+            this.listViewExtensions = new WCLPro.ListViewPro();
             this.columnHeader1 = new System.Windows.Forms.ColumnHeader();
             this.imageListFiles = new System.Windows.Forms.ImageList(this.components);
             this.buttonXP_Refresh = new WCLPro.ButtonXP();
@@ -452,26 +452,26 @@ namespace WinFortress
             this.imageListDrivesSmallProt.Images.SetKeyName(4, "");
             this.imageListDrivesSmallProt.Images.SetKeyName(5, "");
             // 
-            // listViewExtenstions
+            // listViewExtensions
             // 
-            this.listViewExtenstions.BackColor = System.Drawing.Color.WhiteSmoke;
-            this.listViewExtenstions.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
+            this.listViewExtensions.BackColor = System.Drawing.Color.WhiteSmoke;
+            this.listViewExtensions.Columns.AddRange(new System.Windows.Forms.ColumnHeader[] {
             this.columnHeader1});
-            this.listViewExtenstions.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
-            this.listViewExtenstions.HideSelection = false;
-            this.listViewExtenstions.Location = new System.Drawing.Point(12, 176);
-            this.listViewExtenstions.MultiSelect = false;
-            this.listViewExtenstions.Name = "listViewExtenstions";
-            this.listViewExtenstions.Size = new System.Drawing.Size(212, 60);
-            this.listViewExtenstions.SmallImageList = this.imageListFiles;
-            this.listViewExtenstions.Sorting = System.Windows.Forms.SortOrder.Ascending;
-            this.listViewExtenstions.TabIndex = 19;
+            this.listViewExtensions.Font = new System.Drawing.Font("Tahoma", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(204)));
+            this.listViewExtensions.HideSelection = false;
+            this.listViewExtensions.Location = new System.Drawing.Point(12, 176);
+            this.listViewExtensions.MultiSelect = false;
+            this.listViewExtensions.Name = "listViewExtensions";
+            this.listViewExtensions.Size = new System.Drawing.Size(212, 60);
+            this.listViewExtensions.SmallImageList = this.imageListFiles;
+            this.listViewExtensions.Sorting = System.Windows.Forms.SortOrder.Ascending;
+            this.listViewExtensions.TabIndex = 19;
 
-            this.toolTips.SetToolTip(this.listViewExtenstions, "All files with following extensions in protected drives will be protected");
-            this.listViewExtenstions.UseCompatibleStateImageBehavior = false;
-            this.listViewExtenstions.View = System.Windows.Forms.View.List;
-            this.listViewExtenstions.SelectedIndexChanged += new System.EventHandler(this.listViewExtenstions_SelectedIndexChanged);
-            this.listViewExtenstions.KeyDown += new System.Windows.Forms.KeyEventHandler(this.listViewExtenstions_KeyDown);
+            this.toolTips.SetToolTip(this.listViewExtensions, "All files with following extensions in protected drives will be protected");
+            this.listViewExtensions.UseCompatibleStateImageBehavior = false;
+            this.listViewExtensions.View = System.Windows.Forms.View.List;
+            this.listViewExtensions.SelectedIndexChanged += new System.EventHandler(this.listViewExtensions_SelectedIndexChanged);
+            this.listViewExtensions.KeyDown += new System.Windows.Forms.KeyEventHandler(this.listViewExtensions_KeyDown);
             // 
             // columnHeader1
             // 
@@ -737,7 +737,7 @@ namespace WinFortress
             this.Controls.Add(this.btn_RemoveFiles_Ext);
             this.Controls.Add(this.btn_AddFiles_Ext);
             this.Controls.Add(this.TB_Extension);
-            this.Controls.Add(this.listViewExtenstions);
+            this.Controls.Add(this.listViewExtensions);
             this.Controls.Add(this.listViewDirs);
             this.Controls.Add(this.btn_RemoveFiles_Dir);
             this.Controls.Add(this.btn_AddFiles_Dir);
@@ -848,7 +848,7 @@ namespace WinFortress
 
                     if (recWait.access == EN_ACCESS.AC_UNDEFINED)
                     {
-                        EN_ACCESS accessPrison = new EN_ACCESS();
+                        EN_ACCESS accessPrison;
                         // Decision order: prison rules first, then the cached rule for the program
                         // file, then the cached rule for the file path, and only then the user is
                         // asked.
@@ -858,24 +858,24 @@ namespace WinFortress
                             break;
                         }
 
-                        bool bRuleExist;
+                        bool bAllowed;
                         WinFortress fmMain = (WinFortress)ParentForm;
                         WinFortress.CProcessID processId;
                         if (fmMain.GetProcessByID(recWait.iPID, out processId))
                         {
-                            if (m_cache.FindProgram(processId.m_stFilename, out bRuleExist) == true)
+                            if (m_cache.FindProgram(processId.m_stFilename, out bAllowed) == true)
                             {
                                 // The cache lookup reports whether an entry exists through its
-                                // return value; bRuleExist then chooses allow or deny for it.
-                                EN_ACCESS eAccess = bRuleExist ? EN_ACCESS.AC_ALLOW : EN_ACCESS.AC_DENY;
+                                // return value; bAllowed then chooses allow or deny for it.
+                                EN_ACCESS eAccess = bAllowed ? EN_ACCESS.AC_ALLOW : EN_ACCESS.AC_DENY;
                                 m_drvManagerFile.ClearLock((EN_FILE_FUNCTION)i, eAccess);
                                 break;
                             }
                         }
 
-                        if (m_cache.FindValue(recWait.chFilePath, out bRuleExist) == true)
+                        if (m_cache.FindValue(recWait.chFilePath, out bAllowed) == true)
                         {
-                            EN_ACCESS eAccess = bRuleExist ? EN_ACCESS.AC_ALLOW : EN_ACCESS.AC_DENY;
+                            EN_ACCESS eAccess = bAllowed ? EN_ACCESS.AC_ALLOW : EN_ACCESS.AC_DENY;
                             m_drvManagerFile.ClearLock((EN_FILE_FUNCTION)i, eAccess);
                             break;
 
@@ -1156,7 +1156,7 @@ namespace WinFortress
         /// <summary>
         /// tbSource.Text is read before the null test, so tbSource must not be null.
         /// </summary>
-        private void FileFilter_Add2(TextBox tbSource, string stFilename, ListView lv, int iImageIndex)
+        private void FileFilter_AddFromTextBox(TextBox tbSource, string stFilename, ListView lv, int iImageIndex)
         {
             FileFilter_Add(tbSource.Text, stFilename, lv, iImageIndex);
 
@@ -1266,7 +1266,7 @@ namespace WinFortress
             //
             //Extensions File filter
             //
-            if (FileFilter_InitList(m_cstFilenameExt, listViewExtenstions, 1) == false)
+            if (FileFilter_InitList(m_cstFilenameExt, listViewExtensions, 1) == false)
             {
                 string[] stFiles = new string[] { "ocx", "exe", "com","dll" };
 
@@ -1274,10 +1274,10 @@ namespace WinFortress
                 foreach (string item in stFiles)
                 {
                     ListViewItem itemlv = new ListViewItem(item, 1);
-                    listViewExtenstions.Items.Add(itemlv);
+                    listViewExtensions.Items.Add(itemlv);
                 }
                 WinFortress fmMain = (WinFortress)ParentForm;
-                fmMain.Filter_Save(m_cstFilenameExt, listViewExtenstions);
+                fmMain.Filter_Save(m_cstFilenameExt, listViewExtensions);
             }
 
             // Loading is tried twice; if both attempts fail the manager is not initialised, but
@@ -1343,7 +1343,7 @@ namespace WinFortress
                     imageListDrivesSmallProt.Handle);
 
                 Win32.SendMessage(
-                    listViewExtenstions.Handle,
+                    listViewExtensions.Handle,
                     Win32.LVM_SETIMAGELIST,
                     Win32.LVSIL_SMALL,
                     imageListFiles.Handle);
@@ -1413,17 +1413,17 @@ namespace WinFortress
 
         private void btn_AddFiles_Ext_Click(object sender, System.EventArgs e)
         {
-            FileFilter_Add2(TB_Extension, m_cstFilenameExt, listViewExtenstions, 1);
+            FileFilter_AddFromTextBox(TB_Extension, m_cstFilenameExt, listViewExtensions, 1);
             UpdateDrvFilter();
         }
 
         private void btn_RemoveFiles_Ext_Click(object sender, System.EventArgs e)
         {
-            FileFilter_Remove(TB_Extension, m_cstFilenameExt, listViewExtenstions);
+            FileFilter_Remove(TB_Extension, m_cstFilenameExt, listViewExtensions);
             UpdateDrvFilter();
         }
 
-        private void listViewExtenstions_SelectedIndexChanged(object sender, System.EventArgs e)
+        private void listViewExtensions_SelectedIndexChanged(object sender, System.EventArgs e)
         {
             OnLVNavigate((ListView)sender, TB_Extension);
         }
@@ -1626,7 +1626,7 @@ namespace WinFortress
             }
         }
 
-        private void listViewExtenstions_KeyDown(object sender, KeyEventArgs e)
+        private void listViewExtensions_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Delete)
             {
@@ -1738,7 +1738,7 @@ namespace WinFortress
             Color skinBk;
             skinBk = Color.FromArgb((int)fmMain.SkinConfig.iColBk);
             listViewDirs.BackColor = skinBk;
-            listViewExtenstions.BackColor = skinBk;
+            listViewExtensions.BackColor = skinBk;
 
             TB_Extension.BackColor = skinBk;
             comboBoxDrives.BackColor = skinBk;

@@ -558,15 +558,15 @@ namespace WinFortress
 
 		private void UpdatePrison()
 		{
-			WinFortress myParent = (WinFortress)ParentForm;
-			ArrayList myList = new ArrayList();
+			WinFortress fmMain = (WinFortress)ParentForm;
+			ArrayList arrAppNames = new ArrayList();
 			for (int i = 0; i < m_prisonContainer.List.Count; i++)
 			{
 				PrisonContainer.AppItem item = (PrisonContainer.AppItem)m_prisonContainer.List[i];
-				myList.Add(item.m_stAppName);
+				arrAppNames.Add(item.m_stAppName);
 			}
-			myParent.m_FrameRegistry.RegDriverMan.PrisonSet(myList);
-			myParent.m_FrameFiles.FileDriverMan.PrisonSet(myList);
+			fmMain.m_FrameRegistry.RegDriverMan.PrisonSet(arrAppNames);
+			fmMain.m_FrameFiles.FileDriverMan.PrisonSet(arrAppNames);
 			m_prisonContainer.Save();
 		}
 
@@ -574,12 +574,12 @@ namespace WinFortress
 		{
 			for (int i = 0; i < m_prisonContainer.List.Count; i++)
 			{
-				WinFortress myParent = (WinFortress)ParentForm;
+				WinFortress fmMain = (WinFortress)ParentForm;
 				PrisonContainer.AppItem app = (PrisonContainer.AppItem)m_prisonContainer.List[i];
 				ListViewItem lvi = new ListViewItem(app.m_stAppName);
 				lvi.Tag = app;
 				int iIconIndex = 0;
-				if (myParent.GetIcon(app.m_stAppPath, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out iIconIndex))
+				if (fmMain.GetIcon(app.m_stAppPath, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out iIconIndex))
 					lvi.ImageIndex = iIconIndex;
 				listViewProgram.Items.Add(lvi);
 
@@ -921,9 +921,9 @@ namespace WinFortress
 		public bool IsPrisoner(int iPid, string stValue, PrisonContainer.EN_SEARCH_TYPE stype, out bool bAccess)
 		{
 			bAccess = false;
-			WinFortress myParent = (WinFortress)ParentForm;
+			WinFortress fmMain = (WinFortress)ParentForm;
 			WinFortress.CProcessID itemPId;
-			if (!myParent.GetProcessByID(iPid, out itemPId))
+			if (!fmMain.GetProcessByID(iPid, out itemPId))
 				return false;
 			PrisonContainer.AppItem foundItem = null;
 			bool bResult = m_prisonContainer.Find(itemPId.m_stFilename, stValue, stype, out bAccess, out foundItem);
@@ -1019,9 +1019,9 @@ namespace WinFortress
 
 		private void FramePrison_Resize(object sender, System.EventArgs e)
 		{
-			WinFortress myParent = (WinFortress)ParentForm;
-			myParent.ChangeListViewColumnWidth(listViewRegistry);
-			myParent.ChangeListViewColumnWidth(listViewDirs);
+			WinFortress fmMain = (WinFortress)ParentForm;
+			fmMain.ChangeListViewColumnWidth(listViewRegistry);
+			fmMain.ChangeListViewColumnWidth(listViewDirs);
 		}
 
 		bool m_bProgramDeleteDrag = false;

@@ -912,7 +912,7 @@ namespace WinFortress
 			{
 				int iPid = (int)m_iArrPID[i];
 				WinFortress.CProcessID  p;
-				bool bOkProc= win.GetProcessByID((int)iPid,out p);
+				bool bOkProc= win.GetProcessByID(iPid,out p);
 				// A vanished PID is skipped; the remaining ones are still killed.
 				if(!bOkProc)continue;
 				win.KillProcess(iPid);
@@ -931,7 +931,7 @@ namespace WinFortress
 			{
 				int iPid = (int)m_iArrPID[i];
 				WinFortress.CProcessID cp;
-				bool bOkProc=win.GetProcessByID((int)iPid,out cp);
+				bool bOkProc=win.GetProcessByID(iPid,out cp);
 				// A PID that can no longer be resolved is skipped; later PIDs are still killed and
 				// deleted.
 				if(!bOkProc)continue;

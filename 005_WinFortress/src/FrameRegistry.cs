@@ -15,9 +15,9 @@ namespace WinFortress
 	/// </summary>
 	public class FrameRegistry : WCLPro.TransparentFrame
 	{	
-		const string m_cstRegisryFilterFileStartup			= "RegStartupFilter.dat";
-		const string m_cstRegisryFilterFileAssociations		= "RegAssociationsFilter.dat";
-		const string m_cstRegisryFilterFileCustom			= "RegCustomFilter.dat";
+		const string m_cstRegistryFilterFileStartup			= "RegStartupFilter.dat";
+		const string m_cstRegistryFilterFileAssociations		= "RegAssociationsFilter.dat";
+		const string m_cstRegistryFilterFileCustom			= "RegCustomFilter.dat";
 		#region Components
 		/// <summary> Required designer variable. </summary>
 		private System.ComponentModel.IContainer components;
@@ -57,7 +57,7 @@ namespace WinFortress
 		private WCLPro.ListViewPro listViewRegistry;
 		private System.Windows.Forms.ColumnHeader colName;
 		private System.Windows.Forms.ColumnHeader colKey;
-		private System.Timers.Timer timerRegisrtyHook;
+		private System.Timers.Timer timerRegistryHook;
 		private DriverManagement.DriverBase	m_drvReg			= null;
 		private RegDriverManager		m_drvManagerReg		= null;
 		private System.Windows.Forms.ToolTip toolTips;
@@ -74,7 +74,7 @@ namespace WinFortress
 				{
 					// The timer is stopped first so no tick runs against a driver that is being
 					// unloaded.
-					timerRegisrtyHook.Enabled = false;
+					timerRegistryHook.Enabled = false;
 					if (listViewRegistry != null)
 					{
 						// Detaches the shared small image list from the list view before it is
@@ -107,7 +107,7 @@ namespace WinFortress
 			this.colTime = new System.Windows.Forms.ColumnHeader();
 			this.colAccess = new System.Windows.Forms.ColumnHeader();
 			this.colKey = new System.Windows.Forms.ColumnHeader();
-			this.timerRegisrtyHook = new System.Timers.Timer();
+			this.timerRegistryHook = new System.Timers.Timer();
 			this.toolTips = new System.Windows.Forms.ToolTip(this.components);
 			this.buttonXP_LogView = new WCLPro.ButtonXP();
 			this.buttonXP_LogClear = new WCLPro.ButtonXP();
@@ -130,7 +130,7 @@ namespace WinFortress
 			this.tlBlockedRes = new WCLPro.TransparentLabel();
 			this.tlAskedRes = new WCLPro.TransparentLabel();
 			this.tlDetectedRes = new WCLPro.TransparentLabel();
-			((System.ComponentModel.ISupportInitialize)(this.timerRegisrtyHook)).BeginInit();
+			((System.ComponentModel.ISupportInitialize)(this.timerRegistryHook)).BeginInit();
 			this.SuspendLayout();
 			// 
 			// listViewRegistry
@@ -179,10 +179,10 @@ namespace WinFortress
 			this.colKey.Text = "Key changed";
 			this.colKey.Width = 200;
 			// 
-			// timerRegisrtyHook
+			// timerRegistryHook
 			// 
-			this.timerRegisrtyHook.SynchronizingObject = this;
-			this.timerRegisrtyHook.Elapsed += new System.Timers.ElapsedEventHandler(this.timerRegisrtyHook_Elapsed);
+			this.timerRegistryHook.SynchronizingObject = this;
+			this.timerRegistryHook.Elapsed += new System.Timers.ElapsedEventHandler(this.timerRegistryHook_Elapsed);
 			// 
 			// buttonXP_LogView
 			// 
@@ -493,7 +493,7 @@ namespace WinFortress
 			this.Size = new System.Drawing.Size(500, 400);
 			this.Load += new System.EventHandler(this.FrameRegistry_Load);
 			this.Resize += new System.EventHandler(this.FrameRegistry_Resize);
-			((System.ComponentModel.ISupportInitialize)(this.timerRegisrtyHook)).EndInit();
+			((System.ComponentModel.ISupportInitialize)(this.timerRegistryHook)).EndInit();
 			this.ResumeLayout(false);
 
 		}
@@ -671,7 +671,7 @@ namespace WinFortress
 				// Save takes the bare file name while the existence check uses the full startup
 				// path; both must point to the same file or the defaults are rewritten on every
 				// start.
-				RegistryItemsManager.Save(m_cstRegisryFilterFileStartup, list);
+				RegistryItemsManager.Save(m_cstRegistryFilterFileStartup, list);
 			}
 			#endregion //Startup protection
 			#region File associations protection
@@ -718,7 +718,7 @@ namespace WinFortress
 				list.Add(
 					new RegistryItemsManager.RegistryKeyItem("wma", true));
 				#endregion //Entries
-				RegistryItemsManager.Save(m_cstRegisryFilterFileAssociations, list);
+				RegistryItemsManager.Save(m_cstRegistryFilterFileAssociations, list);
 			}
 			#endregion //File associations protection
 
@@ -739,7 +739,7 @@ namespace WinFortress
 				// from the loaded driver.
 				UpdateDrvFilter();
 			}
-			timerRegisrtyHook.Enabled = true;
+			timerRegistryHook.Enabled = true;
 		}
 		/// <summary>
 		/// Update filter...
@@ -762,12 +762,12 @@ namespace WinFortress
 			m_arrListFilterFull.Clear();
 			ArrayList arrStrings;
 			if ((frame.Config.Reg.bProtectStartup) &&
-				(RegistryItemsManager.LoadForFilter(m_cstRegisryFilterFileStartup, out arrStrings)))
+				(RegistryItemsManager.LoadForFilter(m_cstRegistryFilterFileStartup, out arrStrings)))
 			{
 				m_arrListFilterFull.AddRange(arrStrings);
 			}
 			if ((frame.Config.Reg.bProtectAssociations) &&
-				(RegistryItemsManager.LoadForFilter(m_cstRegisryFilterFileAssociations, out arrStrings)))
+				(RegistryItemsManager.LoadForFilter(m_cstRegistryFilterFileAssociations, out arrStrings)))
 			{
 				ArrayList arr;
 				// Association entries hold extensions, not keys; they are turned into registry
@@ -776,12 +776,12 @@ namespace WinFortress
 				m_arrListFilterFull.AddRange(arr);
 			}
 			if ((frame.Config.Reg.bProtectCustom) &&
-				(RegistryItemsManager.LoadForFilter(m_cstRegisryFilterFileCustom, out arrStrings)))
+				(RegistryItemsManager.LoadForFilter(m_cstRegistryFilterFileCustom, out arrStrings)))
 			{
 				m_arrListFilterFull.AddRange(arrStrings);
 			}
 		}
-		private void RegisrtyHook_Check()
+		private void RegistryHook_Check()
 		{
 			// While an alert dialog is open no new request is examined, so only one alert exists
 			// at a time; the log is still drained so the list and counters keep moving.
@@ -820,14 +820,14 @@ namespace WinFortress
 						if ( (frame.GetProcessByID(rec.iPID, out procId))	&&
 							(m_cache.FindProgram(procId.m_stFilename, out allowed)) )
 						{ //Program is cached...
-							RegDriverManager.EN_REG_ACCESS access1 = allowed ? RegDriverManager.EN_REG_ACCESS.RA_ALLOW : RegDriverManager.EN_REG_ACCESS.RA_DENY;
-							RegDriverMan.ClearLock((RegDriverManager.EN_REG_FUNCTION)i, access1);
+							access = allowed ? RegDriverManager.EN_REG_ACCESS.RA_ALLOW : RegDriverManager.EN_REG_ACCESS.RA_DENY;
+							RegDriverMan.ClearLock((RegDriverManager.EN_REG_FUNCTION)i, access);
 							break;
 						}
 						else if (m_cache.FindValue(rec.stRegKey, out allowed))
 						{
-							RegDriverManager.EN_REG_ACCESS access1 = allowed ? RegDriverManager.EN_REG_ACCESS.RA_ALLOW : RegDriverManager.EN_REG_ACCESS.RA_DENY;
-							RegDriverMan.ClearLock((RegDriverManager.EN_REG_FUNCTION)i, access1);
+							access = allowed ? RegDriverManager.EN_REG_ACCESS.RA_ALLOW : RegDriverManager.EN_REG_ACCESS.RA_DENY;
+							RegDriverMan.ClearLock((RegDriverManager.EN_REG_FUNCTION)i, access);
 							break;
 						}
 						// The dialog runs on its own thread so the timer keeps firing; the lock
@@ -844,7 +844,7 @@ namespace WinFortress
 		{
 			// The request is handed to the alert thread through fields, so a second ShowAlert
 			// before the thread reads them would overwrite them; the IsAlive check in
-			// RegisrtyHook_Check keeps that from happening.
+			// RegistryHook_Check keeps that from happening.
 			m_regFunc	= regFunc;
 			m_recWait	= recWait;
 			System.Threading.ThreadStart	threadstart	= new System.Threading.ThreadStart(ShowAlert_Thread);
@@ -867,9 +867,9 @@ namespace WinFortress
 			formAlert.Dispose();
 		}
 
-		private void timerRegisrtyHook_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
+		private void timerRegistryHook_Elapsed(object sender, System.Timers.ElapsedEventArgs e)
 		{
-			RegisrtyHook_Check();
+			RegistryHook_Check();
 		}
 		public void UpdateHistoryMonitor()
 		{
@@ -1091,14 +1091,14 @@ namespace WinFortress
 			form.Owner = ParentForm;
 			form.FormType = FormStartupEnties.EType.Startup;
 			ArrayList arrList;
-			if (RegistryItemsManager.Load(m_cstRegisryFilterFileStartup, out arrList))
+			if (RegistryItemsManager.Load(m_cstRegistryFilterFileStartup, out arrList))
 			{
 				form.RegistryKeyItems = arrList;
 			}
 			form.ShowDialog();
 			if (form.DialogResult == DialogResult.OK)
 			{
-				RegistryItemsManager.Save(m_cstRegisryFilterFileStartup, form.RegistryKeyItems);
+				RegistryItemsManager.Save(m_cstRegistryFilterFileStartup, form.RegistryKeyItems);
 				UpdateDrvFilter();
 			}
 			form.Dispose();
@@ -1138,14 +1138,14 @@ namespace WinFortress
 			FormEntiesAssociations form = new FormEntiesAssociations();
 			form.Owner = ParentForm;
 			ArrayList arrList;
-			if (RegistryItemsManager.Load(m_cstRegisryFilterFileAssociations, out arrList))
+			if (RegistryItemsManager.Load(m_cstRegistryFilterFileAssociations, out arrList))
 			{
 				form.RegistryKeyItems = arrList;
 			}
 			form.ShowDialog();
 			if (form.DialogResult == DialogResult.OK)
 			{
-				RegistryItemsManager.Save(m_cstRegisryFilterFileAssociations, form.RegistryKeyItems);
+				RegistryItemsManager.Save(m_cstRegistryFilterFileAssociations, form.RegistryKeyItems);
 				UpdateDrvFilter();
 			}
 			form.Dispose();
@@ -1158,14 +1158,14 @@ namespace WinFortress
 			form.Owner					= ParentForm;
 			form.FormType				= FormStartupEnties.EType.Custom;
 			ArrayList arrList;
-			if (RegistryItemsManager.Load(m_cstRegisryFilterFileCustom, out arrList))
+			if (RegistryItemsManager.Load(m_cstRegistryFilterFileCustom, out arrList))
 			{
 				form.RegistryKeyItems = arrList;
 			}
 			form.ShowDialog();
 			if (form.DialogResult == DialogResult.OK)
 			{
-				RegistryItemsManager.Save(m_cstRegisryFilterFileCustom, form.RegistryKeyItems);
+				RegistryItemsManager.Save(m_cstRegistryFilterFileCustom, form.RegistryKeyItems);
 				UpdateDrvFilter();
 			}
 			form.Dispose();

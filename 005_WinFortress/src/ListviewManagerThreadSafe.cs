@@ -7,8 +7,8 @@ using WCLPro;
 
 namespace WinFortress {
     /// <summary>
-    /// Each helper re-invokes itself on the thread that owns crtl when called from another thread,
-    /// then does the work there. lv must belong to the same UI thread as crtl.
+    /// Each helper re-invokes itself on the thread that owns ctrl when called from another thread,
+    /// then does the work there. lv must belong to the same UI thread as ctrl.
     /// </summary>
     internal class ListviewManagerThreadSafe {
         // ************************************************************************
@@ -16,12 +16,12 @@ namespace WinFortress {
         // ************************************************************************
         private delegate int GetSelectedItemCallback(Control ctrl, ListViewPro lv);
 
-        public static int GetSelectedItem(Control crtl, ListViewPro lv) {
-            if (crtl.InvokeRequired) {
+        public static int GetSelectedItem(Control ctrl, ListViewPro lv) {
+            if (ctrl.InvokeRequired) {
                 GetSelectedItemCallback d = new GetSelectedItemCallback(GetSelectedItem);
                 // Invoke blocks until the UI thread runs the call, so the return value is
                 // available here. If the UI thread is itself waiting on this thread, both stall.
-                return ((int)crtl.Invoke(d, new object[] { crtl, lv }));
+                return ((int)ctrl.Invoke(d, new object[] { ctrl, lv }));
             }
             else {
                 if ((lv.Items.Count > 0) &&
@@ -41,10 +41,10 @@ namespace WinFortress {
         // ************************************************************************
         private delegate void SetSelectedItemCallback(Control ctrl, ListViewPro lv, int iIndex);
 
-        public static void SetSelectedItem(Control crtl, ListViewPro lv, int iIndex) {
-            if (crtl.InvokeRequired) {
+        public static void SetSelectedItem(Control ctrl, ListViewPro lv, int iIndex) {
+            if (ctrl.InvokeRequired) {
                 SetSelectedItemCallback d = new SetSelectedItemCallback(SetSelectedItem);
-                crtl.Invoke(d, new object[] { crtl, lv, iIndex });
+                ctrl.Invoke(d, new object[] { ctrl, lv, iIndex });
             }
             else {
                 // Out-of-range indexes, including -1 from GetSelectedItem, are ignored. Selecting
@@ -61,10 +61,10 @@ namespace WinFortress {
         // ************************************************************************
         private delegate void AddListViewItemCallback(Control ctrl, ListViewPro lv, ListViewItem lvi);
 
-        public static void AddListViewItem(Control crtl, ListViewPro lv, ListViewItem lvi) {
-            if (crtl.InvokeRequired) {
+        public static void AddListViewItem(Control ctrl, ListViewPro lv, ListViewItem lvi) {
+            if (ctrl.InvokeRequired) {
                 AddListViewItemCallback d = new AddListViewItemCallback(AddListViewItem);
-                crtl.Invoke(d, new object[] { crtl, lv, lvi });
+                ctrl.Invoke(d, new object[] { ctrl, lv, lvi });
             }
             else {
                 lv.Items.Add(lvi);
@@ -79,10 +79,10 @@ namespace WinFortress {
         /// <summary>
         /// Must be paired with EndUpdate, or the list stops repainting.
         /// </summary>
-        public static void BeginUpdate(Control crtl, ListViewPro lv) {
-            if (crtl.InvokeRequired) {
+        public static void BeginUpdate(Control ctrl, ListViewPro lv) {
+            if (ctrl.InvokeRequired) {
                 BeginUpdateCallback d = new BeginUpdateCallback(BeginUpdate);
-                crtl.Invoke(d, new object[] { crtl, lv });
+                ctrl.Invoke(d, new object[] { ctrl, lv });
             }
             else {
                 lv.BeginUpdate();
@@ -94,10 +94,10 @@ namespace WinFortress {
         // ************************************************************************
         private delegate void EndUpdateCallback(Control ctrl, ListViewPro lv);
 
-        public static void EndUpdate(Control crtl, ListViewPro lv) {
-            if (crtl.InvokeRequired) {
+        public static void EndUpdate(Control ctrl, ListViewPro lv) {
+            if (ctrl.InvokeRequired) {
                 EndUpdateCallback d = new EndUpdateCallback(EndUpdate);
-                crtl.Invoke(d, new object[] { crtl, lv });
+                ctrl.Invoke(d, new object[] { ctrl, lv });
             }
             else {
                 lv.EndUpdate();
@@ -109,10 +109,10 @@ namespace WinFortress {
         // ************************************************************************
         private delegate void SortCallback(Control ctrl, ListViewPro lv);
 
-        public static void Sort(Control crtl, ListViewPro lv) {
-            if (crtl.InvokeRequired) {
+        public static void Sort(Control ctrl, ListViewPro lv) {
+            if (ctrl.InvokeRequired) {
                 SortCallback d = new SortCallback(Sort);
-                crtl.Invoke(d, new object[] { crtl, lv });
+                ctrl.Invoke(d, new object[] { ctrl, lv });
             }
             else {
                 lv.Sort();
@@ -124,10 +124,10 @@ namespace WinFortress {
         // ************************************************************************
         private delegate void ClearItemsCallback(Control ctrl, ListViewPro lv);
 
-        public static void ClearItems(Control crtl, ListViewPro lv) {
-            if (crtl.InvokeRequired) {
+        public static void ClearItems(Control ctrl, ListViewPro lv) {
+            if (ctrl.InvokeRequired) {
                 ClearItemsCallback d = new ClearItemsCallback(ClearItems);
-                crtl.Invoke(d, new object[] { crtl, lv });
+                ctrl.Invoke(d, new object[] { ctrl, lv });
             }
             else {
                 lv.Items.Clear();

@@ -55,15 +55,15 @@ namespace WinFortress
                 long tot = sysPT.DpcTime + sysPT.InterruptTime + sysPT.KernelTime + sysPT.UserTime;
 
                 // Subtract the old total time to get the total time over the sample period
-                long idleR = tot - m_sTotTime;
+                long totDiff = tot - m_sTotTime;
                 // Check to ensure the time difference is not zero, to avoid DivideByZero exception
-                if (idleR != 0)
+                if (totDiff != 0)
                 {
                     long idle = (sysPT.IdleTime - m_sIdleTime);
                     // Busy share rounded to nearest: busy ticks times 100 plus half the period,
                     // divided by the period. With a period of 1000 ticks and 250 idle,
                     // (750*100+500)/1000 gives 75.
-                    m_sPercent = (int)(((idleR - idle) * 100 + idleR / 2) / idleR);
+                    m_sPercent = (int)(((totDiff - idle) * 100 + totDiff / 2) / totDiff);
                     // We store the CPU time for the next time
                     m_sIdleTime = sysPT.IdleTime;
                     m_sTotTime = tot;
