@@ -689,9 +689,9 @@ namespace WinFortress
 			TB_CreatePath.Text = m_recordWait.chFilePath;
 
 			Icon icon;
-			// The icon is requested at size 256 and shown centred in a 32x32 box; if none is
-			// returned, the previous picture stays.
-			if (myForm.GetIcon(m_procID.m_stFilename, 256, out icon))
+			// The icon is shown centred in a 32x32 box; if none is returned, the previous picture
+			// stays.
+			if (myForm.GetIcon(m_procID.m_stFilename, Win32.SHGFI_ICON, out icon))
 			{
 				Image imgOld = Pict_Process.Image;
 				Pict_Process.Image = icon.ToBitmap();

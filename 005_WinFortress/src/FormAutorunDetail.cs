@@ -164,7 +164,7 @@ namespace WinFortress
 					: data.Path;
 				this.TB_FilePath.Text = stPath;
 				System.Drawing.Icon icon;
-				if (m.GetIcon(stPath, 256, out icon))
+				if (m.GetIcon(stPath, Win32.SHGFI_ICON, out icon))
 					this.Pict_Process.Image = icon.ToBitmap();
 				try
 				{

@@ -67,7 +67,7 @@ namespace WinFortress
 			{
 				// Detaches the shared small image list so that disposing this list view does not
 				// also destroy the owner's image list.
-				Win32.SendMessage(listViewProCacheProgram.Handle, (uint)Win32.LVM_SETIMAGELIST, (int)Win32.LVSIL_SMALL, IntPtr.Zero);
+				Win32.SendMessage(listViewProCacheProgram.Handle, Win32.LVM_SETIMAGELIST, Win32.LVSIL_SMALL, IntPtr.Zero);
 
 				UnLoadSkin();
 				m_imgClose.Dispose();
@@ -324,7 +324,7 @@ namespace WinFortress
 		{
 			// The program list shares the owner's small image list, so the icon indexes returned
 			// by GetIcon point into it; Dispose detaches it before the form is destroyed.
-			Win32.SendMessage(listViewProCacheProgram.Handle, (uint)Win32.LVM_SETIMAGELIST, (int)Win32.LVSIL_SMALL, WinFortress.m_ipImageListSmall);
+			Win32.SendMessage(listViewProCacheProgram.Handle, Win32.LVM_SETIMAGELIST, Win32.LVSIL_SMALL, WinFortress.m_ipImageListSmall);
 			
 			LoadSkin();
 			// Runs after LoadSkin and after CCache has been set; with no cache assigned, both tabs
@@ -396,7 +396,7 @@ namespace WinFortress
 
 				int iIconIndex;
 				// When no icon is found, the row is shown without one.
-				if (wf.GetIcon(citem.m_stValue, 0x4010, out iIconIndex)) 
+				if (wf.GetIcon(citem.m_stValue, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out iIconIndex)) 
 				{
 					listViewProCacheProgram.SetSubitemImage(listViewProCacheProgram.Items.Count - 1, 2, iIconIndex);
 				}

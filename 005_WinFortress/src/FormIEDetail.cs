@@ -487,7 +487,7 @@ namespace WinFortress
 			if ((path != null) && (path.Length>0))
 			{
 				System.Drawing.Icon icon;
-				if (m.GetIcon (path, 256, out icon)) {
+				if (m.GetIcon (path, Win32.SHGFI_ICON, out icon)) {
 					this.ProcessIcon = icon.ToBitmap ();
 					icon.Dispose ();
 				}

@@ -540,7 +540,7 @@ namespace WinFortress
 			Icon icoCurrent;
 			// The icon is optional; when GetIcon fails the picture box stays empty and the details
 			// are still shown.
-			if(frmMain.GetIcon(Filename, 256u, out icoCurrent))
+			if(frmMain.GetIcon(Filename, Win32.SHGFI_ICON, out icoCurrent))
 			{
 				ProcessIcon						= icoCurrent.ToBitmap();
 				icoCurrent.Dispose();

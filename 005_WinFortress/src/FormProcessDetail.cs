@@ -587,7 +587,7 @@ namespace WinFortress
             Icon ico;
             // The icon is replaced only when the owner returns one. Otherwise the previous icon
             // stays, while the text fields change below.
-            if (wf.GetIcon(stTemp, 256, out ico))
+            if (wf.GetIcon(stTemp, Win32.SHGFI_ICON, out ico))
             {
                 this.ProcessIcon = ico.ToBitmap();
                 ico.Dispose();

@@ -695,12 +695,12 @@ namespace WinFortress
 				this.ProcessIcon = null;
 				if (vi != null)
 				{
-                    System.Drawing.Icon proc;
+                    System.Drawing.Icon icon;
                     // The icon is shown only when the owner returns one.
-                    if (wf.GetIcon(strFileName, 256, out proc))
+                    if (wf.GetIcon(strFileName, Win32.SHGFI_ICON, out icon))
 					{
-						this.ProcessIcon = proc.ToBitmap();
-						proc.Dispose();
+						this.ProcessIcon = icon.ToBitmap();
+						icon.Dispose();
 					}
 				}
 				this.Details = vi;

@@ -617,7 +617,7 @@ namespace WinFortress
                     li.Tag = obj;
 
                     int iIconIndex;
-                    if (form.GetIcon(stFilePath, (uint)0x4010, out iIconIndex) == true)
+                    if (form.GetIcon(stFilePath, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out iIconIndex) == true)
                     {
                         li.ImageIndex = iIconIndex;
                     }
@@ -698,7 +698,7 @@ namespace WinFortress
                 li.Tag = obj;
 
                 int iIconIndex;
-                if (form.GetIcon(stExePath, (uint)0x4010, out iIconIndex) == true)
+                if (form.GetIcon(stExePath, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out iIconIndex) == true)
                 {
                     li.ImageIndex = iIconIndex;
                 }

@@ -1073,7 +1073,7 @@ namespace WinFortress
                         // so the last 5 rows are added and the log file still gets all 12.
                         int imageIndex;
                         // SHGFI_SYSICONINDEX | SHGFI_USEFILEATTRIBUTES
-                        if (fmMain.GetIcon(processID.m_stFilename, 0x4010u, out imageIndex))
+                        if (fmMain.GetIcon(processID.m_stFilename, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out imageIndex))
                             item.ImageIndex = imageIndex;
 
                         listViewFiles.Items.Add(item);               

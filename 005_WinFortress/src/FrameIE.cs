@@ -54,7 +54,7 @@ namespace WinFortress {
                     {
                         // Detaches the small image list (wParam 1) so that disposing the list view
                         // does not destroy the shared image list that other pages also use.
-                        Win32.SendMessage(LV_IE.Handle, Win32.LVM_SETIMAGELIST, 1, IntPtr.Zero);
+                        Win32.SendMessage(LV_IE.Handle, Win32.LVM_SETIMAGELIST, Win32.LVSIL_SMALL, IntPtr.Zero);
                     }
 
                     components.Dispose();
@@ -394,9 +394,8 @@ namespace WinFortress {
                 ListViewItem Item = new ListViewItem(row);
                 
                 int iIcon;
-                // 0x4010 is passed through to GetIcon as it stands; when GetIcon fails the item is
-                // shown without an image.
-                if (mainForm.GetIcon(stIcon, 0x4010, out iIcon))
+                // When GetIcon fails the item is shown without an image.
+                if (mainForm.GetIcon(stIcon, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out iIcon))
                 {
                     Item.ImageIndex = iIcon;
                 }
@@ -561,7 +560,7 @@ namespace WinFortress {
         {
             // Attaches the shared small image list (wParam 1) so that the ImageIndex values from
             // GetIcon point into it.
-            Win32.SendMessage(LV_IE.Handle, Win32.LVM_SETIMAGELIST, 1, WinFortress.m_ipImageListSmall);                    
+            Win32.SendMessage(LV_IE.Handle, Win32.LVM_SETIMAGELIST, Win32.LVSIL_SMALL, WinFortress.m_ipImageListSmall);                    
         }
 
         private void FrameIE_Resize(object sender, System.EventArgs e)

@@ -551,7 +551,7 @@ namespace WinFortress
                     lvItem.Tag = pdata;
 					int imgIndex;
 					// SHGFI_SYSICONINDEX | SHGFI_USEFILEATTRIBUTES
-					if(win.GetIcon(stExePath,0x4010, out imgIndex))
+					if(win.GetIcon(stExePath, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out imgIndex))
 					{
 						lvItem.ImageIndex = (int) imgIndex;
 					}

@@ -79,7 +79,7 @@ namespace WinFortress
 					{
 						// Detaches the shared small image list from the list view before it is
 						// destroyed.
-						Win32.SendMessage(listViewRegistry.Handle, (uint) Win32.EListViewMessages.LVM_SETIMAGELIST, 1, IntPtr.Zero);
+						Win32.SendMessage(listViewRegistry.Handle, Win32.LVM_SETIMAGELIST, Win32.LVSIL_SMALL, IntPtr.Zero);
 					}
 
 					// The alert thread is ended before unloading so its dialog cannot release a
@@ -614,7 +614,7 @@ namespace WinFortress
 					// back as an int.
 					item.Tag = rec.iPID;
 					int imageindex;
-					if (frame.GetIcon(procId.m_stFilename, (uint)(Win32.SHGFI.SHGFI_SYSICONINDEX | Win32.SHGFI.SHGFI_USEFILEATTRIBUTES), out imageindex))
+					if (frame.GetIcon(procId.m_stFilename, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out imageindex))
 					{
 						item.ImageIndex = imageindex;
 					}
@@ -983,10 +983,10 @@ namespace WinFortress
 			buttonXPAssociations.ImageNormal	= Image.FromStream(myStream);
 			myStream				= assem.GetManifestResourceStream("WinFortress.images.RegCustom.png");
 			buttonXPCustomEntries.ImageNormal	= Image.FromStream(myStream);
-			// wParam 1 selects the small-icon list, which ReadRegLog indexes through GetIcon.
-			Win32.SendMessage(	(IntPtr)(listViewRegistry.Handle),
-				(uint)(Win32.EListViewMessages.LVM_SETIMAGELIST),
-				1, //for image
+			// The small-icon list, which ReadRegLog indexes through GetIcon.
+			Win32.SendMessage(	listViewRegistry.Handle,
+				Win32.LVM_SETIMAGELIST,
+				Win32.LVSIL_SMALL,
 				WinFortress.m_ipImageListSmall);
 			WinFortress	frame = (WinFortress)ParentForm;
 			tcbStartupEntries.Checked		= frame.Config.Reg.bProtectStartup;

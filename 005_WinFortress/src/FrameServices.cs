@@ -48,7 +48,7 @@ namespace WinFortress{
 				GenericSupport.KillThread(ref m_threadService);
                 // Detach the shared small image list from the list view before disposal, since
                 // that list is handed in by handle at load time.
-                if (LV_Services != null){ Win32.SendMessage(LV_Services.Handle, Win32.LVM_SETIMAGELIST, 1, IntPtr.Zero); }
+                if (LV_Services != null){ Win32.SendMessage(LV_Services.Handle, Win32.LVM_SETIMAGELIST, Win32.LVSIL_SMALL, IntPtr.Zero); }
 				components.Dispose();
 			}
 			base.Dispose( disposing );
@@ -301,7 +301,7 @@ namespace WinFortress{
                     ServiceItem.Tag = (int)proc_Id;
 					// Get the Icon (if there is one) and add it the the image list...
 					int iImageIndex;
-					if( winfortress.GetIcon(sFullPath, 16400u, out iImageIndex) ){
+					if( winfortress.GetIcon(sFullPath, Win32.SHGFI_SYSICONINDEX | Win32.SHGFI_USEFILEATTRIBUTES, out iImageIndex) ){
 						ServiceItem.ImageIndex = iImageIndex;
 					}
 					ListviewManagerThreadSafe.AddListViewItem(this, LV_Services, ServiceItem);
@@ -385,7 +385,7 @@ namespace WinFortress{
 		private void FrameServices_Load(object sender, System.EventArgs e){
 			// Column 1 selects the small image list; the icon indices set during loading point
 			// into it.
-			Win32.SendMessage(LV_Services.Handle, Win32.LVM_SETIMAGELIST, 1, WinFortress.m_ipImageListSmall);
+			Win32.SendMessage(LV_Services.Handle, Win32.LVM_SETIMAGELIST, Win32.LVSIL_SMALL, WinFortress.m_ipImageListSmall);
 		}
 		private void FrameServices_Resize(object sender, EventArgs e) {
 			WinFortress winFortress = (WinFortress)this.ParentForm;

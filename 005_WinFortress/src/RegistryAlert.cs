@@ -776,12 +776,12 @@ namespace WinFortress
 			this.TB_KeyPath.Text = m_recordWait.stRegKey;
 			this.TB_KeyValue.Text = m_recordWait.stRegValue;
 
-			Icon pReciveIcon;
-			if (pWinFortress.GetIcon(m_procID.m_stFilename, 256, out pReciveIcon)) 
+			Icon pReceivedIcon;
+			if (pWinFortress.GetIcon(m_procID.m_stFilename, Win32.SHGFI_ICON, out pReceivedIcon)) 
 			{
 				Image imgOld = this.Pict_Process.Image;
-				this.Pict_Process.Image = pReciveIcon.ToBitmap();
-				pReciveIcon.Dispose();
+				this.Pict_Process.Image = pReceivedIcon.ToBitmap();
+				pReceivedIcon.Dispose();
 				if (imgOld != null)
 				{
 					imgOld.Dispose();

@@ -16,11 +16,6 @@ namespace WinFortress
 		public const int LVSIL_NORMAL		= 0;
 		public const int LVSIL_SMALL		= 1;
 
-		public enum EListViewMessages : uint
-		{
-			LVM_SETIMAGELIST = Win32.LVM_SETIMAGELIST
-		}
-
 		[DllImport("user32.dll", CharSet = CharSet.Auto)]
 		public static extern IntPtr SendMessage(IntPtr hWnd, uint Msg, int wParam, IntPtr lParam);
 
@@ -39,15 +34,6 @@ namespace WinFortress
 		public const uint SHGFI_SMALLICON			= 0x000000001;
 		public const uint SHGFI_SYSICONINDEX		= 0x000004000;
 		public const uint SHGFI_USEFILEATTRIBUTES	= 0x000000010;
-
-		[Flags]
-		public enum SHGFI : uint
-		{
-			SHGFI_ICON				= Win32.SHGFI_ICON,
-			SHGFI_SMALLICON			= Win32.SHGFI_SMALLICON,
-			SHGFI_SYSICONINDEX		= Win32.SHGFI_SYSICONINDEX,
-			SHGFI_USEFILEATTRIBUTES	= Win32.SHGFI_USEFILEATTRIBUTES
-		}
 
 		public const uint FILE_ATTRIBUTE_NORMAL = 0x80;
 
