@@ -769,8 +769,9 @@ namespace WinFortress
             {
                 if (stFilePath.IndexOf(stFrom[i]) >= 0)
                 {
-                    // Enabling an entry moves it into the backup folder, creating that folder if
-                    // needed. Disabling an entry moves it back to the real startup folder.
+                    // Disabling an enabled entry moves it into the backup folder, creating that
+                    // folder if needed. Enabling a disabled entry moves it back to the real
+                    // startup folder.
                     if (bDisabled == false)
                     {
                         stMoveto = stStartupBackup[i];
